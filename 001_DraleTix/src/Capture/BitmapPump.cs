@@ -1,0 +1,191 @@
+namespace Capture
+{
+	using System;
+	using System.Drawing;
+	using System.Runtime.InteropServices;
+
+	using System.Drawing.Imaging;
+
+	internal partial class BitmapPump : IDisposable
+	{
+		unsafe public FrameSurface * Surface;
+		unsafe public FrameContext * Context;
+		unsafe public FrameHandle * Frame;
+		public Boolean Running;
+
+		public static Int32 HandleCount;
+		public static Int32 Generation;
+		unsafe public static void * StopEvent;
+		unsafe public static void ** EventHandles;
+
+		unsafe static BitmapPump ()
+		{
+			HandleCount = 0;
+			Generation = 0;
+			StopEvent = null;
+			EventHandles = null;
+		}
+
+		private void Destroy ()
+		{
+			FreeResources ();
+		}
+
+		public void Release ()
+		{
+			FreeResources ();
+		}
+
+		unsafe public FrameSurface * GetSurface ()
+		{
+			FrameSurface * surface = Surface;
+			return surface;
+		}
+
+		unsafe public void UpdateFrameSize (Bitmap bitmap)
+		{
+			if (Frame != null)
+			{
+				Module1.ResizeFrame (Frame, bitmap.Width, bitmap.Height);
+			}
+		}
+
+		unsafe public Boolean CopyBitmapToFrame (Bitmap bitmap, Boolean flip, Boolean primary)
+		{
+			BitmapData data = null;
+
+			if (Frame == null)
+			{
+				return false;
+			}
+
+			Byte * buffer;
+			if (primary)
+			{
+				buffer = Module1.GetPrimaryBuffer (Frame);
+			}
+			else
+			{
+				buffer = Module1.GetSecondaryBuffer (Frame);
+			}
+
+			Byte * sp = buffer;
+			if (sp == null)
+			{
+				return false;
+			}
+
+			Int32 width = bitmap.Width;
+			Int32 height = bitmap.Height;
+			Rectangle rect = new Rectangle (0, 0, width, height);
+			// Locked as 24bpp, so each pixel is 3 bytes, which matches the copy sizes below.
+			data = bitmap.LockBits (rect, ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+			if (data != null)
+			{
+				IntPtr scan = data.Scan0;
+				Byte * dp = (Byte *) scan.ToPointer ();
+				if (flip)
+				{
+					Int32 st = width * 3;
+					// Each row is width * 3 bytes. dp starts past the last row and steps back one
+					// row per pass, so source row 0 lands in the bottom row. For width 4 and
+					// height 2: st is 12, dp starts at 24, the first row goes to 12 and the second
+					// to 0.
+					dp += (st * height);
+					Byte * se = sp;
+					for (Int32 i = 0; i < height; ++ i)
+					{
+						dp -= st;
+						Module1.memcpy (dp, se, (UInt32) st);
+						se += st;
+					}
+				}
+				else
+				{
+					Module1.memcpy (dp, sp, (UInt32) (width * height * 3));
+				}
+			}
+
+			bitmap.UnlockBits (data);
+			return true;
+		}
+
+		public Boolean CopyBitmap (Bitmap bitmap, Boolean flip)
+		{
+			Boolean result = CopyBitmapToFrame (bitmap, flip, true);
+			return result;
+		}
+
+		public static Int32 NextFrameIndex ()
+		{
+			Int32 index = HandleCount + 1;
+			return index;
+		}
+
+		unsafe public static Boolean TrySignalAndClose ()
+		{
+			// All handles must be signaled at once, and the timeout is zero, so this only polls; 0
+			// means every handle is signaled.
+			UInt32 result = Module1.WaitForMultipleObjects ((UInt32) HandleCount, EventHandles, 1, 0);
+			if (result == 0)
+			{
+				Module1.SetEvent (StopEvent);
+				for (Int32 i = 0; i < HandleCount; ++ i)
+				{
+					// Entries are read as 4-byte values at offset i * 4, and each slot is zeroed
+					// after its handle is closed.
+					Module1.CloseHandle (* (Int32 *) ((Int32) EventHandles + i * 4));
+					*(Int32 *) ((Int32) EventHandles + i * 4) = 0;
+				}
+				HandleCount = 0;
+				return true;
+			}
+			return false;
+		}
+
+		unsafe public static UInt32 WaitAndClose (UInt32 timeout)
+		{
+			UInt32 result = Module1.WaitForMultipleObjects ((UInt32) HandleCount, EventHandles, 1, timeout);
+			if (result == 0)
+			{
+				Module1.SetEvent (StopEvent);
+				for (Int32 i = 0; i < HandleCount; ++ i)
+				{
+					Module1.CloseHandle (* (Int32 *) ((Int32) EventHandles + i * 4));
+					*(Int32 *) ((Int32) EventHandles + i * 4) = 0;
+				}
+				HandleCount = 0;
+				return 0;
+			}
+			// 258 is WAIT_TIMEOUT and is passed through. On WAIT_FAILED, the Win32 error code is
+			// returned instead.
+			if (result == 258)
+			{
+				return 258;
+			}
+			if (result == 0xffffffff)
+			{
+				return Module1.GetLastError ();
+			}
+			return 0xffffffff;
+		}
+
+		protected virtual void Dispose ([MarshalAs (UnmanagedType.U1)] Boolean disposing)
+		{
+			if (disposing)
+			{
+				Destroy ();
+			}
+			else
+			{
+				FreeResources ();
+			}
+		}
+
+		public void Dispose ()
+		{
+			Dispose (true);
+			GC.SuppressFinalize (this);
+		}
+	}
+}

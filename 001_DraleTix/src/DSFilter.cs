@@ -1,0 +1,515 @@
+namespace DraleTix;
+
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+
+
+// This is the base class for all DSFilter and derived filter.
+public unsafe partial class DSFilter : IDisposable
+{
+	private const int E_FAIL = unchecked((int)0x80004005);
+
+	/// <summary>
+	/// Raw COM pointer to the wrapped filter. The base class only stores it and adds no reference.
+	/// </summary>
+	protected IBaseFilter* pIBaseFilter;
+
+	protected char* filterName;
+
+	//*************************************************
+	// Function name    : DraleTix.DSFilter.DSFilter
+	// Description      : 
+	// Return type      : _constructor() 
+	// Argument         : IBaseFilter *anIBaseFilter
+	//*************************************************
+	public DSFilter(IBaseFilter *anIBaseFilter)
+	{
+		pIBaseFilter = anIBaseFilter;
+		return;
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.DSFilter.DSFilter
+	// Description      : 
+	// Return type      : _constructor() 
+	//*************************************************
+	public DSFilter()
+	{
+		pIBaseFilter = null;
+		return;
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.DSFilter.DisposeManaged
+	// Description      : 
+	// Return type      : void 
+	//*************************************************
+	private void DisposeManaged()
+	{
+		ReleaseUnmanaged();
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.DSFilter.Dispose
+	// Description      : 
+	// Return type      : virtual void 
+	// Argument         : bool
+	//*************************************************
+	protected virtual void Dispose(bool disposing)
+	{
+		if (disposing)
+		{
+			DisposeManaged();
+		}
+		else
+		{
+			ReleaseUnmanaged();
+		}
+		return;
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.DSFilter.GetFilter
+	// Description      : 
+	// Return type      : virtual IBaseFilter 
+	//*************************************************
+	public virtual IBaseFilter *GetFilter()
+	{
+		IBaseFilter *result = pIBaseFilter;
+		return result;
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.DSFilter.GetFilterName
+	// Description      : 
+	// Return type      : virtual char 
+	//*************************************************
+	public virtual char *GetFilterName()
+	{
+		var result = filterName;
+		return result;
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.DSFilter.FitToContainer
+	// Description      : 
+	// Return type      : virtual int 
+	// Argument         : Control container
+	//*************************************************
+	public virtual int FitToContainer(Control container)
+	{
+		var result = 0;
+		return result;
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.DSFilter.GetVideoSize
+	// Description      : 
+	// Return type      : virtual Size 
+	//*************************************************
+	public virtual System.Drawing.Size GetVideoSize()
+	{
+		System.Drawing.Size result = System.Drawing.Size.Empty;
+		return result;
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.DSFilter.SetVideoPosition
+	// Description      : 
+	// Return type      : virtual int 
+	// Argument         : ref Rectangle srcRect
+	// Argument         : ref Rectangle dstRect
+	//*************************************************
+	public virtual int SetVideoPosition(ref System.Drawing.Rectangle srcRect, ref System.Drawing.Rectangle dstRect)
+	{
+		var result = 0;
+		return result;
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.DSFilter.GetFullCurrentImage
+	// Description      : 
+	// Return type      : virtual Bitmap 
+	//*************************************************
+	public virtual System.Drawing.Bitmap GetFullCurrentImage()
+	{
+		System.Drawing.Bitmap result = null;
+		return result;
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.DSFilter.GetCurrentImage
+	// Description      : 
+	// Return type      : virtual int 
+	// Argument         : Bitmap dstBitmap
+	// Argument         : int x
+	// Argument         : int y
+	//*************************************************
+	public virtual int GetCurrentImage(System.Drawing.Bitmap dstBitmap, int x, int y)
+	{
+		int result = E_FAIL;
+		return result;
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.DSFilter.GetCurrentImage
+	// Description      : 
+	// Return type      : virtual Bitmap 
+	//*************************************************
+	public virtual System.Drawing.Bitmap GetCurrentImage()
+	{
+		System.Drawing.Bitmap result = null;
+		return result;
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.DSFilter.RepaintVideo
+	// Description      : 
+	// Return type      : virtual int 
+	// Argument         : HWND__* hwnd
+	// Argument         : HDC__* hdc
+	//*************************************************
+	public virtual int RepaintVideo(HWND__* hwnd, HDC__* hdc)
+	{
+		int result = E_FAIL;
+		return result;
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.DSFilter.ConvertVMRToStdMixerPref
+	// Description      : 
+	// Return type      : static uint 
+	// Argument         : uint dwMixerPrefs
+	// Argument         : uint *VMRMixingPrefs
+	//*************************************************
+	public static uint ConvertVMRToStdMixerPref(uint dwMixerPrefs, uint* VMRMixingPrefs)
+	{
+		// Maps renderer mixing flags to standard bits: bit i of the result is set when
+		// dwMixerPrefs shares any bit with VMRMixingPrefs[i]. The table must hold at least 19
+		// entries. Example: if table[2]=0x40 and dwMixerPrefs has 0x40, the result gets 4.
+		uint postInc = 0;
+		uint result = 0;
+		int Bit0 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
+		postInc++;
+		if (Bit0 != 0)
+		{
+			result |= 1;
+		}
+		int Bit1 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
+		postInc++;
+		if (Bit1 != 0)
+		{
+			result |= 2;
+		}
+		int Bit2 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
+		postInc++;
+		if (Bit2 != 0)
+		{
+			result |= 4;
+		}
+		int Bit3 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
+		postInc++;
+		if (Bit3 != 0)
+		{
+			result |= 8;
+		}
+		int Bit4 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
+		postInc++;
+		if (Bit4 != 0)
+		{
+			result |= 16;
+		}
+		int Bit5 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
+		postInc++;
+		if (Bit5 != 0)
+		{
+			result |= 32;
+		}
+		int Bit6 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
+		postInc++;
+		if (Bit6 != 0)
+		{
+			result |= 64;
+		}
+		int Bit7 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
+		postInc++;
+		if (Bit7 != 0)
+		{
+			result |= 128;
+		}
+		int Bit8 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
+		postInc++;
+		if (Bit8 != 0)
+		{
+			result |= 256;
+		}
+		int Bit9 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
+		postInc++;
+		if (Bit9 != 0)
+		{
+			result |= 512;
+		}
+		int Bit10 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
+		postInc++;
+		if (Bit10 != 0)
+		{
+			result |= 1024;
+		}
+		int Bit11 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
+		postInc++;
+		if (Bit11 != 0)
+		{
+			result |= 2048;
+		}
+		int Bit12 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
+		postInc++;
+		if (Bit12 != 0)
+		{
+			result |= 4096;
+		}
+		int Bit13 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
+		postInc++;
+		if (Bit13 != 0)
+		{
+			result |= 8192;
+		}
+		int Bit14 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
+		postInc++;
+		if (Bit14 != 0)
+		{
+			result |= 16384;
+		}
+		int Bit15 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
+		postInc++;
+		if (Bit15 != 0)
+		{
+			result |= 32768;
+		}
+		int Bit16 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
+		postInc++;
+		if (Bit16 != 0)
+		{
+			result |= 65536;
+		}
+		int Bit17 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
+		postInc++;
+		if (Bit17 != 0)
+		{
+			result |= 131072;
+		}
+		int Bit18 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
+		postInc++;
+		if (Bit18 != 0)
+		{
+			result |= 262144;
+		}
+
+		return result;
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.DSFilter.ConvertStdToVMRMixerPref
+	// Description      : 
+	// Return type      : virtual int 
+	// Argument         : uint stdMixerFlags
+	// Argument         : uint *VMRMixingPrefs
+	//*************************************************
+	public virtual int ConvertStdToVMRMixerPref(uint stdMixerFlags, uint* VMRMixingPrefs)
+	{
+		// Inverse of ConvertVMRToStdMixerPref: ORs table entry i for each set bit i of
+		// stdMixerFlags. The table must cover the highest set bit, e.g. flags 0x5 read entries 0
+		// and 2.
+		uint copyOfStdMixerFlags;
+		int bitIndex;
+		uint testBit = 0;
+		copyOfStdMixerFlags = stdMixerFlags;
+		bitIndex = 0;
+		while (copyOfStdMixerFlags != 0)
+		{
+			if ((copyOfStdMixerFlags & 1) != 0)
+			{
+				testBit |= (uint)VMRMixingPrefs[bitIndex];
+			}
+			copyOfStdMixerFlags >>= 1;
+			bitIndex++;
+		}
+		int result = (int)testBit;
+		return result;
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.DSFilter.GetMixingPrefs
+	// Description      : 
+	// Return type      : virtual int 
+	// Argument         : out uint stdMixerFlags
+	//*************************************************
+	public virtual int GetMixingPrefs(out uint stdMixerFlags)
+	{
+		stdMixerFlags = 0;
+		int result = E_FAIL;
+		return result;
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.DSFilter.SetMixingPrefs
+	// Description      : 
+	// Return type      : virtual int 
+	// Argument         : uint stdMixerFlags
+	//*************************************************
+	public virtual int SetMixingPrefs(uint stdMixerFlags)
+	{
+		int result = E_FAIL;
+		return result;
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.DSFilter.SetAlpha
+	// Description      : 
+	// Return type      : virtual int 
+	// Argument         : int streamNum
+	// Argument         : float alpha
+	//*************************************************
+	public virtual int SetAlpha(int streamNum, float alpha)
+	{
+		int result = E_FAIL;
+		return result;
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.DSFilter.GetZOrder
+	// Description      : 
+	// Return type      : virtual int 
+	// Argument         : int streamNum
+	// Argument         : out int order
+	//*************************************************
+	public virtual int GetZOrder(int streamNum, out int order)
+	{
+		order = 0;
+		int result = E_FAIL;
+		return result;
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.DSFilter.SetZOrder
+	// Description      : 
+	// Return type      : virtual int 
+	// Argument         : int streamNum
+	// Argument         : int order
+	//*************************************************
+	public virtual int SetZOrder(int streamNum, int order)
+	{
+		int result = E_FAIL;
+		return result;
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.DSFilter.GetOuputRect
+	// Description      : 
+	// Return type      : virtual int 
+	// Argument         : int streamNum
+	// Argument         : NormRect aNormRect
+	//*************************************************
+	public virtual int GetOuputRect(int streamNum, [Out] NormRect aNormRect)
+	{
+		int result = E_FAIL;
+		return result;
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.DSFilter.SetOuputRect
+	// Description      : 
+	// Return type      : virtual int 
+	// Argument         : int streamNum
+	// Argument         : NormRect aNormRect
+	//*************************************************
+	public virtual int SetOuputRect(int streamNum, NormRect aNormRect)
+	{
+		int result = E_FAIL;
+		return result;
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.DSFilter.HasDeinterlaceCapabilities
+	// Description      : 
+	// Return type      : virtual bool 
+	//*************************************************
+	public virtual bool HasDeinterlaceCapabilities()
+	{
+		bool result = false;
+		return result;
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.DSFilter.SetDSDeinterlaceMode
+	// Description      : 
+	// Return type      : virtual int 
+	// Argument         : VIDEOINFOHEADER2* pVideoInfoHearder2
+	//*************************************************
+	public virtual int SetDSDeinterlaceMode(VIDEOINFOHEADER2* pVideoInfoHearder2)
+	{
+		int result = E_FAIL;
+		return result;
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.DSFilter.PrepareToBlend
+	// Description      : 
+	// Return type      : virtual int 
+	// Argument         : IntPtr hdc
+	// Argument         : IntPtr hBitmap
+	// Argument         : bool blend
+	// Argument         : float alpha
+	// Argument         : int x
+	// Argument         : int y
+	//*************************************************
+	public virtual int PrepareToBlend(IntPtr hdc, IntPtr hBitmap, [MarshalAs(UnmanagedType.U1)] bool blend, float alpha, int x, int y)
+	{
+		int result = E_FAIL;
+		return result;
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.DSFilter.PrepareToBlend
+	// Description      : 
+	// Return type      : virtual int 
+	// Argument         : IntPtr hdc
+	// Argument         : bool blend
+	// Argument         : float alpha
+	// Argument         : int x
+	// Argument         : int y
+	// Argument         : HDC__* memDC
+	// Argument         : HBITMAP__* memBM
+	//*************************************************
+	public virtual int PrepareToBlend(IntPtr hdc, [MarshalAs(UnmanagedType.U1)] bool blend, 
+		float alpha, int x, int y, HDC__* memDC, HBITMAP__* memBM)
+	{
+		int result = E_FAIL;
+		return result;
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.DSFilter.SetNumberOfStreams
+	// Description      : 
+	// Return type      : virtual int 
+	// Argument         : int nbStreams
+	//*************************************************
+	public virtual int SetNumberOfStreams(int nbStreams)
+	{
+		int result = E_FAIL;
+		return result;
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.DSFilter.Dispose
+	// Description      : 
+	// Return type      : void 
+	//*************************************************
+	public void Dispose()
+	{
+		Dispose(true);
+		GC.SuppressFinalize(this);
+	}
+}

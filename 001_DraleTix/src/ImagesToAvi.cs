@@ -1,0 +1,109 @@
+using System;
+using System.Windows.Forms;
+
+namespace DraleTix
+{
+    public partial class ImagesToAvi : IDisposable
+    {
+        protected IntPtr pTL = IntPtr.Zero;
+
+        protected IntPtr pTLGroupObj = IntPtr.Zero;
+
+        protected IntPtr pTLGroup = IntPtr.Zero;
+
+        protected IntPtr pRender = IntPtr.Zero;
+
+        // Control
+        protected IntPtr pMediaController = IntPtr.Zero;
+        
+    
+          // 3. Media Control and Seeking  
+        protected IntPtr pMediaSeeking = IntPtr.Zero;
+
+
+        protected IntPtr pMediaEvent = IntPtr.Zero;
+
+        /// <summary>
+        /// Window handle kept as an int; zero means no window is given.
+        /// </summary>
+        protected int theHWND;
+        protected bool end;
+
+        /// <summary>
+        /// Always false after construction.
+        /// </summary>
+        protected bool useSmartRenderEngine;
+
+        protected bool waitCompletion;
+
+        public static uint IdImagesToAvi = 111;
+
+        public ImagesToAvi(IntPtr hwndApp, bool waitMode) 
+        {
+            //Init
+
+            pTL = IntPtr.Zero;
+            pTLGroupObj = IntPtr.Zero;
+            pTLGroup = IntPtr.Zero;
+            pRender = IntPtr.Zero;
+
+            pMediaController = IntPtr.Zero;
+            pMediaEvent = IntPtr.Zero;
+            pMediaSeeking = IntPtr.Zero;
+            useSmartRenderEngine = false;
+
+            if (hwndApp != IntPtr.Zero)
+                theHWND = (int) hwndApp.ToInt64();
+            else 
+                theHWND = 0;
+
+            // Kept so callers can choose between blocking until the conversion ends or polling
+            // Ended().
+            waitCompletion = waitMode;
+
+           end = false;
+        }
+
+        // Finalize
+        ~ImagesToAvi()
+        {
+            Dispose(false);
+        }
+
+        private void Destroy()
+        {
+            CloseInterfaces();
+        }
+
+    #region Methods
+
+        public bool Ended()
+        {
+            bool isEnded = end;
+            return isEnded;
+        }
+
+        // Interface and Destructors
+
+        protected virtual  void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                Destroy();
+            }
+            else
+            {
+                CloseInterfaces();
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        #endregion Methods
+
+    }
+}

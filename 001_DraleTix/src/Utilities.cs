@@ -1,0 +1,354 @@
+namespace DraleTix;
+
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Drawing.Design;
+using System.Windows.Forms;
+using System.Runtime.InteropServices;
+using System.Xml;
+
+public unsafe partial class Utilities : IDisposable
+{  
+	/// <summary>
+	/// Raw block copy from the C runtime, used for whole scan lines with no bounds checks; the
+	/// caller must guarantee both ranges are valid.
+	/// </summary>
+	[DllImport("msvcrt.dll", EntryPoint = "memcpy", CallingConvention = CallingConvention.Cdecl)]
+	private static extern void* memcpy(void* dest, void* src, UIntPtr count);
+
+	//*************************************************
+	// Function name    : DisposeManaged
+	// Description      : 
+	// Return type      : void 
+	//*************************************************
+	private void DisposeManaged()
+	{
+	}
+
+	//*************************************************
+	// Function name    : GetBioDSsignature
+	// Description      : 
+	// Return type      : static string 
+	//*************************************************
+	public static string GetBioDSsignature()
+	{
+		string lequel = "Ralralin DS library Vers 3.3";
+		return lequel;
+	}
+
+	//*************************************************
+	// Function name    :  GUID_Equals
+	// Description      :  
+	// Return type      : static bool 
+	//*************************************************
+	public static bool GUID_Equals(_GUID *t, _GUID *x)
+	{
+		// Compares the 16 bytes of a GUID field by field: a 4-byte part, two 2-byte parts, then
+		// eight single bytes. Equal only if every part matches.
+		bool result = (*(int*)t == *(int*)x)
+			&& (*(short*)((byte*)t + 4) == *(short*)((byte*)x + 4))
+			&& (*(short*)((byte*)t + 6) == *(short*)((byte*)x + 6))
+			&& (*(sbyte*)((byte*)t + 8) == *(sbyte*)((byte*)x + 8))
+			&& (*(sbyte*)((byte*)t + 9) == *(sbyte*)((byte*)x + 9))
+			&& (*(sbyte*)((byte*)t + 10) == *(sbyte*)((byte*)x + 10))
+			&& (*(sbyte*)((byte*)t + 11) == *(sbyte*)((byte*)x + 11))
+			&& (*(sbyte*)((byte*)t + 12) == *(sbyte*)((byte*)x + 12))
+			&& (*(sbyte*)((byte*)t + 13) == *(sbyte*)((byte*)x + 13))
+			&& (*(sbyte*)((byte*)t + 14) == *(sbyte*)((byte*)x + 14))
+			&& (*(sbyte*)((byte*)t + 15) == *(sbyte*)((byte*)x + 15));
+		return result;
+	}
+
+	//*************************************************
+	// Function name    : GetPinDir
+	// Description      : 
+	// Return type      : static int 
+	//*************************************************
+	public static int GetPinDir(IBaseFilter *pFilter, IPin **ppPin, PinDirection wantedPinDir)
+	{
+		// Same as the four-argument overload with 0 as the last argument.
+		int result = GetPinDir(pFilter, ppPin, wantedPinDir, 0);
+		return result;
+	}
+
+	//*************************************************
+	// Function name    : GetBitmapFrom
+	// Description      : 
+	// Return type      : static Bitmap 
+	//*************************************************
+	public static Bitmap GetBitmapFrom(BITMAPINFOHEADER *pDib)
+	{
+		// Copies a bottom-up 32-bit DIB into a new top-down 32bpp bitmap of the same size.
+		byte *actualLignPixelPtr;
+		int lignByteWidth;
+		System.Drawing.Imaging.BitmapData dstLock;
+		dstLock = null;
+		
+		Bitmap dstBitmap = null;
+		int k;
+		byte *pixelPtr;
+		Bitmap result;
+		byte *rgbQuadrPtr;
+		System.Drawing.Rectangle rect;
+		rect = new System.Drawing.Rectangle();
+
+		dstBitmap = new Bitmap(pDib->biWidth, pDib->biHeight, PixelFormat.Format32bppRgb);
+		rect.X = 0;
+		rect.Y = 0;
+		rect.Width = pDib->biWidth;
+		rect.Height = pDib->biHeight;
+		dstLock = dstBitmap.LockBits(rect, ImageLockMode.ReadWrite, PixelFormat.Format32bppRgb);
+		actualLignPixelPtr = (byte *)dstLock.Scan0.ToPointer();
+		// Pixel data is taken to start right after the 40-byte header, so the DIB must carry no
+		// colour table or bitfield masks.
+		rgbQuadrPtr = (byte *)pDib + 40;
+		pixelPtr = (byte *)rgbQuadrPtr;
+		// The copy width is the bitmap stride. For 32bpp the stride is width*4, matching a DIB
+		// row, e.g. 640 pixels give 2560 bytes per row.
+		lignByteWidth = dstLock.Stride;
+		// Starts one row past the last destination row, because DIB rows are stored bottom-up;
+		// each step first moves up a row and then copies.
+		actualLignPixelPtr = actualLignPixelPtr + pDib->biHeight * lignByteWidth;
+		k = 0;
+		while (k < rect.Height)
+		{
+			// Moves up before copying, so the first source row lands in the last bitmap row and
+			// the image is not upside down.
+			actualLignPixelPtr = actualLignPixelPtr - lignByteWidth;
+			memcpy(actualLignPixelPtr, pixelPtr, (UIntPtr)(uint)lignByteWidth);
+			pixelPtr = pixelPtr + lignByteWidth;
+			k++;
+		}
+		dstBitmap.UnlockBits(dstLock);
+		result = dstBitmap;
+		return result;
+	}
+
+	//*************************************************
+	// Function name    : SetBitmapFrom
+	// Description      : 
+	// Return type      : static void 
+	//*************************************************
+	public static void SetBitmapFrom(Bitmap dstBitmap, BITMAPINFOHEADER *pDib, int x, int y)
+	{
+		// Writes a bottom-up 32-bit DIB into an existing bitmap at (x, y). The rectangle from x, y
+		// and the DIB size must fit inside the bitmap, or LockBits throws.
+		BitmapData dstLock = null;
+		byte *dstPixelData;
+		int k;
+		byte *pixelPtr, pRgbQuadrData;
+		System.Drawing.Rectangle rect;
+		rect = new System.Drawing.Rectangle();
+		
+		rect.X = x;
+		rect.Y = y;
+		rect.Width = pDib->biWidth;
+		rect.Height = pDib->biHeight;
+
+		dstLock = dstBitmap.LockBits(rect, ImageLockMode.ReadWrite, PixelFormat.Format32bppRgb);
+		dstPixelData = (byte *)dstLock.Scan0.ToPointer();
+		pixelPtr = (byte *)pDib;
+		pRgbQuadrData = (byte *)pixelPtr + 40;
+		// The stride here is the destination bitmap's full row stride, which may be wider than the
+		// DIB row, so each copy reads that many bytes from the DIB.
+		dstPixelData = (byte *)dstPixelData + pDib->biHeight * dstLock.Stride;
+		k = 0;
+		while (k < rect.Height)
+		{
+			dstPixelData = (byte *)dstPixelData - dstLock.Stride;
+			memcpy(dstPixelData, pRgbQuadrData, (UIntPtr)(uint)dstLock.Stride);
+			pRgbQuadrData = (byte *)pRgbQuadrData + dstLock.Stride;
+			k++;
+		}
+		dstBitmap.UnlockBits(dstLock);
+	}
+
+	#region XML management procedure
+
+	//*************************************************
+	// Function name    : WriteElement
+	// Description      : 
+	// Return type      : static void 
+	//*************************************************
+	public static void WriteElement(XmlWriter writer, string elementName, double value)
+	{
+		writer.WriteStartElement(elementName);
+		writer.WriteValue(value);
+		writer.WriteEndElement();
+	}
+	//*************************************************
+	// Function name    : WriteElement
+	// Description      : 
+	// Return type      : static void 
+	//*************************************************
+	public static void WriteElement(XmlWriter writer, string elementName, float value)
+	{
+		writer.WriteStartElement(elementName);
+		writer.WriteValue(value);
+		writer.WriteEndElement();
+	}
+	//*************************************************
+	// Function name    : WriteElement
+	// Description      : 
+	// Return type      : static void 
+	//*************************************************
+	public static void WriteElement(XmlWriter writer, string elementName, int value)
+	{
+		writer.WriteStartElement(elementName);
+		writer.WriteValue(value);
+		writer.WriteEndElement();
+	}
+	//*************************************************
+	// Function name    : WriteElement
+	// Description      : 
+	// Return type      : static void 
+	//*************************************************
+	public static void WriteElement(XmlWriter writer, string elementName, bool value)
+	{
+		writer.WriteStartElement(elementName);
+		writer.WriteValue(value);
+		writer.WriteEndElement();
+	}
+	//*************************************************
+	// Function name    : WriteElement
+	// Description      : 
+	// Return type      : static void 
+	//*************************************************
+	public static void WriteElement(XmlWriter writer, string elementName, int[] value)
+	{
+		// A null or empty array writes nothing at all, so a reader has to treat a missing element
+		// as empty.
+		if ((value == null) || (value.Length == 0))
+		{
+			return;
+		}
+		writer.WriteStartElement(elementName);
+		writer.WriteValue((object)value);
+		writer.WriteEndElement();
+	}
+	//*************************************************
+	// Function name    : WriteElement
+	// Description      : 
+	// Return type      : static void 
+	//*************************************************
+	public static void WriteElement(XmlWriter writer, string elementName, System.Drawing.Rectangle value)
+	{
+		writer.WriteStartElement(elementName);
+		int left = value.Left;
+		int top = value.Top;
+		int width = value.Width;
+		int height = value.Height;
+		// Written as "left; top; width; height", e.g. "10; 20; 640; 480"; ReadElementRectangle
+		// splits this on ';'.
+		writer.WriteString(Convert.ToString(left) + "; " + Convert.ToString(top) + "; " + Convert.ToString(width) + "; " + Convert.ToString(height));
+		writer.WriteEndElement();
+	}
+	//*************************************************
+	// Function name    : WriteElement
+	// Description      : 
+	// Return type      : static void 
+	//*************************************************
+	public static void WriteElement(XmlWriter writer, string elementName, string value)
+	{
+		// A null string writes no element, but an empty string writes an empty element.
+		if (value == (string)null)
+		{
+			return;
+		}
+		writer.WriteStartElement(elementName);
+		writer.WriteValue(value);
+		writer.WriteEndElement();
+	}
+	//*************************************************
+	// Function name    : ReadElementRectangle
+	// Description      : 
+	// Return type      : static System.Drawing.Rectangle 
+	//*************************************************
+	public static System.Drawing.Rectangle ReadElementRectangle(XmlReader reader)
+	{
+		string str = null;
+		char[] chrTab;
+		chrTab = null;
+		string[] strTab;
+		strTab = null;
+		str = reader.ReadElementContentAsString();
+		// str <=> "left; top; width; height"
+		chrTab = new char[1];
+		chrTab[0] = ';';
+		strTab = str.Split(chrTab);
+		System.Drawing.Rectangle result;
+		System.Drawing.Rectangle rectangle = new System.Drawing.Rectangle(Convert.ToInt32(strTab[0]), Convert.ToInt32(strTab[1]), Convert.ToInt32(strTab[2]), Convert.ToInt32(strTab[3]));
+		result = rectangle;
+		return result;
+	}
+	//*************************************************
+	// Function name    : ReadElementIntTab
+	// Description      : 
+	// Return type      : static int[] 
+	//*************************************************
+	public static int[] ReadElementIntTab(XmlReader reader)
+	{
+		// Parses the whitespace-separated list that WriteElement(int[]) writes.
+		int[] val = (int[])reader.ReadElementContentAs(typeof(int[]), (IXmlNamespaceResolver)null);
+		return val;
+	}
+	//*************************************************
+	// Function name    : SkipElement
+	// Description      : 
+	// Return type      : static void 
+	//*************************************************
+	public static void SkipElement(XmlReader reader)
+	{
+		// Moves past the current element, including its children and comments, stopping at its
+		// matching end tag or at an empty element with the same name.
+		string str = null;
+		try
+		{
+			// A nested child with the same name as the current element can end the loop early.
+			str = reader.Name;
+			// Skip any comments and find the end node of the current element
+			while ( !(reader.Name.Equals(str)) 
+				|| ((reader.NodeType != XmlNodeType.EndElement) 
+					&& ((reader.NodeType != XmlNodeType.Element) 
+						|| (!reader.IsEmptyElement)) ) )
+			{
+				reader.Read();
+			}
+			// This final read moves past the end node, so the reader is left on the following
+			// node.
+			reader.Read();
+		}
+		catch (Exception)
+		{
+		}
+	}
+	#endregion
+
+	//*************************************************
+	// Function name    : Dispose
+	// Description      : 
+	// Return type      : virtual void 
+	// Argument         : bool disposing
+	//*************************************************
+	protected virtual void Dispose(bool disposing)
+	{
+		if (disposing)
+		{
+			DisposeManaged();
+		}
+		return;
+	}
+
+	//*************************************************
+	// Function name    : Dispose
+	// Description      : 
+	// Return type      : void 
+	//*************************************************
+	public void Dispose()
+	{
+		Dispose(true);
+		GC.SuppressFinalize(this);
+
+	}
+}
