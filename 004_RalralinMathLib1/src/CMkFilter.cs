@@ -1,3 +1,4 @@
+using Sy = global::System;
 using SpCo = global::System.Runtime.CompilerServices;
 
 namespace Ralralin.MathLib1 {
@@ -52,21 +53,58 @@ namespace Ralralin.MathLib1 {
         // Constructor
 
         [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-        public CMkFilter(FilterSpecs aFilterSpecs) { }
+        public CMkFilter(FilterSpecs aFilterSpecs) {
+            specs = aFilterSpecs;
+            ResetTables();
+        }
 
         [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-        public static FilterSpecs GetDefaultFilter() => default;
+        public static FilterSpecs GetDefaultFilter() {
+            if (!defaultSpecsSet) return new FilterSpecs(MkFilterType.kButterworth, MkFilterMode.kLowPass, 2, 100.0d);
+            return defaultSpecs;
+        }
 
         [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-        public static void SetDefaultFilter(FilterSpecs aFilterSpecs) { }
+        public static void SetDefaultFilter(FilterSpecs aFilterSpecs) {
+            defaultSpecs = aFilterSpecs;
+            defaultSpecsSet = true;
+        }
 
         // retourne le résultat du calcul
 
         [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-        public bool MakeFilter() => default;
+        public bool MakeFilter() {
+            ResetTables();
+            bool band = specs.passMode == MkFilterMode.kBandPass || specs.passMode == MkFilterMode.kBandStop;
+            if (specs.filterType == MkFilterType.kNoFilter || specs.filterType == MkFilterType.FIR) {
+                ReportError("not an IIR filter type: " + specs.filterType);
+                return false;
+            }
+            if (specs.filterType != MkFilterType.Resonator && (specs.order < 1 || specs.order > MAXORDER)) {
+                ReportError("order must be in 1.." + MAXORDER);
+                return false;
+            }
+            if (!IsValidFrequency(specs.corner1) || (band && specs.filterType != MkFilterType.Resonator
+                    && (!IsValidFrequency(specs.corner2) || specs.corner2 <= specs.corner1))) {
+                ReportError("corner frequencies must lie between 0 and sampleRate/2, corner2 above corner1");
+                return false;
+            }
+            rawAlpha1 = specs.corner1 / specs.sampleRate;
+            rawAlpha2 = (band && specs.filterType != MkFilterType.Resonator) ? specs.corner2 / specs.sampleRate : rawAlpha1;
+            if (specs.filterType != MkFilterType.Resonator) {
+                if (!ComputeSPlane()) return false;
+                NormalizeFilter();
+            }
+            if (!ConvertToZPlane() || !ExpandPolynomials() || !ComputeCoefficients()) return false;
+            poleCount = (uint)zPlane.numpoles;
+            prepared = true;
+            return true;
+        }
 
         [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-        private void ReportError(string message) { }
+        private void ReportError(string message) {
+            System.Console.Error.WriteLine("CMkFilter: " + message);
+        }
 
         // Public functions for the user interface
 
@@ -75,135 +113,334 @@ namespace Ralralin.MathLib1 {
             // FilterPrepared and IsFilterPrepared both expose the prepared state, one as a
             // property and one as a method.
             [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-            get => default;
+            get => prepared;
         }
 
         // check if filter is ok
 
         [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-        public bool IsFilterPrepared() => default;
+        public bool IsFilterPrepared() => prepared;
 
         // determine Gain of response
         public double Gain {
             [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-            get => default;
+            get {
+                // The gain in the pass band: at DC, at Fs/2, at the centre, or their geometric mean for a band-stop
+                if (specs.filterType == MkFilterType.Resonator || specs.passMode == MkFilterMode.kBandPass) return centerGainValue;
+                if (specs.passMode == MkFilterMode.kHighPass) return hfGainValue;
+                if (specs.passMode == MkFilterMode.kBandStop) return Sy.Math.Sqrt(dcGainValue * hfGainValue);
+                return dcGainValue;
+            }
         }
 
         // calcul le gain au centre de la bande passante
         public double GainAtCenter {
             [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-            get => default;
+            get => centerGainValue;
         }
 
         public double PhaseAtCenter {
             [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-            get => default;
+            get => centerPhaseValue;
         }
 
         // calcul le gain en continu
         public double GainAtDC {
             [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-            get => default;
+            get => dcGainValue;
         }
         public double PhaseAtDC {
             [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-            get => default;
+            get => dcPhaseValue;
         }
 
         // calcul le gain en haute fréquence  Fs/2
         public double GainAtHF {
             [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-            get => default;
+            get => hfGainValue;
         }
 
         public double PhaseAtHF {
             [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-            get => default;
+            get => hfPhaseValue;
         }
 
         // returns the nuber of active poles in the filter
         public int NumberOfPoles {
             [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-            get => default;
+            get => (int)poleCount;
         }
 
         [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-        public int GetNbPoles() => default;
+        public int GetNbPoles() => (int)poleCount;
 
         // returns the gain at the center of the filter
         [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-        public double GetCenterGain() => default;
+        public double GetCenterGain() => centerGainValue;
 
         // get a copy of the filter tables X and Y
         public double[] X_Coeffs {
             // X_Coeffs and Y_Coeffs hand out arrays. GetCoeffsTables writes into arrays the caller
             // supplies.
             [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-            get => default;
+            get => (double[])xCoeffs?.Clone();
         }
         public double[] Y_Coeffs {
             [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-            get => default;
+            get => (double[])yCoeffs?.Clone();
         }
 
         /// <summary>
         /// The caller allocates both arrays, so they must be large enough to hold the tables.
         /// </summary>
         [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-        public void GetCoeffsTables(double[] x_coeffs, double[] y_coeffs) { }
+        public void GetCoeffsTables(double[] x_coeffs, double[] y_coeffs) {
+            xCoeffs.CopyTo(x_coeffs, 0);
+            yCoeffs.CopyTo(y_coeffs, 0);
+        }
 
         public double Q_factor {
             [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-            get => default;
+            get => qFactor;
 
             // Q_factor is the only writable property in this class.
             [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-            set { }
+            set { qFactor = value; }
         }
 
         [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-        private bool ComputeSPlane() => default;
+        private bool ComputeSPlane() {
+            int order = specs.order;
+            if (specs.filterType == MkFilterType.kBesselFlag) {
+                // besselPoles holds, order after order, the poles of positive or zero imaginary part
+                int p = (order * order) / 4;
+                if ((order & 1) != 0) ChoosePole(besselPoles[p++]);
+                for (int i = 0; i < order / 2; i++) {
+                    ChoosePole(besselPoles[p]);
+                    ChoosePole(complex.cconj(besselPoles[p]));
+                    p++;
+                }
+                return true;
+            }
+            // Butterworth poles, on the unit circle; Chebyshev squeezes them onto an ellipse
+            for (int i = 0; i < 2 * order; i++) {
+                double theta = ((order & 1) != 0) ? (i * Sy.Math.PI) / order : ((i + 0.5d) * Sy.Math.PI) / order;
+                ChoosePole(complex.ExpImaginary(theta));
+            }
+            if (specs.filterType == MkFilterType.kChebyshev) {
+                if (specs.chebrip >= 0.0d) {
+                    ReportError("Chebyshev ripple must be negative (dB)");
+                    return false;
+                }
+                double rip = Sy.Math.Pow(10.0d, -specs.chebrip / 10.0d);
+                double eps = Sy.Math.Sqrt(rip - 1.0d);
+                double y = complex.asinh(1.0d / eps) / order;
+                for (int i = 0; i < sPlane.numpoles; i++) {
+                    sPlane.poles[i].Real *= Sy.Math.Sinh(y);
+                    sPlane.poles[i].Imaginary *= Sy.Math.Cosh(y);
+                }
+            }
+            return true;
+        }
 
         [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-        private void ChoosePole(complex pole) { }
+        private void ChoosePole(complex pole) {
+            // Only the poles of the left half-plane make a stable filter
+            if (pole.Real < 0.0d) sPlane.poles[sPlane.numpoles++] = pole;
+        }
 
         [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-        private void NormalizeFilter() { }
+        private void NormalizeFilter() {
+            // Prewarp for the bilinear transform; the matched z-transform takes the raw frequencies
+            warpedAlpha1 = specs.UseMatchedZTransform ? rawAlpha1 : Sy.Math.Tan(Sy.Math.PI * rawAlpha1) / Sy.Math.PI;
+            warpedAlpha2 = specs.UseMatchedZTransform ? rawAlpha2 : Sy.Math.Tan(Sy.Math.PI * rawAlpha2) / Sy.Math.PI;
+            double w1 = 2.0d * Sy.Math.PI * warpedAlpha1;
+            double w2 = 2.0d * Sy.Math.PI * warpedAlpha2;
+            int n = sPlane.numpoles;
+            switch (specs.passMode) {
+                case MkFilterMode.kLowPass:
+                    for (int i = 0; i < n; i++) sPlane.poles[i] = sPlane.poles[i] * w1;
+                    sPlane.numzeros = 0;
+                    break;
+                case MkFilterMode.kHighPass:
+                    for (int i = 0; i < n; i++) {
+                        sPlane.poles[i] = new complex(w1) / sPlane.poles[i];
+                        sPlane.zeros[i] = complex.czero;
+                    }
+                    sPlane.numzeros = n;
+                    break;
+                case MkFilterMode.kBandPass:
+                case MkFilterMode.kBandStop: {
+                    double w0 = Sy.Math.Sqrt(w1 * w2), bw = w2 - w1;
+                    for (int i = 0; i < n; i++) {
+                        complex hba = specs.passMode == MkFilterMode.kBandPass
+                            ? sPlane.poles[i] * (0.5d * bw) : new complex(0.5d * bw) / sPlane.poles[i];
+                        complex temp = complex.ComplexSqrt(complex.cone - complex.ComplexSquare(new complex(w0) / hba));
+                        sPlane.poles[i] = hba * (complex.cone + temp);
+                        sPlane.poles[n + i] = hba * (complex.cone - temp);
+                    }
+                    for (int i = 0; i < n; i++) {
+                        if (specs.passMode == MkFilterMode.kBandPass) {
+                            sPlane.zeros[i] = complex.czero;
+                        } else {
+                            sPlane.zeros[2 * i] = new complex(0.0d, w0);
+                            sPlane.zeros[2 * i + 1] = new complex(0.0d, -w0);
+                        }
+                    }
+                    sPlane.numpoles = 2 * n;
+                    sPlane.numzeros = specs.passMode == MkFilterMode.kBandPass ? n : 2 * n;
+                    break;
+                }
+            }
+        }
 
         [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-        private void ComputeZBilinear() { }
+        private void ComputeZBilinear() {
+            zPlane.numpoles = sPlane.numpoles;
+            zPlane.numzeros = sPlane.numzeros;
+            for (int i = 0; i < zPlane.numpoles; i++) zPlane.poles[i] = complex.BilinearTransform(sPlane.poles[i]);
+            for (int i = 0; i < zPlane.numzeros; i++) zPlane.zeros[i] = complex.BilinearTransform(sPlane.zeros[i]);
+            // The zeros at infinity of the s-plane land on z = -1
+            while (zPlane.numzeros < zPlane.numpoles) zPlane.zeros[zPlane.numzeros++] = complex.cmone;
+        }
 
         [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-        private void ComputeZMatched() { }
+        private void ComputeZMatched() {
+            zPlane.numpoles = sPlane.numpoles;
+            zPlane.numzeros = sPlane.numzeros;
+            for (int i = 0; i < zPlane.numpoles; i++) zPlane.poles[i] = complex.ComplexExp(sPlane.poles[i]);
+            for (int i = 0; i < zPlane.numzeros; i++) zPlane.zeros[i] = complex.ComplexExp(sPlane.zeros[i]);
+        }
 
         [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-        private bool ConvertToZPlane() => default;
+        private bool ConvertToZPlane() {
+            if (specs.filterType != MkFilterType.Resonator) {
+                if (specs.UseMatchedZTransform) ComputeZMatched(); else ComputeZBilinear();
+                return true;
+            }
+            // Band-pass resonator: zeros at DC and Fs/2, a pole pair of radius exp(-theta / 2Q) whose
+            // angle is tuned by bisection until the phase at the centre frequency is zero
+            zPlane.numzeros = 2;
+            zPlane.zeros[0] = complex.cone;
+            zPlane.zeros[1] = complex.cmone;
+            zPlane.numpoles = 2;
+            double theta = 2.0d * Sy.Math.PI * rawAlpha1;
+            double radius = Sy.Math.Exp(-theta / (2.0d * qFactor));
+            complex[] top = new complex[3], bot = new complex[3], roots = new complex[2];
+            top[0] = complex.cone;
+            MultiplyIn(zPlane.zeros[0], 0, top);
+            MultiplyIn(zPlane.zeros[1], 1, top);
+            double thm = theta, th1 = 0.0d, th2 = Sy.Math.PI;
+            for (int i = 0; i < 50; i++) {
+                // Poles: the roots of z^2 - 2 r cos(thm) z + r^2
+                bot[0] = new complex(radius * radius);
+                bot[1] = new complex(-2.0d * radius * Sy.Math.Cos(thm));
+                bot[2] = complex.cone;
+                if (!FindRoots(bot, 2, roots)) return false;
+                zPlane.poles[0] = roots[0];
+                zPlane.poles[1] = roots[1];
+                complex g = complex.evaluate(top, 2, bot, 2, complex.ExpImaginary(theta));
+                double phi = g.Imaginary / g.Real;
+                if (Sy.Math.Abs(phi) < EPS) return true;
+                if (phi > 0.0d) th2 = thm; else th1 = thm;
+                thm = 0.5d * (th1 + th2);
+            }
+            ReportError("resonator design failed to converge");
+            return true;
+        }
 
         [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-        private bool ExpandPolynomials() => default;
+        private bool ExpandPolynomials() {
+            // Expands the products of (z - zero) and (z - pole) into xCoeffs and yCoeffs, still unnormalised
+            complex[] top = new complex[MAXPOLES + 1], bot = new complex[MAXPOLES + 1];
+            top[0] = complex.cone;
+            bot[0] = complex.cone;
+            for (int i = 0; i < zPlane.numzeros; i++) MultiplyIn(zPlane.zeros[i], i, top);
+            for (int i = 0; i < zPlane.numpoles; i++) MultiplyIn(zPlane.poles[i], i, bot);
+            xCoeffs = new double[zPlane.numzeros + 1];
+            yCoeffs = new double[zPlane.numpoles + 1];
+            for (int i = 0; i <= zPlane.numzeros; i++) {
+                if (Sy.Math.Abs(top[i].Imaginary) > EPS) { ReportError("complex coefficient in the numerator"); return false; }
+                xCoeffs[i] = top[i].Real;
+            }
+            for (int i = 0; i <= zPlane.numpoles; i++) {
+                if (Sy.Math.Abs(bot[i].Imaginary) > EPS) { ReportError("complex coefficient in the denominator"); return false; }
+                yCoeffs[i] = bot[i].Real;
+            }
+            return true;
+        }
 
         [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-        private bool ComputeCoefficients() => default;
+        private bool ComputeCoefficients() {
+            int nz = zPlane.numzeros, np = zPlane.numpoles;
+            complex[] top = new complex[nz + 1], bot = new complex[np + 1];
+            for (int i = 0; i <= nz; i++) top[i] = new complex(xCoeffs[i]);
+            for (int i = 0; i <= np; i++) bot[i] = new complex(yCoeffs[i]);
+            dcGain = complex.evaluate(top, nz, bot, np, complex.cone);
+            fcGain = complex.evaluate(top, nz, bot, np, complex.ExpImaginary(Sy.Math.PI * (rawAlpha1 + rawAlpha2)));
+            hfGain = complex.evaluate(top, nz, bot, np, complex.cmone);
+            dcGainValue = complex.hypot(dcGain.Real, dcGain.Imaginary);
+            dcPhaseValue = Sy.Math.Atan2(dcGain.Imaginary, dcGain.Real);
+            centerGainValue = complex.hypot(fcGain.Real, fcGain.Imaginary);
+            centerPhaseValue = Sy.Math.Atan2(fcGain.Imaginary, fcGain.Real);
+            hfGainValue = complex.hypot(hfGain.Real, hfGain.Imaginary);
+            hfPhaseValue = Sy.Math.Atan2(hfGain.Imaginary, hfGain.Real);
+            // y[n] = sum x_i x[n-N+i] / Gain + sum y_i y[n-N+i]
+            double lead = yCoeffs[np];
+            for (int i = 0; i <= nz; i++) xCoeffs[i] /= lead;
+            for (int i = 0; i <= np; i++) yCoeffs[i] = -yCoeffs[i] / lead;
+            return true;
+        }
 
         /// <summary>
         /// The roots are written into the array the caller passes in, and the bool reports the
         /// outcome.
         /// </summary>
         [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-        private bool FindRoots(complex[] coefficients, int order, complex[] roots) => default;
+        private bool FindRoots(complex[] coefficients, int order, complex[] roots) {
+            // Durand-Kerner iteration on the polynomial coefficients[0..order] (coefficients[i] goes with z^i)
+            complex lead = coefficients[order];
+            complex seed = new complex(0.4d, 0.9d), p = complex.cone;
+            for (int i = 0; i < order; i++) { roots[i] = p; p = p * seed; }
+            for (int iter = 0; iter < 500; iter++) {
+                double change = 0.0d;
+                for (int i = 0; i < order; i++) {
+                    complex den = lead;
+                    for (int j = 0; j < order; j++) if (j != i) den = den * (roots[i] - roots[j]);
+                    complex step = complex.EvaluatePolynomial(coefficients, order, roots[i]) / den;
+                    roots[i] = roots[i] - step;
+                    change = Sy.Math.Max(change, complex.hypot(step.Real, step.Imaginary));
+                }
+                if (change < EPS * EPS) return true;
+            }
+            return false;
+        }
 
         /// <summary>
         /// count is passed separately from the array length, so only part of the coefficients array
         /// may be used.
         /// </summary>
         [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-        private void MultiplyIn(complex root, int count, complex[] coefficients) { }
+        private void MultiplyIn(complex root, int count, complex[] coefficients) {
+            // Multiplies the polynomial of degree count by (z - root)
+            complex nw = -root;
+            coefficients[count + 1] = coefficients[count];
+            for (int i = count; i >= 1; i--) coefficients[i] = nw * coefficients[i] + coefficients[i - 1];
+            coefficients[0] = nw * coefficients[0];
+        }
 
         [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-        private void ResetTables() { }
+        private void ResetTables() {
+            prepared = false;
+            poleCount = 0;
+            sPlane = new PoleZeroRep(MAXPOLES);
+            zPlane = new PoleZeroRep(MAXPOLES);
+            xCoeffs = new double[0];
+            yCoeffs = new double[0];
+        }
 
         [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-        private bool IsValidFrequency(double frequency) => default;
+        private bool IsValidFrequency(double frequency) => frequency > 0.0d && frequency < specs.sampleRate / 2.0d;
 
 
         // static ctor

@@ -20,6 +20,11 @@ namespace Ralralin.MathLib1 {
         /// Only the pole count is passed in; numzeros has no parameter of its own.
         /// </summary>
         [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-        public PoleZeroRep(int nbPoles) : this() { }
+        public PoleZeroRep(int nbPoles) : this() {
+            poles = new complex[nbPoles];
+            zeros = new complex[nbPoles];
+            numpoles = 0;
+            numzeros = 0;
+        }
     }
 }
