@@ -1,6 +1,9 @@
 using System;
 using Ralralin.EmbeddedRsrc;
 using Ralralin.MathLib1;
+using System.Drawing;
+using System.Windows.Forms;
+using IxlaLix;
 
 // A short tour of the parts: each block calls one part's main job on small input and prints what came back.
 static class Program
@@ -21,5 +24,26 @@ static class Program
         var filter = new CMkFilter(new FilterSpecs(MkFilterType.kButterworth, MkFilterMode.kLowPass, 2, 100, sampleRate: 1000));
         filter.MakeFilter();
         Console.WriteLine($"MathLib1: Butterworth x coefficients {string.Join(", ", filter.X_Coeffs)}, y coefficients {string.Join(", ", filter.Y_Coeffs)}, gain {filter.Gain:F4}");
+
+        // IxlaLix: the six controls on one small form, shown for a moment.
+        var form = new Form { Width = 360, Height = 200, Text = "IxlaLix" };
+        var color = new ColorSelector { Location = new Point(5, 5), Color = Color.Teal };
+        var number = new FloatTextBox { Location = new Point(50, 5), Text = "2,5" };
+        var fonts = new FontComboBox { Location = new Point(160, 5) };
+        var button = new ImagButton { Location = new Point(5, 35), Size = new Size(16, 16), Image = new Bitmap(16, 16) };
+        var track = new VideoTrackBar { Location = new Point(5, 60), Width = 300 };
+        var track2 = new VideoTrackBar2 { Location = new Point(5, 90), Width = 300 };
+        form.Controls.AddRange(new Control[] { color, number, fonts, button, track, track2 });
+        form.Show();
+        fonts.Populate();
+        track.SetCursorRange(0, 100);
+        track.CursorValue = 40;
+        track2.SetCursorRange(0, 100);
+        track2.RightLimitValue = 100;
+        track2.CursorValue = 60;
+        Application.DoEvents();
+        System.Threading.Thread.Sleep(300);
+        Console.WriteLine($"IxlaLix: colour {color.Color.Name}, number {number.Value}, {fonts.Items.Count} fonts (first {fonts.Text}), button {button.Size}, track bars at {track.CursorValue} and {track2.CursorValue}");
+        form.Close();
     }
 }

@@ -132,8 +132,6 @@ namespace IxlaLix
 	public enum PictureSource { none, testPicture, defaultPicture, selectedPicture };
 	public enum Position { topLeft, topRight, bottomRight, bottomLeft };
 
-	public delegate void ReactOnActionDlg(int reason, object info);
-	public delegate void TimerTickDlg();
 
 	[ToolboxBitmap(typeof(VideoTrackBar2), "VideoTrackBar.ico")]
 	public class VideoTrackBar2 : System.Windows.Forms.UserControl
