@@ -4,6 +4,9 @@ using Ralralin.MathLib1;
 using System.Drawing;
 using System.Windows.Forms;
 using IxlaLix;
+using System.Collections.Specialized;
+using System.IO;
+using DraleTix;
 
 // A short tour of the parts: each block calls one part's main job on small input and prints what came back.
 static class Program
@@ -44,6 +47,34 @@ static class Program
         Application.DoEvents();
         System.Threading.Thread.Sleep(300);
         Console.WriteLine($"IxlaLix: colour {color.Color.Name}, number {number.Value}, {fonts.Items.Count} fonts (first {fonts.Text}), button {button.Size}, track bars at {track.CursorValue} and {track2.CursorValue}");
+
+        // DraleTix: a player on two still images, laid out side by side.
+        var panel = new Panel { Size = new Size(160, 120) };
+        form.Controls.Add(panel);
+        var sources = new StringCollection();
+        foreach (var colour in new[] { Color.Orange, Color.Navy })
+        {
+            string file = Path.Combine(Path.GetTempPath(), "example-" + colour.Name + ".png");
+            using (var image = new Bitmap(64, 48))
+            {
+                using (var g = Graphics.FromImage(image)) g.Clear(colour);
+                image.Save(file);
+            }
+            sources.Add(file);
+        }
+        using (var player = new VideoPlayer(panel, true, 1))
+        {
+            player.AddSrcFileNames(sources);
+            player.PlaceAutomatically(MIXER_MODE.Divide | MIXER_MODE.Scale, 0);
+            Console.Write($"DraleTix: video size {player.GetVideoSize()}, stream rectangles");
+            for (int i = 0; i < sources.Count; i++)
+            {
+                var rect = new NormRect();
+                player.GetOuputRect(i, rect);
+                Console.Write($" [{rect.left}, {rect.top}, {rect.right}, {rect.bottom}]");
+            }
+            Console.WriteLine();
+        }
         form.Close();
     }
 }

@@ -80,6 +80,29 @@ namespace DraleTix
             CloseInterfaces();
         }
 
+        /// <summary>
+        /// Releases the interface pointers that are set, and zeroes them.
+        /// </summary>
+        private void CloseInterfaces()
+        {
+            Release(ref compressorFilter);
+            Release(ref pCompress);
+            Release(ref pCGBuilder);
+            Release(ref pGraph);
+            Release(ref pMultiplex);
+            Release(ref pSource);
+            Release(ref pMediaController);
+            Release(ref pMediaSeeking);
+            Release(ref pMediaEvent);
+        }
+
+        private static unsafe void Release(ref IntPtr pInterface)
+        {
+            if (pInterface != IntPtr.Zero)
+                ((IUnknown*)pInterface)->Release();
+            pInterface = IntPtr.Zero;
+        }
+
         #region Methods
 
         public bool Ended()

@@ -503,6 +503,16 @@ public unsafe partial class DSFilter : IDisposable
 	}
 
 	//*************************************************
+	// Function name    : DraleTix.DSFilter.ReleaseUnmanaged
+	// Description      : the base added no reference to the filter: it only forgets it
+	// Return type      : void 
+	//*************************************************
+	private void ReleaseUnmanaged()
+	{
+		pIBaseFilter = null;
+	}
+
+	//*************************************************
 	// Function name    : DraleTix.DSFilter.Dispose
 	// Description      : 
 	// Return type      : void 

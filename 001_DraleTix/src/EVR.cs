@@ -3,6 +3,9 @@ namespace DraleTix;
 using System.Drawing.Imaging;
 using System.Drawing.Design;
 using System.Windows.Forms;
+using System;
+using System.Drawing;
+using System.Runtime.InteropServices;
 
 
 // This is a wrapper for the Enhanced Video Renderer filter.
@@ -56,5 +59,159 @@ public unsafe partial class EVR : DSFilter
 			}
 		}
 		return;
+	}
+
+	private const int E_FAIL = unchecked((int)0x80004005);
+
+	private IEVRFilterConfig *pIEVRFilterConfig;
+	private IMFVideoDisplayControl *pIMFVideoDisplayControl;
+
+	//*************************************************
+	// Function name    : DraleTix.EVR.EVR
+	// Description      : creates the renderer, adds it to the graph, and makes it a mixer of
+	//                    VideoRenderer.MaxStreams streams shown in hwnd
+	// Return type      : _constructor() 
+	// Argument         : IGraphBuilder *pGraph
+	// Argument         : HWND__ *hwnd
+	//*************************************************
+	public EVR(IGraphBuilder *pGraph, HWND__ *hwnd)
+	{
+		IBaseFilter *filter;
+		IEVRFilterConfig *filterConfig;
+		IMFGetService *getService;
+		IMFVideoDisplayControl *displayControl;
+		IMFVideoMixerControl *mixerControl;
+		GUID renderService = GUID.From(Uuids.MR_VIDEO_RENDER_SERVICE);
+		GUID mixerService = GUID.From(Uuids.MR_VIDEO_MIXER_SERVICE);
+
+		if (Module1.CoCreateInstance(Uuids.CLSID_EnhancedVideoRenderer, IntPtr.Zero, 1, &filter) < 0)
+			return;
+		pIBaseFilter = filter;
+		filterName = (char *)Marshal.StringToHGlobalUni("Enhanced Video Renderer");
+		pGraph->AddFilter(filter, "Enhanced Video Renderer");
+
+		filter->QueryInterface(&filterConfig);
+		pIEVRFilterConfig = filterConfig;
+		pIEVRFilterConfig->SetNumberOfStreams(VideoRenderer.MaxStreams);
+		filter->QueryInterface(&getService);
+		pIMFGetService = getService;
+		pIMFGetService->GetService(&renderService, &displayControl);
+		pIMFVideoDisplayControl = displayControl;
+		pIMFGetService->GetService(&mixerService, &mixerControl);
+		pIMFVideoMixerControl = mixerControl;
+		pIMFVideoDisplayControl->SetVideoWindow((IntPtr)hwnd);
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.EVR.ReleaseUnmanaged
+	// Description      : releases each interface once
+	// Return type      : void 
+	//*************************************************
+	private void ReleaseUnmanaged()
+	{
+		if (pIMFVideoMixerControl != null) { pIMFVideoMixerControl->Release(); pIMFVideoMixerControl = null; }
+		if (pIMFVideoDisplayControl != null) { pIMFVideoDisplayControl->Release(); pIMFVideoDisplayControl = null; }
+		if (pIMFGetService != null) { pIMFGetService->Release(); pIMFGetService = null; }
+		if (pIEVRFilterConfig != null) { pIEVRFilterConfig->Release(); pIEVRFilterConfig = null; }
+		if (pIBaseFilter != null) { pIBaseFilter->Release(); pIBaseFilter = null; }
+		if (filterName != null) { Marshal.FreeHGlobal((IntPtr)filterName); filterName = null; }
+	}
+
+	public override int SetNumberOfStreams(int nbStreams)
+	{
+		return pIEVRFilterConfig->SetNumberOfStreams((uint)nbStreams);
+	}
+
+	public override int GetZOrder(int streamNum, out int order)
+	{
+		uint z = 0;
+		int result = pIMFVideoMixerControl->GetStreamZOrder((uint)streamNum, &z);
+		order = (int)z;
+		return result;
+	}
+
+	public override int SetZOrder(int streamNum, int order)
+	{
+		return pIMFVideoMixerControl->SetStreamZOrder((uint)streamNum, (uint)order);
+	}
+
+	public override int GetOuputRect(int streamNum, [Out] NormRect aNormRect)
+	{
+		MFVideoNormalizedRect rect;
+		int result = pIMFVideoMixerControl->GetStreamOutputRect((uint)streamNum, &rect);
+		if (result >= 0)
+			NormRect.Copy(aNormRect, &rect);
+		return result;
+	}
+
+	public override int SetOuputRect(int streamNum, NormRect aNormRect)
+	{
+		MFVideoNormalizedRect rect;
+		NormRect.Copy(&rect, aNormRect);
+		return pIMFVideoMixerControl->SetStreamOutputRect((uint)streamNum, &rect);
+	}
+
+	public override Size GetVideoSize()
+	{
+		int width, height;
+		if (pIMFVideoDisplayControl->GetNativeVideoSize(&width, &height) < 0)
+			return Size.Empty;
+		return new Size(width, height);
+	}
+
+	// EVR takes the source rectangle normalized to the video size
+	public override int SetVideoPosition(ref Rectangle srcRect, ref Rectangle dstRect)
+	{
+		MFVideoNormalizedRect source;
+		RECT destination;
+		Size size = GetVideoSize();
+		if (size.IsEmpty)
+			return E_FAIL;
+		dsRect.Copy(&source, ref srcRect);
+		source.left /= size.Width;
+		source.right /= size.Width;
+		source.top /= size.Height;
+		source.bottom /= size.Height;
+		dsRect.Copy(&destination, ref dstRect);
+		return pIMFVideoDisplayControl->SetVideoPosition(&source, &destination);
+	}
+
+	public override int FitToContainer(Control container)
+	{
+		Rectangle source = new Rectangle(Point.Empty, GetVideoSize());
+		Rectangle destination = container.ClientRectangle;
+		return SetVideoPosition(ref source, ref destination);
+	}
+
+	public override Bitmap GetCurrentImage()
+	{
+		byte *dib;
+		if (pIMFVideoDisplayControl->GetCurrentImage(&dib) < 0)
+			return null;
+		Bitmap result = Utilities.GetBitmapFrom((BITMAPINFOHEADER *)dib);
+		Marshal.FreeCoTaskMem((IntPtr)dib);
+		return result;
+	}
+
+	public override int GetCurrentImage(Bitmap dstBitmap, int x, int y)
+	{
+		byte *dib;
+		int result = pIMFVideoDisplayControl->GetCurrentImage(&dib);
+		if (result < 0)
+			return result;
+		Utilities.SetBitmapFrom(dstBitmap, (BITMAPINFOHEADER *)dib, x, y);
+		Marshal.FreeCoTaskMem((IntPtr)dib);
+		return result;
+	}
+
+	public override Bitmap GetFullCurrentImage()
+	{
+		return GetCurrentImage();
+	}
+
+	// EVR paints into the window it was given
+	public override int RepaintVideo(HWND__ *hwnd, HDC__ *hdc)
+	{
+		return pIMFVideoDisplayControl->RepaintVideo();
 	}
 }

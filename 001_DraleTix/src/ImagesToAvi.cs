@@ -75,6 +75,27 @@ namespace DraleTix
             CloseInterfaces();
         }
 
+        /// <summary>
+        /// Releases the interface pointers that are set, and zeroes them.
+        /// </summary>
+        private void CloseInterfaces()
+        {
+            Release(ref pTL);
+            Release(ref pTLGroupObj);
+            Release(ref pTLGroup);
+            Release(ref pRender);
+            Release(ref pMediaController);
+            Release(ref pMediaSeeking);
+            Release(ref pMediaEvent);
+        }
+
+        private static unsafe void Release(ref IntPtr pInterface)
+        {
+            if (pInterface != IntPtr.Zero)
+                ((IUnknown*)pInterface)->Release();
+            pInterface = IntPtr.Zero;
+        }
+
     #region Methods
 
         public bool Ended()

@@ -7,6 +7,7 @@ using System.Drawing.Design;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.Xml;
+using _GUID = DraleTix.GUID; // guiddef.h: typedef struct _GUID GUID
 
 public unsafe partial class Utilities : IDisposable
 {  
@@ -70,6 +71,86 @@ public unsafe partial class Utilities : IDisposable
 		// Same as the four-argument overload with 0 as the last argument.
 		int result = GetPinDir(pFilter, ppPin, wantedPinDir, 0);
 		return result;
+	}
+
+	//*************************************************
+	// Function name    : GetPinDir
+	// Description      : finds the index-th pin of the wanted direction
+	// Return type      : static int 
+	//*************************************************
+	public static int GetPinDir(IBaseFilter *pFilter, IPin **ppPin, PinDirection wantedPinDir, int index)
+	{
+		IEnumPins *pEnum;
+		IPin *pPin;
+		PinDirection pinDir;
+
+		*ppPin = null;
+		int hr = pFilter->EnumPins(&pEnum);
+		if (hr < 0)
+			return hr;
+		while (pEnum->Next(1, &pPin, null) == 0)
+		{
+			pPin->QueryDirection(&pinDir);
+			if (pinDir == wantedPinDir && index-- == 0)
+			{
+				*ppPin = pPin;
+				pEnum->Release();
+				return 0;
+			}
+			pPin->Release();
+		}
+		pEnum->Release();
+		return unchecked((int)0x80004005); // E_FAIL
+	}
+
+	//*************************************************
+	// Function name    : SaveGraphFile
+	// Description      : writes the graph to the file
+	// Return type      : static int 
+	//*************************************************
+	public static int SaveGraphFile(IGraphBuilder *pGraph, char *wszPath)
+	{
+		IPersistStream *pPersist;
+		int hr = pGraph->QueryInterface(&pPersist);
+		if (hr < 0)
+			return hr;
+		using (System.IO.FileStream stream = System.IO.File.Create(new string(wszPath)))
+			hr = pPersist->Save(stream, true);
+		pPersist->Release();
+		return hr;
+	}
+
+	// The media-seeking time-format GUIDs, in the order of TimeFormat
+	private static readonly Guid[] timeFormatGuids = { Uuids.TIME_FORMAT_NONE, Uuids.TIME_FORMAT_FRAME,
+		Uuids.TIME_FORMAT_SAMPLE, Uuids.TIME_FORMAT_FIELD, Uuids.TIME_FORMAT_BYTE, Uuids.TIME_FORMAT_MEDIA_TIME };
+
+	//*************************************************
+	// Function name    : GetTimeFormatW
+	// Description      : the time format of the media seeking interface
+	// Return type      : static TimeFormat 
+	//*************************************************
+	public static TimeFormat GetTimeFormatW(IntPtr pMediaSeeking)
+	{
+		GUID format;
+		if (((IMediaSeeking *)pMediaSeeking)->GetTimeFormat(&format) >= 0)
+			for (int i = 0; i < timeFormatGuids.Length; i++)
+			{
+				GUID candidate = GUID.From(timeFormatGuids[i]);
+				if (GUID_Equals(&format, &candidate))
+					return (TimeFormat)i;
+			}
+		return TimeFormat.None;
+	}
+
+	//*************************************************
+	// Function name    : SetTimeFormat
+	// Description      : sets the time format of the media seeking interface
+	// Return type      : static int 
+	//*************************************************
+	public static int SetTimeFormat(TimeFormat format, IntPtr pMediaSeeking)
+	{
+		GUID guid = GUID.From(timeFormatGuids[(int)format]);
+		return ((IMediaSeeking *)pMediaSeeking)->SetTimeFormat(&guid);
 	}
 
 	//*************************************************

@@ -47,6 +47,57 @@ namespace DraleTix
             return result;
         }
 
+        /// <summary>
+        /// Lists the video capture devices, or only the DV ones when onlyDV is set, into
+        /// devNameList, with their DV flags and monikers; the list is built again only when asked
+        /// or when there is none yet.
+        /// </summary>
+        public static unsafe StringCollection GetVideoDevices(bool rebuild, bool onlyDV)
+        {
+            ICreateDevEnum* pDevEnum;
+            IEnumMoniker* pEnum;
+            IMoniker* pMoniker;
+            IPropertyBag* pBag;
+            string name, dv;
+
+            if (!rebuild && devNameList != null)
+                return devNameList;
+
+            for (int i = 0; i < videoInDevMonikerCount; i++)
+                ((IMoniker*)videoInDevMonikerList[i])->Release();
+            videoInDevMonikerCount = 0;
+            devNameList = new StringCollection();
+
+            if (Module1.CoCreateInstance(Uuids.CLSID_SystemDeviceEnum, IntPtr.Zero, 1, &pDevEnum) < 0)
+                return devNameList;
+            GUID category = GUID.From(Uuids.CLSID_VideoInputDeviceCategory);
+            if (pDevEnum->CreateClassEnumerator(&category, &pEnum, 0) == 0)
+            {
+                while (videoInDevMonikerCount < videoInDevMonikerList.Length && pEnum->Next(1, &pMoniker, null) == 0)
+                {
+                    bool isDV = false;
+                    name = null;
+                    if (pMoniker->BindToStorage(IntPtr.Zero, IntPtr.Zero, &pBag) >= 0)
+                    {
+                        pBag->Read("FriendlyName", out name);
+                        isDV = pBag->Read("DV", out dv) >= 0 && dv == "1";
+                        pBag->Release();
+                    }
+                    if (name == null || (onlyDV && !isDV))
+                    {
+                        pMoniker->Release();
+                        continue;
+                    }
+                    VideoDeviceIsDV[devNameList.Count] = isDV;
+                    AddUniqueDevName(name);
+                    videoInDevMonikerList[videoInDevMonikerCount++] = (IntPtr)pMoniker;
+                }
+                pEnum->Release();
+            }
+            pDevEnum->Release();
+            return devNameList;
+        }
+
         // Change the given name to avoid duplicated ones
         public static bool AddUniqueDevName(string devName)
         {

@@ -66,7 +66,7 @@ namespace DraleTix
         /// Every failure after the base constructor still sets success, so base.Dispose runs only
         /// if an exception escapes; a failed build is reported through buildError instead.
         /// </summary>
-        public VideoPlayer(System.Windows.Forms.Control container, IntPtr hwndApp, bool UseVMR9, int id): base(UseVMR9, id)
+        public unsafe VideoPlayer(System.Windows.Forms.Control container, IntPtr hwndApp, bool UseVMR9, int id): base(UseVMR9, id)
         {
             bool success = false;
             try
@@ -94,7 +94,7 @@ namespace DraleTix
                 itsContainer = container;
 
                 // The application window gets graph notifications; zero means none is registered.
-                if (hwndApp != IntPtr.Zero) theHWND = hwndApp; else theHWND = IntPtr.Zero;
+                if (hwndApp != IntPtr.Zero) theHWND = (HWND__*)hwndApp; else theHWND = (HWND__*)IntPtr.Zero;
                 buildError = CreateInterfaces();
 
                 success = true;
@@ -112,7 +112,7 @@ namespace DraleTix
         /// <summary>
         /// Same build sequence, but notifications go to the container's own window.
         /// </summary>
-        public VideoPlayer(System.Windows.Forms.Control container, bool UseVMR9, int id) : base(UseVMR9, id)
+        public unsafe VideoPlayer(System.Windows.Forms.Control container, bool UseVMR9, int id) : base(UseVMR9, id)
         {
             bool success = false;
 
@@ -137,7 +137,7 @@ namespace DraleTix
                     return;
                 }
                 itsContainer = container;
-                theHWND = itsContainer.Handle;
+                theHWND = (HWND__*)itsContainer.Handle;
 
                 buildError = CreateInterfaces();
 
@@ -157,7 +157,7 @@ namespace DraleTix
         /// Builds without a WinForms container: the video renders straight into the given window,
         /// which also gets the notifications.
         /// </summary>
-        public VideoPlayer(IntPtr hwndApp, bool UseVMR9, int id) :  base(UseVMR9, id)
+        public unsafe VideoPlayer(IntPtr hwndApp, bool UseVMR9, int id) :  base(UseVMR9, id)
         {
             bool success = false;
 
@@ -180,7 +180,7 @@ namespace DraleTix
                     return;
                 }
 
-                theHWND = hwndApp;
+                theHWND = (HWND__*)hwndApp;
                 buildError = CreateInterfaces();
 
                 success = true;
@@ -198,6 +198,111 @@ namespace DraleTix
         private void Destroy()
         {
             CloseInterfaces();
+        }
+
+        /// <summary>
+        /// Starting values: no source, no interface, and one full-surface rectangle for each
+        /// stream the renderer mixes.
+        /// </summary>
+        private void CommonInit()
+        {
+            srcCount = 0;
+            timeFormat = 0;
+            startTime = 0;
+            stopTime = 0;
+            memDC = IntPtr.Zero;
+            memBM = IntPtr.Zero;
+            videoRect = new NormRect[VideoRenderer.MaxStreams];
+            for (int i = 0; i < videoRect.Length; i++)
+            {
+                videoRect[i] = new NormRect();
+                videoRect[i].Set(0f, 0f, 1f, 1f);
+            }
+        }
+
+        /// <summary>
+        /// Creates the filter graph, registered in the running object table when
+        /// RegisterGraphsInROT is set.
+        /// </summary>
+        private unsafe int InitGraphBuilder()
+        {
+            IGraphBuilder* graph;
+            int hr = Module1.CoCreateInstance(Uuids.CLSID_FilterGraph, IntPtr.Zero, 1, &graph);
+            if (hr < 0)
+                return hr;
+            pGraph = graph;
+
+            if (RegisterGraphsInROT)
+            {
+                IRunningObjectTable* pROT;
+                IUnknown* pUnknown;
+                uint id;
+                if (Module1.GetRunningObjectTable(0, &pROT) >= 0)
+                {
+                    pGraph->QueryInterface(&pUnknown);
+                    string name = String.Format("FilterGraph {0:x8} pid {1:x8}", (long)pGraph, System.Diagnostics.Process.GetCurrentProcess().Id);
+                    if (pROT->Register(0, pUnknown, name, &id) >= 0)
+                        registeredGraphId = id;
+                    pUnknown->Release();
+                    pROT->Release();
+                }
+            }
+            return hr;
+        }
+
+        /// <summary>
+        /// Takes the media control, seeking, event and frame-step interfaces of the graph, and
+        /// sends graph events to theHWND.
+        /// </summary>
+        private unsafe int CreateInterfaces()
+        {
+            IMediaControl* control;
+            IMediaSeeking* seeking;
+            IMediaEventEx* mediaEvent;
+            IVideoFrameStep* frameStep;
+
+            int hr = pGraph->QueryInterface(&control);
+            if (hr < 0)
+                return hr;
+            pMediaController = control;
+            hr = pGraph->QueryInterface(&seeking);
+            if (hr < 0)
+                return hr;
+            pMediaSeeking = (IntPtr)seeking;
+            hr = pGraph->QueryInterface(&mediaEvent);
+            if (hr < 0)
+                return hr;
+            pMediaEvent = (IntPtr)mediaEvent;
+            hr = mediaEvent->SetNotifyWindow((IntPtr)theHWND, (int)mWM_GRAPHNOTIFY, IntPtr.Zero);
+            if (hr < 0)
+                return hr;
+            hr = pGraph->QueryInterface(&frameStep);
+            if (hr >= 0)
+                pVideoFrameStep = (IntPtr)frameStep;
+            return hr;
+        }
+
+        /// <summary>
+        /// Releases the interfaces that CreateInterfaces took, once.
+        /// </summary>
+        private unsafe void CloseInterfaces()
+        {
+            if (pMediaEvent != IntPtr.Zero)
+            {
+                ((IMediaEventEx*)pMediaEvent)->SetNotifyWindow(IntPtr.Zero, 0, IntPtr.Zero);
+                ((IMediaEventEx*)pMediaEvent)->Release();
+                pMediaEvent = IntPtr.Zero;
+            }
+            if (pMediaSeeking != IntPtr.Zero)
+            {
+                ((IMediaSeeking*)pMediaSeeking)->Release();
+                pMediaSeeking = IntPtr.Zero;
+            }
+            if (pVideoFrameStep != IntPtr.Zero)
+            {
+                ((IVideoFrameStep*)pVideoFrameStep)->Release();
+                pVideoFrameStep = IntPtr.Zero;
+            }
         }
         #endregion Constructors and finalize
 
@@ -227,6 +332,32 @@ namespace DraleTix
 
             EgaliseAlpha();
 
+            return hr;
+        }
+
+        /// <summary>
+        /// Adds the file's source filter and renders it into the renderer's next stream; only a
+        /// source that was rendered counts in srcCount.
+        /// </summary>
+        public virtual unsafe int AddSrcFileName(string srcFileName)
+        {
+            IBaseFilter* pSource;
+            IPin* pPin;
+
+            int hr = pGraph->AddSourceFilter(srcFileName, srcFileName, &pSource);
+            if (hr < 0)
+                return hr;
+
+            hr = Utilities.GetPinDir(pSource, &pPin, PinDirection.PINDIR_OUTPUT, 0);
+            if (hr >= 0)
+            {
+                hr = pGraph->Render(pPin);
+                pPin->Release();
+            }
+            pSource->Release();
+
+            if (hr >= 0)
+                srcCount++;
             return hr;
         }
 
@@ -853,13 +984,13 @@ namespace DraleTix
             return hr;
         }
         // this function uses memDevContext in PrepareToBlend
-        public int PrepareToBlend(IntPtr hdc,   bool blend, float alpha, int dim_x, int dim_y)
+        public unsafe int PrepareToBlend(IntPtr hdc,   bool blend, float alpha, int dim_x, int dim_y)
         {
             int hr;
 
             if (pVMRFilter == null)
                 return E_FAIL;
-            hr = pVMRFilter.PrepareToBlend(hdc, blend, alpha, dim_x, dim_y, memDC, memBM);
+            hr = pVMRFilter.PrepareToBlend(hdc, blend, alpha, dim_x, dim_y, (HDC__*)memDC, (HBITMAP__*)memBM);
 
             return hr;
         }

@@ -72,6 +72,44 @@ namespace DraleTix
         }
 
         /// <summary>
+        /// Releases the renderer, the media control and the graph builders, and takes the graph
+        /// out of the running object table if it was registered there.
+        /// </summary>
+        unsafe private void ReleaseResources()
+        {
+            if (pVMRFilter != null)
+            {
+                pVMRFilter.Dispose();
+                pVMRFilter = null;
+            }
+            if (pMediaController != null)
+            {
+                pMediaController->Release();
+                pMediaController = null;
+            }
+            if (registeredGraphId != 0)
+            {
+                IRunningObjectTable* pROT;
+                if (Module1.GetRunningObjectTable(0, &pROT) >= 0)
+                {
+                    pROT->Revoke(registeredGraphId);
+                    pROT->Release();
+                }
+                registeredGraphId = 0;
+            }
+            if (pCGBuilder != null)
+            {
+                pCGBuilder->Release();
+                pCGBuilder = null;
+            }
+            if (pGraph != null)
+            {
+                pGraph->Release();
+                pGraph = null;
+            }
+        }
+
+        /// <summary>
         /// Release all the resources this DSGraph has allocated.
         /// </summary>
         public void DisposeDSGraph()
@@ -431,7 +469,7 @@ namespace DraleTix
 
             // The device context is taken from theHWND for this one repaint and released right
             // after, so each call pairs one GetDC with one ReleaseDC.
-            DC* hdc = Module1.GetDC(theHWND);
+            HDC__* hdc = Module1.GetDC(theHWND);
             Int32 hr = pVMRFilter.RepaintVideo(theHWND, hdc);
             Module1.ReleaseDC(theHWND, hdc);
         }
@@ -450,7 +488,7 @@ namespace DraleTix
             // The caller owns aHwnd and aHdc; nothing is released here, unlike the parameterless
             // overload.
             Int32 hr = pVMRFilter.RepaintVideo(
-                (HWND__*)aHwnd.ToPointer(), (DC*)aHdc.ToPointer());
+                (HWND__*)aHwnd.ToPointer(), (HDC__*)aHdc.ToPointer());
         }
 
         /// <summary>
