@@ -7,6 +7,7 @@ using IxlaLix;
 using System.Collections.Specialized;
 using System.IO;
 using DraleTix;
+using BioGenICam;
 
 // A short tour of the parts: each block calls one part's main job on small input and prints what came back.
 static class Program
@@ -76,5 +77,17 @@ static class Program
             Console.WriteLine();
         }
         form.Close();
+
+        // BioGenICam: the cameras of a small camera file (see the README), opened and given a common area.
+        string cameraFile = Path.Combine(Path.GetTempPath(), "example-cameras.txt");
+        File.WriteAllLines(cameraFile, new[] { "acA640_100gc;1001;659;494;100", "acA2000_50gc;2001;2048;1088;50" });
+        Environment.SetEnvironmentVariable("BIOGENICAM_CAMERAS", cameraFile);
+        using (var manager = new GenICamManager())
+        {
+            while (manager.CreateNextCamera(null) != null) { }
+            foreach (var camera in manager.Cameras)
+                Console.WriteLine($"BioGenICam: {camera.CameraInformation} {camera.Width} x {camera.Height}");
+            Console.WriteLine($"BioGenICam: common area {manager.AOI_Egalize(AOI_Positions.Center, 8)}");
+        }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Xml;
 using System.Collections.Generic;
+using DraleTix;
 
 namespace BioGenICam
 {
