@@ -13,6 +13,11 @@ public unsafe partial class DSFilter : IDisposable
 	private const int E_FAIL = unchecked((int)0x80004005);
 
 	/// <summary>
+	/// The most video streams a renderer mixes.
+	/// </summary>
+	public const int MaxStreams = 16;
+
+	/// <summary>
 	/// Raw COM pointer to the wrapped filter. The base class only stores it and adds no reference.
 	/// </summary>
 	protected IBaseFilter* pIBaseFilter;

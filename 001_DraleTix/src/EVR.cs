@@ -69,7 +69,7 @@ public unsafe partial class EVR : DSFilter
 	//*************************************************
 	// Function name    : DraleTix.EVR.EVR
 	// Description      : creates the renderer, adds it to the graph, and makes it a mixer of
-	//                    VideoRenderer.MaxStreams streams shown in hwnd
+	//                    MaxStreams streams shown in hwnd
 	// Return type      : _constructor() 
 	// Argument         : IGraphBuilder *pGraph
 	// Argument         : HWND__ *hwnd
@@ -92,7 +92,7 @@ public unsafe partial class EVR : DSFilter
 
 		filter->QueryInterface(&filterConfig);
 		pIEVRFilterConfig = filterConfig;
-		pIEVRFilterConfig->SetNumberOfStreams(VideoRenderer.MaxStreams);
+		pIEVRFilterConfig->SetNumberOfStreams(MaxStreams);
 		filter->QueryInterface(&getService);
 		pIMFGetService = getService;
 		pIMFGetService->GetService(&renderService, &displayControl);

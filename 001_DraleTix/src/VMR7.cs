@@ -88,7 +88,7 @@ public unsafe partial class VMR7 : DSFilter
 	//*************************************************
 	// Function name    : DraleTix.VMR7.VMR7
 	// Description      : creates the renderer, adds it to the graph, and makes it a windowless
-	//                    mixer of VideoRenderer.MaxStreams streams clipped to hwnd
+	//                    mixer of MaxStreams streams clipped to hwnd
 	// Return type      : _constructor() 
 	// Argument         : IGraphBuilder *pGraph
 	// Argument         : HWND__ *hwnd
@@ -112,7 +112,7 @@ public unsafe partial class VMR7 : DSFilter
 		pIVMRFilterConfig = filterConfig;
 		pIVMRFilterConfig->SetRenderingMode(VMRMode_Windowless);
 		// The mixer, and with it the interfaces below, exists once the number of streams is set
-		pIVMRFilterConfig->SetNumberOfStreams(VideoRenderer.MaxStreams);
+		pIVMRFilterConfig->SetNumberOfStreams(MaxStreams);
 		filter->QueryInterface(&qualProp);
 		pIQualProp = qualProp;
 		filter->QueryInterface(&mixerControl);

@@ -87,7 +87,7 @@ public unsafe partial class VMR9 : DSFilter
 	//*************************************************
 	// Function name    : DraleTix.VMR9.VMR9
 	// Description      : creates the renderer, adds it to the graph, and makes it a windowless
-	//                    mixer of VideoRenderer.MaxStreams streams clipped to hwnd
+	//                    mixer of MaxStreams streams clipped to hwnd
 	// Return type      : _constructor() 
 	// Argument         : IGraphBuilder *pGraph
 	// Argument         : HWND__ *hwnd
@@ -111,7 +111,7 @@ public unsafe partial class VMR9 : DSFilter
 		pIVMRFilterConfig9 = filterConfig;
 		pIVMRFilterConfig9->SetRenderingMode(VMR9Mode_Windowless);
 		// The mixer, and with it the interfaces below, exists once the number of streams is set
-		pIVMRFilterConfig9->SetNumberOfStreams(VideoRenderer.MaxStreams);
+		pIVMRFilterConfig9->SetNumberOfStreams(MaxStreams);
 		filter->QueryInterface(&qualProp);
 		pIQualProp = qualProp;
 		filter->QueryInterface(&mixerControl);

@@ -212,7 +212,7 @@ namespace DraleTix
             stopTime = 0;
             memDC = IntPtr.Zero;
             memBM = IntPtr.Zero;
-            videoRect = new NormRect[VideoRenderer.MaxStreams];
+            videoRect = new NormRect[DSFilter.MaxStreams];
             for (int i = 0; i < videoRect.Length; i++)
             {
                 videoRect[i] = new NormRect();
