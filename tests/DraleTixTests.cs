@@ -199,8 +199,12 @@ namespace Tests
                 rect.Set(0.1f, 0.2f, 0.3f, 0.4f);
                 Assert.Equal(0, player.SetOuputRect(1, rect));
                 Assert.Equal(0.4f, evr.OutputRect[1].right);
-                // EVR mixes no per-stream alpha
+                // EVR mixes no per-stream alpha, but takes an overlay
                 Assert.True(player.SetAlpha(0, 0.5f) < 0);
+                player.GetOverlayDC(panel.Handle, 20, 10);
+                player.DrawLine(Color.Lime, new Point(0, 5), new Point(19, 5));
+                Assert.Equal(0, player.PrepareToBlend(panel.Handle, true, 0.25f, 20, 10));
+                Assert.Equal(Color.Lime.ToArgb(), evr.AlphaBitmap.GetPixel(10, 5).ToArgb());
                 Assert.Equal(Size.Empty, player.GetVideoSize());
             }
         }

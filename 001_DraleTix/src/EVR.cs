@@ -62,9 +62,11 @@ public unsafe partial class EVR : DSFilter
 	}
 
 	private const int E_FAIL = unchecked((int)0x80004005);
+	private const uint MFVideoAlphaBitmap_SrcRect = 0x2, MFVideoAlphaBitmap_DestRect = 0x4, MFVideoAlphaBitmap_Alpha = 0x10;
 
 	private IEVRFilterConfig *pIEVRFilterConfig;
 	private IMFVideoDisplayControl *pIMFVideoDisplayControl;
+	private IMFVideoMixerBitmap *pIMFVideoMixerBitmap;
 
 	//*************************************************
 	// Function name    : DraleTix.EVR.EVR
@@ -81,6 +83,7 @@ public unsafe partial class EVR : DSFilter
 		IMFGetService *getService;
 		IMFVideoDisplayControl *displayControl;
 		IMFVideoMixerControl *mixerControl;
+		IMFVideoMixerBitmap *mixerBitmap;
 		GUID renderService = GUID.From(Uuids.MR_VIDEO_RENDER_SERVICE);
 		GUID mixerService = GUID.From(Uuids.MR_VIDEO_MIXER_SERVICE);
 
@@ -99,6 +102,8 @@ public unsafe partial class EVR : DSFilter
 		pIMFVideoDisplayControl = displayControl;
 		pIMFGetService->GetService(&mixerService, &mixerControl);
 		pIMFVideoMixerControl = mixerControl;
+		pIMFGetService->GetService(&mixerService, &mixerBitmap);
+		pIMFVideoMixerBitmap = mixerBitmap;
 		pIMFVideoDisplayControl->SetVideoWindow((IntPtr)hwnd);
 	}
 
@@ -109,6 +114,7 @@ public unsafe partial class EVR : DSFilter
 	//*************************************************
 	private void ReleaseUnmanaged()
 	{
+		if (pIMFVideoMixerBitmap != null) { pIMFVideoMixerBitmap->Release(); pIMFVideoMixerBitmap = null; }
 		if (pIMFVideoMixerControl != null) { pIMFVideoMixerControl->Release(); pIMFVideoMixerControl = null; }
 		if (pIMFVideoDisplayControl != null) { pIMFVideoDisplayControl->Release(); pIMFVideoDisplayControl = null; }
 		if (pIMFGetService != null) { pIMFGetService->Release(); pIMFGetService = null; }
@@ -213,5 +219,28 @@ public unsafe partial class EVR : DSFilter
 	public override int RepaintVideo(HWND__ *hwnd, HDC__ *hdc)
 	{
 		return pIMFVideoDisplayControl->RepaintVideo();
+	}
+
+	// hdc is a memory DC holding hBitmap, an x by y overlay laid over the whole output with alpha;
+	// blend false takes the overlay away
+	public override int PrepareToBlend(IntPtr hdc, IntPtr hBitmap, bool blend, float alpha, int x, int y)
+	{
+		if (!blend)
+			return pIMFVideoMixerBitmap->ClearAlphaBitmap();
+		MFVideoAlphaBitmap parms = new MFVideoAlphaBitmap();
+		parms.GetBitmapFromDC = 1;
+		parms.hdc = hdc;
+		parms.dwFlags = MFVideoAlphaBitmap_SrcRect | MFVideoAlphaBitmap_DestRect | MFVideoAlphaBitmap_Alpha;
+		parms.rcSrc.right = x;
+		parms.rcSrc.bottom = y;
+		parms.nrcDest.right = 1f;
+		parms.nrcDest.bottom = 1f;
+		parms.fAlpha = alpha;
+		return pIMFVideoMixerBitmap->SetAlphaBitmap(&parms);
+	}
+
+	public override int PrepareToBlend(IntPtr hdc, bool blend, float alpha, int x, int y, HDC__ *memDC, HBITMAP__ *memBM)
+	{
+		return PrepareToBlend((IntPtr)memDC, (IntPtr)memBM, blend, alpha, x, y);
 	}
 }

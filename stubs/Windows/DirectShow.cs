@@ -243,7 +243,7 @@ namespace DraleTix
             {
                 case RendererKind.VMR7: return new[] { typeof(IBaseFilter), typeof(IQualProp), typeof(IVMRFilterConfig), typeof(IVMRMixerControl), typeof(IVMRWindowlessControl), typeof(IVMRMixerBitmap) };
                 case RendererKind.VMR9: return new[] { typeof(IBaseFilter), typeof(IQualProp), typeof(IVMRFilterConfig9), typeof(IVMRMixerControl9), typeof(IVMRWindowlessControl9), typeof(IVMRMixerBitmap9) };
-                default: return new[] { typeof(IBaseFilter), typeof(IMFGetService), typeof(IEVRFilterConfig), typeof(IMFVideoMixerControl), typeof(IMFVideoDisplayControl) };
+                default: return new[] { typeof(IBaseFilter), typeof(IMFGetService), typeof(IEVRFilterConfig), typeof(IMFVideoMixerControl), typeof(IMFVideoDisplayControl), typeof(IMFVideoMixerBitmap) };
             }
         }
 
@@ -386,18 +386,18 @@ namespace DraleTix
             return S_OK;
         }
 
-        /// <summary>Copies the bitmap selected into the given DC (VMRBITMAP_HDC), or drops it (VMRBITMAP_DISABLE)</summary>
-        public int SetAlphaBitmap(VMR9AlphaBitmap* parms)
+        /// <summary>Copies the bitmap selected into the given DC, with its alpha; no DC drops the overlay</summary>
+        public int SetAlphaBitmap(IntPtr hdc, float alpha)
         {
-            if ((parms->dwFlags & 1) != 0)
+            if (hdc == IntPtr.Zero)
             {
                 AlphaBitmap = null;
                 return S_OK;
             }
-            Bitmap selected = Module1.BitmapOf(parms->hdc);
+            Bitmap selected = Module1.BitmapOf(hdc);
             if (selected == null) return E_INVALIDARG;
             AlphaBitmap = (Bitmap)selected.Clone();
-            AlphaBitmapAlpha = parms->fAlpha;
+            AlphaBitmapAlpha = alpha;
             return S_OK;
         }
     }

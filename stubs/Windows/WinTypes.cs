@@ -61,6 +61,20 @@ namespace DraleTix
         public uint dwFilterMode;
     }
 
+    // MFVideoAlphaBitmap: the overlay bitmap handed to EVR's mixer
+    [StructLayout(LayoutKind.Sequential)]
+    public struct MFVideoAlphaBitmap
+    {
+        public int GetBitmapFromDC;
+        public IntPtr hdc;
+        public uint dwFlags;
+        public uint clrSrcKey;
+        public RECT rcSrc;
+        public MFVideoNormalizedRect nrcDest;
+        public float fAlpha;
+        public uint dwFilterMode;
+    }
+
     public unsafe struct IUnknown
     {
         IntPtr target;
@@ -235,14 +249,22 @@ namespace DraleTix
     {
         IntPtr target;
         public uint Release() => ComObject.Of(target).Release();
-        public int SetAlphaBitmap(VMR9AlphaBitmap* pBmpParms) => ((VideoRenderer)ComObject.Of(target)).SetAlphaBitmap(pBmpParms);
+        public int SetAlphaBitmap(VMR9AlphaBitmap* pBmpParms) => ((VideoRenderer)ComObject.Of(target)).SetAlphaBitmap((pBmpParms->dwFlags & 1) != 0 ? IntPtr.Zero : pBmpParms->hdc, pBmpParms->fAlpha);
     }
 
     public unsafe struct IVMRMixerBitmap9
     {
         IntPtr target;
         public uint Release() => ComObject.Of(target).Release();
-        public int SetAlphaBitmap(VMR9AlphaBitmap* pBmpParms) => ((VideoRenderer)ComObject.Of(target)).SetAlphaBitmap(pBmpParms);
+        public int SetAlphaBitmap(VMR9AlphaBitmap* pBmpParms) => ((VideoRenderer)ComObject.Of(target)).SetAlphaBitmap((pBmpParms->dwFlags & 1) != 0 ? IntPtr.Zero : pBmpParms->hdc, pBmpParms->fAlpha);
+    }
+
+    public unsafe struct IMFVideoMixerBitmap
+    {
+        IntPtr target;
+        public uint Release() => ComObject.Of(target).Release();
+        public int SetAlphaBitmap(MFVideoAlphaBitmap* pBmpParms) => ((VideoRenderer)ComObject.Of(target)).SetAlphaBitmap(pBmpParms->hdc, pBmpParms->fAlpha);
+        public int ClearAlphaBitmap() => ((VideoRenderer)ComObject.Of(target)).SetAlphaBitmap(IntPtr.Zero, 0f);
     }
 
     public unsafe struct IMFGetService
