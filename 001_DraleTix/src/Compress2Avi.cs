@@ -85,22 +85,15 @@ namespace DraleTix
         /// </summary>
         private void CloseInterfaces()
         {
-            Release(ref compressorFilter);
-            Release(ref pCompress);
-            Release(ref pCGBuilder);
-            Release(ref pGraph);
-            Release(ref pMultiplex);
-            Release(ref pSource);
-            Release(ref pMediaController);
-            Release(ref pMediaSeeking);
-            Release(ref pMediaEvent);
-        }
-
-        private static unsafe void Release(ref IntPtr pInterface)
-        {
-            if (pInterface != IntPtr.Zero)
-                ((IUnknown*)pInterface)->Release();
-            pInterface = IntPtr.Zero;
+            Utilities.ReleaseInterface(ref compressorFilter);
+            Utilities.ReleaseInterface(ref pCompress);
+            Utilities.ReleaseInterface(ref pCGBuilder);
+            Utilities.ReleaseInterface(ref pGraph);
+            Utilities.ReleaseInterface(ref pMultiplex);
+            Utilities.ReleaseInterface(ref pSource);
+            Utilities.ReleaseInterface(ref pMediaController);
+            Utilities.ReleaseInterface(ref pMediaSeeking);
+            Utilities.ReleaseInterface(ref pMediaEvent);
         }
 
         #region Methods

@@ -194,9 +194,7 @@ public unsafe partial class EVR : DSFilter
 		byte *dib;
 		if (pIMFVideoDisplayControl->GetCurrentImage(&dib) < 0)
 			return null;
-		Bitmap result = Utilities.GetBitmapFrom((BITMAPINFOHEADER *)dib);
-		Marshal.FreeCoTaskMem((IntPtr)dib);
-		return result;
+		return Utilities.TakeBitmapFrom(dib);
 	}
 
 	public override int GetCurrentImage(Bitmap dstBitmap, int x, int y)
@@ -205,8 +203,7 @@ public unsafe partial class EVR : DSFilter
 		int result = pIMFVideoDisplayControl->GetCurrentImage(&dib);
 		if (result < 0)
 			return result;
-		Utilities.SetBitmapFrom(dstBitmap, (BITMAPINFOHEADER *)dib, x, y);
-		Marshal.FreeCoTaskMem((IntPtr)dib);
+		Utilities.TakeBitmapFrom(dstBitmap, dib, x, y);
 		return result;
 	}
 

@@ -80,20 +80,13 @@ namespace DraleTix
         /// </summary>
         private void CloseInterfaces()
         {
-            Release(ref pTL);
-            Release(ref pTLGroupObj);
-            Release(ref pTLGroup);
-            Release(ref pRender);
-            Release(ref pMediaController);
-            Release(ref pMediaSeeking);
-            Release(ref pMediaEvent);
-        }
-
-        private static unsafe void Release(ref IntPtr pInterface)
-        {
-            if (pInterface != IntPtr.Zero)
-                ((IUnknown*)pInterface)->Release();
-            pInterface = IntPtr.Zero;
+            Utilities.ReleaseInterface(ref pTL);
+            Utilities.ReleaseInterface(ref pTLGroupObj);
+            Utilities.ReleaseInterface(ref pTLGroup);
+            Utilities.ReleaseInterface(ref pRender);
+            Utilities.ReleaseInterface(ref pMediaController);
+            Utilities.ReleaseInterface(ref pMediaSeeking);
+            Utilities.ReleaseInterface(ref pMediaEvent);
         }
 
     #region Methods

@@ -104,6 +104,41 @@ public unsafe partial class Utilities : IDisposable
 	}
 
 	//*************************************************
+	// Function name    : ReleaseInterface
+	// Description      : releases an interface pointer that is set, and zeroes it
+	// Return type      : static void 
+	//*************************************************
+	public static void ReleaseInterface(ref IntPtr pInterface)
+	{
+		if (pInterface != IntPtr.Zero)
+			((IUnknown *)pInterface)->Release();
+		pInterface = IntPtr.Zero;
+	}
+
+	//*************************************************
+	// Function name    : TakeBitmapFrom
+	// Description      : the image of a renderer's DIB, which is then freed
+	// Return type      : static Bitmap 
+	//*************************************************
+	public static Bitmap TakeBitmapFrom(byte *dib)
+	{
+		Bitmap result = GetBitmapFrom((BITMAPINFOHEADER *)dib);
+		Marshal.FreeCoTaskMem((IntPtr)dib);
+		return result;
+	}
+
+	//*************************************************
+	// Function name    : TakeBitmapFrom
+	// Description      : copies a renderer's DIB into dstBitmap at (x, y), then frees it
+	// Return type      : static void 
+	//*************************************************
+	public static void TakeBitmapFrom(Bitmap dstBitmap, byte *dib, int x, int y)
+	{
+		SetBitmapFrom(dstBitmap, (BITMAPINFOHEADER *)dib, x, y);
+		Marshal.FreeCoTaskMem((IntPtr)dib);
+	}
+
+	//*************************************************
 	// Function name    : SaveGraphFile
 	// Description      : writes the graph to the file
 	// Return type      : static int 

@@ -223,9 +223,7 @@ public unsafe partial class VMR7 : DSFilter
 		byte *dib;
 		if (pIVMRWindowlessControl->GetCurrentImage(&dib) < 0)
 			return null;
-		Bitmap result = Utilities.GetBitmapFrom((BITMAPINFOHEADER *)dib);
-		Marshal.FreeCoTaskMem((IntPtr)dib);
-		return result;
+		return Utilities.TakeBitmapFrom(dib);
 	}
 
 	public override int GetCurrentImage(Bitmap dstBitmap, int x, int y)
@@ -234,8 +232,7 @@ public unsafe partial class VMR7 : DSFilter
 		int result = pIVMRWindowlessControl->GetCurrentImage(&dib);
 		if (result < 0)
 			return result;
-		Utilities.SetBitmapFrom(dstBitmap, (BITMAPINFOHEADER *)dib, x, y);
-		Marshal.FreeCoTaskMem((IntPtr)dib);
+		Utilities.TakeBitmapFrom(dstBitmap, dib, x, y);
 		return result;
 	}
 

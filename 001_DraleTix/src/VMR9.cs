@@ -222,9 +222,7 @@ public unsafe partial class VMR9 : DSFilter
 		byte *dib;
 		if (pIVMRWindowlessControl9->GetCurrentImage(&dib) < 0)
 			return null;
-		Bitmap result = Utilities.GetBitmapFrom((BITMAPINFOHEADER *)dib);
-		Marshal.FreeCoTaskMem((IntPtr)dib);
-		return result;
+		return Utilities.TakeBitmapFrom(dib);
 	}
 
 	public override int GetCurrentImage(Bitmap dstBitmap, int x, int y)
@@ -233,8 +231,7 @@ public unsafe partial class VMR9 : DSFilter
 		int result = pIVMRWindowlessControl9->GetCurrentImage(&dib);
 		if (result < 0)
 			return result;
-		Utilities.SetBitmapFrom(dstBitmap, (BITMAPINFOHEADER *)dib, x, y);
-		Marshal.FreeCoTaskMem((IntPtr)dib);
+		Utilities.TakeBitmapFrom(dstBitmap, dib, x, y);
 		return result;
 	}
 
