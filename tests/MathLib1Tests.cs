@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using Ralralin.MathLib1;
 using Xunit;
@@ -216,6 +217,19 @@ namespace Tests
             Assert.True(f.MakeFilter());
             Assert.Equal(0.0, f.PhaseAtCenter, 5);
             Assert.True(f.GainAtCenter > 10 * f.GainAtDC);
+        }
+
+        [Fact]
+        public void BandStopResonatorHasItsZerosAtTheCentre()
+        {
+            var stop = new CMkFilter(new FilterSpecs(MkFilterType.Resonator, MkFilterMode.kBandStop, 2, 50, sampleRate: 1000));
+            var pass = new CMkFilter(new FilterSpecs(MkFilterType.Resonator, MkFilterMode.kBandPass, 2, 50, sampleRate: 1000));
+            stop.Q_factor = pass.Q_factor = 10;
+            Assert.True(stop.MakeFilter() && pass.MakeFilter());
+            Assert.Equal(new[] { 1.0, -1.9021130, 1.0 }, stop.X_Coeffs.Select(x => Math.Round(x, 7)));
+            Assert.Equal(pass.Y_Coeffs, stop.Y_Coeffs);
+            Assert.Equal(0.0, stop.GainAtCenter, 9);
+            Assert.Equal(Math.Sqrt(stop.GainAtDC * stop.GainAtHF), stop.Gain, 9);
         }
 
         [Fact]

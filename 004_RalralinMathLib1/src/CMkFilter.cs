@@ -126,9 +126,9 @@ namespace Ralralin.MathLib1 {
             [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
             get {
                 // The gain in the pass band: at DC, at Fs/2, at the centre, or their geometric mean for a band-stop
+                if (specs.passMode == MkFilterMode.kBandStop) return Sy.Math.Sqrt(dcGainValue * hfGainValue);
                 if (specs.filterType == MkFilterType.Resonator || specs.passMode == MkFilterMode.kBandPass) return centerGainValue;
                 if (specs.passMode == MkFilterMode.kHighPass) return hfGainValue;
-                if (specs.passMode == MkFilterMode.kBandStop) return Sy.Math.Sqrt(dcGainValue * hfGainValue);
                 return dcGainValue;
             }
         }
@@ -318,18 +318,20 @@ namespace Ralralin.MathLib1 {
                 if (specs.UseMatchedZTransform) ComputeZMatched(); else ComputeZBilinear();
                 return true;
             }
-            // Band-pass resonator: zeros at DC and Fs/2, a pole pair of radius exp(-theta / 2Q) whose
-            // angle is tuned by bisection until the phase at the centre frequency is zero
-            zPlane.numzeros = 2;
-            zPlane.zeros[0] = complex.cone;
-            zPlane.zeros[1] = complex.cmone;
-            zPlane.numpoles = 2;
+            // Resonator: a pole pair of radius exp(-theta / 2Q) whose angle is tuned by bisection until the
+            // phase of the band-pass (zeros at DC and Fs/2) at the centre frequency is zero; the band-pass
+            // keeps those zeros, the band-stop puts them on the unit circle at the centre frequency
             double theta = 2.0d * Sy.Math.PI * rawAlpha1;
+            bool stop = specs.passMode == MkFilterMode.kBandStop;
+            zPlane.numzeros = 2;
+            zPlane.zeros[0] = stop ? complex.ExpImaginary(theta) : complex.cone;
+            zPlane.zeros[1] = stop ? complex.ExpImaginary(-theta) : complex.cmone;
+            zPlane.numpoles = 2;
             double radius = Sy.Math.Exp(-theta / (2.0d * qFactor));
             complex[] top = new complex[3], bot = new complex[3], roots = new complex[2];
             top[0] = complex.cone;
-            MultiplyIn(zPlane.zeros[0], 0, top);
-            MultiplyIn(zPlane.zeros[1], 1, top);
+            MultiplyIn(complex.cone, 0, top);
+            MultiplyIn(complex.cmone, 1, top);
             double thm = theta, th1 = 0.0d, th2 = Sy.Math.PI;
             for (int i = 0; i < 50; i++) {
                 // Poles: the roots of z^2 - 2 r cos(thm) z + r^2
