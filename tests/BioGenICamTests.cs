@@ -178,6 +178,26 @@ namespace Tests
         }
 
         [Fact]
+        public void DisposingDuringAGrabLetsTheGrabEndFirst()
+        {
+            var manager = OpenAll();
+            manager.AOI_Egalize(AOI_Positions.TopLeft, 8);
+            Assert.True(manager.PrepareToGrab(AcquisitionMode.Continuous, 3, BayerCompressors.none));
+            Assert.True(SpinWait(() => manager.CapturedImCount >= 1));
+            manager.Dispose();
+            using (manager = OpenAll())
+            {
+                manager.AOI_Egalize(AOI_Positions.TopLeft, 8);
+                Assert.True(manager.PrepareToGrab(AcquisitionMode.MultiFrame, 2, BayerCompressors.none));
+                Assert.True(SpinWait(() => manager.ImagesGrabbed));
+                unsafe
+                {
+                    Assert.All(manager.Cameras, c => Assert.Equal(2, *(int*)c.GetBuffer(1).GetBufferPointer()));
+                }
+            }
+        }
+
+        [Fact]
         public void TriggeredCamerasTakeAnImageForEachImageOfTheMaster()
         {
             using (var manager = OpenAll())

@@ -146,17 +146,21 @@ namespace BioGenICam
 
         /// <summary>
         /// The grab thread's body: fills the buffers in turn until they are full (around the ring,
-        /// until stopped, in Continuous mode) or StopGrabImages is called.
+        /// until stopped, in Continuous mode) or StopGrabImages is called. It holds the buffers
+        /// while it runs, so that Dispose waits for it.
         /// </summary>
         public void GrabImages()
         {
-            Native.CV_StartGrab(handle);
-            while (!stopRequested && (acquisitionMode == AcquisitionMode.Continuous || capturedImCount < buffers.Count))
+            lock (buffers)
             {
-                if (Native.CV_GrabFrame(handle, buffers[capturedImCount % buffers.Count].GetBufferIntPtr(), TimeOut))
-                    capturedImCount++;
+                Native.CV_StartGrab(handle);
+                while (!stopRequested && (acquisitionMode == AcquisitionMode.Continuous || capturedImCount < buffers.Count))
+                {
+                    if (Native.CV_GrabFrame(handle, buffers[capturedImCount % buffers.Count].GetBufferIntPtr(), TimeOut))
+                        capturedImCount++;
+                }
+                Native.CV_StopGrab(handle);
             }
-            Native.CV_StopGrab(handle);
         }
 
         public void StopGrabImages()
@@ -226,8 +230,11 @@ namespace BioGenICam
         public void Dispose()
         {
             StopGrabImages();
-            ClearCamera(false);
-            Native.CV_CloseCamera(handle);
+            lock (buffers)
+            {
+                ClearCamera(false);
+                Native.CV_CloseCamera(handle);
+            }
             GC.SuppressFinalize(this);
         }
     }
