@@ -189,8 +189,13 @@ namespace Tests
             {
                 Assert.False(player.VMR9Used);
                 Assert.Equal(1f / 3, Renderer(player).Alpha[2]);
-                Assert.Equal(0, player.SetMixingPref((uint)VMRMixerPrefs.RenderTargetYUV420));
-                Assert.Equal(0x200u, Renderer(player).MixingPrefs);
+                var prefs = VMRMixerPrefs.ARAdjustXorY | VMRMixerPrefs.BiLinearFiltering | VMRMixerPrefs.PointFiltering
+                    | VMRMixerPrefs.RenderTargetYUV420 | VMRMixerPrefs.DynamicSwitchToBOB;
+                // VMR7 has no non-square mixing: that bit is dropped
+                Assert.Equal(0, player.SetMixingPref((uint)(prefs | VMRMixerPrefs.NonSquareMixing)));
+                Assert.Equal(0x10234u, Renderer(player).MixingPrefs);
+                player.GetMixingPref(out uint back);
+                Assert.Equal((uint)prefs, back);
 
                 Assert.Equal(0, player.CreateRenderer(panel.Handle, RendererTypes.EVR));
                 var evr = Renderer(player);
@@ -207,6 +212,27 @@ namespace Tests
                 Assert.Equal(Color.Lime.ToArgb(), evr.AlphaBitmap.GetPixel(10, 5).ToArgb());
                 Assert.Equal(Size.Empty, player.GetVideoSize());
             }
+        }
+
+        [Fact]
+        public void Vmr7AndVmr9DeinterlaceAnInterlacedVideoOnly()
+        {
+            foreach (bool vmr9 in new[] { true, false })
+                using (var player = Player(vmr9))
+                {
+                    var filter = Field<DSFilter>(player, "pVMRFilter");
+                    Assert.True(filter.HasDeinterlaceCapabilities());
+                    var header = new VIDEOINFOHEADER2 { AvgTimePerFrame = 400000, dwInterlaceFlags = 0x1 | 0x4 };
+                    header.bmiHeader.biWidth = 720;
+                    header.bmiHeader.biHeight = -576;
+                    Assert.Equal(0, filter.SetDSDeinterlaceMode(&header));
+                    Assert.All(Renderer(player).DeinterlaceMode, mode => Assert.Equal(GUID.From(VideoRenderer.BobDeinterlaceMode), mode));
+
+                    Renderer(player).DeinterlaceMode[0] = default;
+                    header.dwInterlaceFlags = 0;
+                    Assert.True(filter.SetDSDeinterlaceMode(&header) < 0);
+                    Assert.Equal(default(GUID), Renderer(player).DeinterlaceMode[0]);
+                }
         }
 
         [Fact]

@@ -62,7 +62,7 @@ public unsafe partial class EVR : DSFilter
 	}
 
 	private const int E_FAIL = unchecked((int)0x80004005);
-	private const uint MFVideoAlphaBitmap_SrcRect = 0x2, MFVideoAlphaBitmap_DestRect = 0x4, MFVideoAlphaBitmap_Alpha = 0x10;
+	private const uint MFVideoAlphaBitmap_SrcRect = 0x4, MFVideoAlphaBitmap_DestRect = 0x8, MFVideoAlphaBitmap_Alpha = 0x20;
 
 	private IEVRFilterConfig *pIEVRFilterConfig;
 	private IMFVideoDisplayControl *pIMFVideoDisplayControl;
@@ -123,11 +123,24 @@ public unsafe partial class EVR : DSFilter
 		if (filterName != null) { Marshal.FreeHGlobal((IntPtr)filterName); filterName = null; }
 	}
 
+	//*************************************************
+	// Function name    : DraleTix.EVR.SetNumberOfStreams
+	// Description      : sets how many streams the mixer mixes
+	// Return type      : virtual int 
+	// Argument         : int nbStreams
+	//*************************************************
 	public override int SetNumberOfStreams(int nbStreams)
 	{
 		return pIEVRFilterConfig->SetNumberOfStreams((uint)nbStreams);
 	}
 
+	//*************************************************
+	// Function name    : DraleTix.EVR.GetZOrder
+	// Description      : reads the z-order of a stream
+	// Return type      : virtual int 
+	// Argument         : int streamNum
+	// Argument         : out int order
+	//*************************************************
 	public override int GetZOrder(int streamNum, out int order)
 	{
 		uint z = 0;
@@ -136,11 +149,25 @@ public unsafe partial class EVR : DSFilter
 		return result;
 	}
 
+	//*************************************************
+	// Function name    : DraleTix.EVR.SetZOrder
+	// Description      : sets the z-order of a stream
+	// Return type      : virtual int 
+	// Argument         : int streamNum
+	// Argument         : int order
+	//*************************************************
 	public override int SetZOrder(int streamNum, int order)
 	{
 		return pIMFVideoMixerControl->SetStreamZOrder((uint)streamNum, (uint)order);
 	}
 
+	//*************************************************
+	// Function name    : DraleTix.EVR.GetOuputRect
+	// Description      : reads where a stream stands in the output, normalized
+	// Return type      : virtual int 
+	// Argument         : int streamNum
+	// Argument         : NormRect aNormRect
+	//*************************************************
 	public override int GetOuputRect(int streamNum, [Out] NormRect aNormRect)
 	{
 		MFVideoNormalizedRect rect;
@@ -150,6 +177,13 @@ public unsafe partial class EVR : DSFilter
 		return result;
 	}
 
+	//*************************************************
+	// Function name    : DraleTix.EVR.SetOuputRect
+	// Description      : places a stream in the output, normalized
+	// Return type      : virtual int 
+	// Argument         : int streamNum
+	// Argument         : NormRect aNormRect
+	//*************************************************
 	public override int SetOuputRect(int streamNum, NormRect aNormRect)
 	{
 		MFVideoNormalizedRect rect;
@@ -157,6 +191,11 @@ public unsafe partial class EVR : DSFilter
 		return pIMFVideoMixerControl->SetStreamOutputRect((uint)streamNum, &rect);
 	}
 
+	//*************************************************
+	// Function name    : DraleTix.EVR.GetVideoSize
+	// Description      : the native size of the video, or Size.Empty
+	// Return type      : virtual Size 
+	//*************************************************
 	public override Size GetVideoSize()
 	{
 		int width, height;
@@ -165,7 +204,13 @@ public unsafe partial class EVR : DSFilter
 		return new Size(width, height);
 	}
 
-	// EVR takes the source rectangle normalized to the video size
+	//*************************************************
+	// Function name    : DraleTix.EVR.SetVideoPosition
+	// Description      : EVR takes the source rectangle normalized to the video size
+	// Return type      : virtual int 
+	// Argument         : ref Rectangle srcRect
+	// Argument         : ref Rectangle dstRect
+	//*************************************************
 	public override int SetVideoPosition(ref Rectangle srcRect, ref Rectangle dstRect)
 	{
 		MFVideoNormalizedRect source;
@@ -182,6 +227,12 @@ public unsafe partial class EVR : DSFilter
 		return pIMFVideoDisplayControl->SetVideoPosition(&source, &destination);
 	}
 
+	//*************************************************
+	// Function name    : DraleTix.EVR.FitToContainer
+	// Description      : the whole video into the container's client area
+	// Return type      : virtual int 
+	// Argument         : Control container
+	//*************************************************
 	public override int FitToContainer(Control container)
 	{
 		Rectangle source = new Rectangle(Point.Empty, GetVideoSize());
@@ -189,6 +240,11 @@ public unsafe partial class EVR : DSFilter
 		return SetVideoPosition(ref source, ref destination);
 	}
 
+	//*************************************************
+	// Function name    : DraleTix.EVR.GetCurrentImage
+	// Description      : a copy of the current image, or null
+	// Return type      : virtual Bitmap 
+	//*************************************************
 	public override Bitmap GetCurrentImage()
 	{
 		byte *dib;
@@ -197,6 +253,14 @@ public unsafe partial class EVR : DSFilter
 		return Utilities.TakeBitmapFrom(dib);
 	}
 
+	//*************************************************
+	// Function name    : DraleTix.EVR.GetCurrentImage
+	// Description      : copies the current image into dstBitmap at x, y
+	// Return type      : virtual int 
+	// Argument         : Bitmap dstBitmap
+	// Argument         : int x
+	// Argument         : int y
+	//*************************************************
 	public override int GetCurrentImage(Bitmap dstBitmap, int x, int y)
 	{
 		byte *dib;
@@ -207,19 +271,40 @@ public unsafe partial class EVR : DSFilter
 		return result;
 	}
 
+	//*************************************************
+	// Function name    : DraleTix.EVR.GetFullCurrentImage
+	// Description      : the current image at the native video size
+	// Return type      : virtual Bitmap 
+	//*************************************************
 	public override Bitmap GetFullCurrentImage()
 	{
 		return GetCurrentImage();
 	}
 
-	// EVR paints into the window it was given
+	//*************************************************
+	// Function name    : DraleTix.EVR.RepaintVideo
+	// Description      : EVR paints into the window it was given
+	// Return type      : virtual int 
+	// Argument         : HWND__ *hwnd
+	// Argument         : HDC__ *hdc
+	//*************************************************
 	public override int RepaintVideo(HWND__ *hwnd, HDC__ *hdc)
 	{
 		return pIMFVideoDisplayControl->RepaintVideo();
 	}
 
-	// hdc is a memory DC holding hBitmap, an x by y overlay laid over the whole output with alpha;
-	// blend false takes the overlay away
+	//*************************************************
+	// Function name    : DraleTix.EVR.PrepareToBlend
+	// Description      : hdc is a memory DC holding hBitmap, an x by y overlay laid over the
+	//                    whole output with alpha; blend false takes the overlay away
+	// Return type      : virtual int 
+	// Argument         : IntPtr hdc
+	// Argument         : IntPtr hBitmap
+	// Argument         : bool blend
+	// Argument         : float alpha
+	// Argument         : int x
+	// Argument         : int y
+	//*************************************************
 	public override int PrepareToBlend(IntPtr hdc, IntPtr hBitmap, bool blend, float alpha, int x, int y)
 	{
 		if (!blend)
@@ -236,6 +321,18 @@ public unsafe partial class EVR : DSFilter
 		return pIMFVideoMixerBitmap->SetAlphaBitmap(&parms);
 	}
 
+	//*************************************************
+	// Function name    : DraleTix.EVR.PrepareToBlend
+	// Description      : lays the bitmap memBM, selected into the memory DC memDC, over the output
+	// Return type      : virtual int 
+	// Argument         : IntPtr hdc
+	// Argument         : bool blend
+	// Argument         : float alpha
+	// Argument         : int x
+	// Argument         : int y
+	// Argument         : HDC__ *memDC
+	// Argument         : HBITMAP__ *memBM
+	//*************************************************
 	public override int PrepareToBlend(IntPtr hdc, bool blend, float alpha, int x, int y, HDC__ *memDC, HBITMAP__ *memBM)
 	{
 		return PrepareToBlend((IntPtr)memDC, (IntPtr)memBM, blend, alpha, x, y);

@@ -79,10 +79,11 @@ public unsafe partial class VMR7 : DSFilter
 
 	private IVMRWindowlessControl *pIVMRWindowlessControl;
 	private IVMRMixerBitmap *pIVMRMixerBitmap;
+	private IVMRDeinterlaceControl *pIVMRDeinterlaceControl;
 
-	// MixerPref bits in the order of VMRMixerPrefs; VMR7 has no aspect-ratio, non-square or
-	// anisotropic, pyramidal and gaussian filtering preferences
-	private static uint[] mixingPrefsTable = { 0x1, 0x2, 0, 0, 0x8, 0x10, 0, 0, 0, 0xE0,
+	// MixerPref bits in the order of VMRMixerPrefs; VMR7 has no non-square mixing and no
+	// anisotropic, pyramidal, gaussian or reserved filtering preferences
+	private static uint[] mixingPrefsTable = { 0x1, 0x2, 0x4, 0, 0x10, 0x20, 0, 0, 0, 0,
 		0x100, 0x1000, 0x200, 0x400, 0x800, 0xE000, 0x10000, 0x20000, 0xC0000 };
 
 	//*************************************************
@@ -101,6 +102,7 @@ public unsafe partial class VMR7 : DSFilter
 		IVMRMixerControl *mixerControl;
 		IVMRWindowlessControl *windowlessControl;
 		IVMRMixerBitmap *mixerBitmap;
+		IVMRDeinterlaceControl *deinterlaceControl;
 
 		if (Module1.CoCreateInstance(Uuids.CLSID_VideoMixingRenderer, IntPtr.Zero, 1, &filter) < 0)
 			return;
@@ -121,6 +123,8 @@ public unsafe partial class VMR7 : DSFilter
 		pIVMRWindowlessControl = windowlessControl;
 		filter->QueryInterface(&mixerBitmap);
 		pIVMRMixerBitmap = mixerBitmap;
+		filter->QueryInterface(&deinterlaceControl);
+		pIVMRDeinterlaceControl = deinterlaceControl;
 		pIVMRWindowlessControl->SetVideoClippingWindow((IntPtr)hwnd);
 	}
 
@@ -131,6 +135,7 @@ public unsafe partial class VMR7 : DSFilter
 	//*************************************************
 	private void ReleaseUnmanaged()
 	{
+		if (pIVMRDeinterlaceControl != null) { pIVMRDeinterlaceControl->Release(); pIVMRDeinterlaceControl = null; }
 		if (pIVMRMixerBitmap != null) { pIVMRMixerBitmap->Release(); pIVMRMixerBitmap = null; }
 		if (pIVMRWindowlessControl != null) { pIVMRWindowlessControl->Release(); pIVMRWindowlessControl = null; }
 		if (pIVMRMixerControl != null) { pIVMRMixerControl->Release(); pIVMRMixerControl = null; }
@@ -140,16 +145,36 @@ public unsafe partial class VMR7 : DSFilter
 		if (filterName != null) { Marshal.FreeHGlobal((IntPtr)filterName); filterName = null; }
 	}
 
+	//*************************************************
+	// Function name    : DraleTix.VMR7.SetNumberOfStreams
+	// Description      : sets how many streams the mixer mixes
+	// Return type      : virtual int 
+	// Argument         : int nbStreams
+	//*************************************************
 	public override int SetNumberOfStreams(int nbStreams)
 	{
 		return pIVMRFilterConfig->SetNumberOfStreams((uint)nbStreams);
 	}
 
+	//*************************************************
+	// Function name    : DraleTix.VMR7.SetAlpha
+	// Description      : sets the alpha of a stream, from 0 to 1
+	// Return type      : virtual int 
+	// Argument         : int streamNum
+	// Argument         : float alpha
+	//*************************************************
 	public override int SetAlpha(int streamNum, float alpha)
 	{
 		return pIVMRMixerControl->SetAlpha((uint)streamNum, alpha);
 	}
 
+	//*************************************************
+	// Function name    : DraleTix.VMR7.GetZOrder
+	// Description      : reads the z-order of a stream
+	// Return type      : virtual int 
+	// Argument         : int streamNum
+	// Argument         : out int order
+	//*************************************************
 	public override int GetZOrder(int streamNum, out int order)
 	{
 		uint z = 0;
@@ -158,11 +183,25 @@ public unsafe partial class VMR7 : DSFilter
 		return result;
 	}
 
+	//*************************************************
+	// Function name    : DraleTix.VMR7.SetZOrder
+	// Description      : sets the z-order of a stream
+	// Return type      : virtual int 
+	// Argument         : int streamNum
+	// Argument         : int order
+	//*************************************************
 	public override int SetZOrder(int streamNum, int order)
 	{
 		return pIVMRMixerControl->SetZOrder((uint)streamNum, (uint)order);
 	}
 
+	//*************************************************
+	// Function name    : DraleTix.VMR7.GetOuputRect
+	// Description      : reads where a stream stands in the output, normalized
+	// Return type      : virtual int 
+	// Argument         : int streamNum
+	// Argument         : NormRect aNormRect
+	//*************************************************
 	public override int GetOuputRect(int streamNum, [Out] NormRect aNormRect)
 	{
 		MFVideoNormalizedRect rect;
@@ -172,6 +211,13 @@ public unsafe partial class VMR7 : DSFilter
 		return result;
 	}
 
+	//*************************************************
+	// Function name    : DraleTix.VMR7.SetOuputRect
+	// Description      : places a stream in the output, normalized
+	// Return type      : virtual int 
+	// Argument         : int streamNum
+	// Argument         : NormRect aNormRect
+	//*************************************************
 	public override int SetOuputRect(int streamNum, NormRect aNormRect)
 	{
 		MFVideoNormalizedRect rect;
@@ -179,6 +225,12 @@ public unsafe partial class VMR7 : DSFilter
 		return pIVMRMixerControl->SetOutputRect((uint)streamNum, &rect);
 	}
 
+	//*************************************************
+	// Function name    : DraleTix.VMR7.GetMixingPrefs
+	// Description      : reads the mixer's preferences as VMRMixerPrefs bits
+	// Return type      : virtual int 
+	// Argument         : out uint stdMixerFlags
+	//*************************************************
 	public override int GetMixingPrefs(out uint stdMixerFlags)
 	{
 		uint prefs = 0;
@@ -188,12 +240,23 @@ public unsafe partial class VMR7 : DSFilter
 		return result;
 	}
 
+	//*************************************************
+	// Function name    : DraleTix.VMR7.SetMixingPrefs
+	// Description      : sets the mixer's preferences from VMRMixerPrefs bits
+	// Return type      : virtual int 
+	// Argument         : uint stdMixerFlags
+	//*************************************************
 	public override int SetMixingPrefs(uint stdMixerFlags)
 	{
 		fixed (uint *table = mixingPrefsTable)
 			return pIVMRMixerControl->SetMixingPrefs((uint)ConvertStdToVMRMixerPref(stdMixerFlags, table));
 	}
 
+	//*************************************************
+	// Function name    : DraleTix.VMR7.GetVideoSize
+	// Description      : the native size of the video, or Size.Empty
+	// Return type      : virtual Size 
+	//*************************************************
 	public override Size GetVideoSize()
 	{
 		int width, height, arWidth, arHeight;
@@ -202,6 +265,13 @@ public unsafe partial class VMR7 : DSFilter
 		return new Size(width, height);
 	}
 
+	//*************************************************
+	// Function name    : DraleTix.VMR7.SetVideoPosition
+	// Description      : sets the source rectangle of the video and where it goes in the window
+	// Return type      : virtual int 
+	// Argument         : ref Rectangle srcRect
+	// Argument         : ref Rectangle dstRect
+	//*************************************************
 	public override int SetVideoPosition(ref Rectangle srcRect, ref Rectangle dstRect)
 	{
 		RECT source, destination;
@@ -210,7 +280,12 @@ public unsafe partial class VMR7 : DSFilter
 		return pIVMRWindowlessControl->SetVideoPosition(&source, &destination);
 	}
 
-	// The whole video into the container's client area
+	//*************************************************
+	// Function name    : DraleTix.VMR7.FitToContainer
+	// Description      : the whole video into the container's client area
+	// Return type      : virtual int 
+	// Argument         : Control container
+	//*************************************************
 	public override int FitToContainer(Control container)
 	{
 		Rectangle source = new Rectangle(Point.Empty, GetVideoSize());
@@ -218,6 +293,11 @@ public unsafe partial class VMR7 : DSFilter
 		return SetVideoPosition(ref source, ref destination);
 	}
 
+	//*************************************************
+	// Function name    : DraleTix.VMR7.GetCurrentImage
+	// Description      : a copy of the current image, or null
+	// Return type      : virtual Bitmap 
+	//*************************************************
 	public override Bitmap GetCurrentImage()
 	{
 		byte *dib;
@@ -226,6 +306,14 @@ public unsafe partial class VMR7 : DSFilter
 		return Utilities.TakeBitmapFrom(dib);
 	}
 
+	//*************************************************
+	// Function name    : DraleTix.VMR7.GetCurrentImage
+	// Description      : copies the current image into dstBitmap at x, y
+	// Return type      : virtual int 
+	// Argument         : Bitmap dstBitmap
+	// Argument         : int x
+	// Argument         : int y
+	//*************************************************
 	public override int GetCurrentImage(Bitmap dstBitmap, int x, int y)
 	{
 		byte *dib;
@@ -236,19 +324,40 @@ public unsafe partial class VMR7 : DSFilter
 		return result;
 	}
 
-	// The current image at the native video size
+	//*************************************************
+	// Function name    : DraleTix.VMR7.GetFullCurrentImage
+	// Description      : the current image at the native video size
+	// Return type      : virtual Bitmap 
+	//*************************************************
 	public override Bitmap GetFullCurrentImage()
 	{
 		return GetCurrentImage();
 	}
 
+	//*************************************************
+	// Function name    : DraleTix.VMR7.RepaintVideo
+	// Description      : repaints the video into hdc of hwnd
+	// Return type      : virtual int 
+	// Argument         : HWND__ *hwnd
+	// Argument         : HDC__ *hdc
+	//*************************************************
 	public override int RepaintVideo(HWND__ *hwnd, HDC__ *hdc)
 	{
 		return pIVMRWindowlessControl->RepaintVideo((IntPtr)hwnd, (IntPtr)hdc);
 	}
 
-	// hdc is a memory DC holding hBitmap, an x by y overlay laid over the whole output with alpha;
-	// blend false takes the overlay away
+	//*************************************************
+	// Function name    : DraleTix.VMR7.PrepareToBlend
+	// Description      : hdc is a memory DC holding hBitmap, an x by y overlay laid over the
+	//                    whole output with alpha; blend false takes the overlay away
+	// Return type      : virtual int 
+	// Argument         : IntPtr hdc
+	// Argument         : IntPtr hBitmap
+	// Argument         : bool blend
+	// Argument         : float alpha
+	// Argument         : int x
+	// Argument         : int y
+	//*************************************************
 	public override int PrepareToBlend(IntPtr hdc, IntPtr hBitmap, bool blend, float alpha, int x, int y)
 	{
 		VMR9AlphaBitmap parms = new VMR9AlphaBitmap();
@@ -262,8 +371,54 @@ public unsafe partial class VMR7 : DSFilter
 		return pIVMRMixerBitmap->SetAlphaBitmap(&parms);
 	}
 
+	//*************************************************
+	// Function name    : DraleTix.VMR7.PrepareToBlend
+	// Description      : lays the bitmap memBM, selected into the memory DC memDC, over the output
+	// Return type      : virtual int 
+	// Argument         : IntPtr hdc
+	// Argument         : bool blend
+	// Argument         : float alpha
+	// Argument         : int x
+	// Argument         : int y
+	// Argument         : HDC__ *memDC
+	// Argument         : HBITMAP__ *memBM
+	//*************************************************
 	public override int PrepareToBlend(IntPtr hdc, bool blend, float alpha, int x, int y, HDC__ *memDC, HBITMAP__ *memBM)
 	{
 		return PrepareToBlend((IntPtr)memDC, (IntPtr)memBM, blend, alpha, x, y);
+	}
+
+	//*************************************************
+	// Function name    : DraleTix.VMR7.SetDSDeinterlaceMode
+	// Description      : describes the header's video to the deinterlace control and sets the
+	//                    first mode that it offers, its preferred, for every stream; E_FAIL
+	//                    when it offers none
+	// Return type      : virtual int 
+	// Argument         : VIDEOINFOHEADER2 *pVideoInfoHearder2
+	//*************************************************
+	public override int SetDSDeinterlaceMode(VIDEOINFOHEADER2 *pVideoInfoHearder2)
+	{
+		VMRVideoDesc desc = new VMRVideoDesc();
+		uint interlace = pVideoInfoHearder2->dwInterlaceFlags, count = 0;
+		desc.dwSize = (uint)sizeof(VMRVideoDesc);
+		desc.dwSampleWidth = (uint)Math.Abs(pVideoInfoHearder2->bmiHeader.biWidth);
+		desc.dwSampleHeight = (uint)Math.Abs(pVideoInfoHearder2->bmiHeader.biHeight);
+		desc.dwFourCC = (uint)pVideoInfoHearder2->bmiHeader.biCompression;
+		// AMINTERLACE_IsInterlaced (1) with AMINTERLACE_1FieldPerSample (2)
+		desc.SingleFieldPerSample = (interlace & 3) == 3 ? 1 : 0;
+		desc.InputSampleFreq.dwNumerator = 10000000;
+		desc.InputSampleFreq.dwDenominator = (uint)pVideoInfoHearder2->AvgTimePerFrame;
+		// Each field of an interlaced video becomes a frame
+		desc.OutputFrameFreq = desc.InputSampleFreq;
+		if ((interlace & 1) != 0)
+			desc.OutputFrameFreq.dwNumerator *= 2;
+
+		int result = pIVMRDeinterlaceControl->GetNumberOfDeinterlaceModes(&desc, &count, null);
+		if (result < 0 || count == 0)
+			return result < 0 ? result : E_FAIL;
+		GUID *modes = stackalloc GUID[(int)count];
+		result = pIVMRDeinterlaceControl->GetNumberOfDeinterlaceModes(&desc, &count, modes);
+		// Stream 0xFFFFFFFF: every stream
+		return result < 0 ? result : pIVMRDeinterlaceControl->SetDeinterlaceMode(0xFFFFFFFF, modes);
 	}
 }

@@ -2,8 +2,9 @@
 // video renderers, the running object table and the video capture device enumerator. A renderer
 // and a media framework are not rebuilt here: the graph holds its filters and lists them when
 // saved, a source shows one still image (any format System.Drawing reads) as a one-frame video,
-// and a renderer keeps what it is told and shows the frame of its first stream. The capture
-// devices come from the file that DRALETIX_VIDEO_DEVICES names, one a line: "name" or "name;DV".
+// and a renderer keeps what it is told and shows the frame of its first stream (VMR7 and VMR9 offer
+// one deinterlace mode for an interlaced video). The capture devices come from the file that
+// DRALETIX_VIDEO_DEVICES names, one a line: "name" or "name;DV".
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -226,6 +227,7 @@ namespace DraleTix
         public readonly float[] Alpha = new float[MaxStreams];
         public readonly uint[] ZOrder = new uint[MaxStreams];
         public readonly MFVideoNormalizedRect[] OutputRect = new MFVideoNormalizedRect[MaxStreams];
+        public readonly GUID[] DeinterlaceMode = new GUID[MaxStreams];
         public uint MixingPrefs, RenderingMode;
         public IntPtr ClippingWindow;
         public Rectangle SourceRect, DestinationRect;
@@ -241,8 +243,8 @@ namespace DraleTix
         {
             switch (kind)
             {
-                case RendererKind.VMR7: return new[] { typeof(IBaseFilter), typeof(IQualProp), typeof(IVMRFilterConfig), typeof(IVMRMixerControl), typeof(IVMRWindowlessControl), typeof(IVMRMixerBitmap) };
-                case RendererKind.VMR9: return new[] { typeof(IBaseFilter), typeof(IQualProp), typeof(IVMRFilterConfig9), typeof(IVMRMixerControl9), typeof(IVMRWindowlessControl9), typeof(IVMRMixerBitmap9) };
+                case RendererKind.VMR7: return new[] { typeof(IBaseFilter), typeof(IQualProp), typeof(IVMRFilterConfig), typeof(IVMRMixerControl), typeof(IVMRWindowlessControl), typeof(IVMRMixerBitmap), typeof(IVMRDeinterlaceControl) };
+                case RendererKind.VMR9: return new[] { typeof(IBaseFilter), typeof(IQualProp), typeof(IVMRFilterConfig9), typeof(IVMRMixerControl9), typeof(IVMRWindowlessControl9), typeof(IVMRMixerBitmap9), typeof(IVMRDeinterlaceControl9) };
                 default: return new[] { typeof(IBaseFilter), typeof(IMFGetService), typeof(IEVRFilterConfig), typeof(IMFVideoMixerControl), typeof(IMFVideoDisplayControl), typeof(IMFVideoMixerBitmap) };
             }
         }
@@ -319,6 +321,27 @@ namespace DraleTix
         public int GetMixingPrefs(uint* prefs)
         {
             *prefs = MixingPrefs;
+            return S_OK;
+        }
+
+        /// <summary>The one deinterlace mode of the VMR7 and VMR9 stand-ins</summary>
+        public static readonly Guid BobDeinterlaceMode = new Guid("5b1c3e70-2f6d-4a8e-9c41-7d2e0f6a1b93");
+
+        /// <summary>One mode for an interlaced video, none for a progressive one; modes, when given, holds *count GUIDs</summary>
+        public int GetNumberOfDeinterlaceModes(bool interlaced, uint* count, GUID* modes)
+        {
+            if (modes != null && interlaced && *count > 0)
+                *modes = GUID.From(BobDeinterlaceMode);
+            *count = interlaced ? 1u : 0u;
+            return S_OK;
+        }
+
+        /// <summary>Stream 0xFFFFFFFF sets the mode of every stream</summary>
+        public int SetDeinterlaceMode(uint id, GUID* mode)
+        {
+            if (id != 0xFFFFFFFF && !IsStream(id)) return E_INVALIDARG;
+            for (int i = 0; i < Pins.Count; i++)
+                if (id == 0xFFFFFFFF || id == i) DeinterlaceMode[i] = *mode;
             return S_OK;
         }
 

@@ -42,8 +42,39 @@ namespace DraleTix
         public int biCompression, biSizeImage, biXPelsPerMeter, biYPelsPerMeter, biClrUsed, biClrImportant;
     }
 
+    // VIDEOINFOHEADER2 (dvdmedia.h), up to its bitmap header
     [StructLayout(LayoutKind.Sequential)]
-    public struct VIDEOINFOHEADER2 { public RECT rcSource, rcTarget; public uint dwBitRate, dwBitErrorRate; public long AvgTimePerFrame; public uint dwInterlaceFlags; }
+    public struct VIDEOINFOHEADER2
+    {
+        public RECT rcSource, rcTarget;
+        public uint dwBitRate, dwBitErrorRate;
+        public long AvgTimePerFrame;
+        public uint dwInterlaceFlags, dwCopyProtectFlags, dwPictAspectRatioX, dwPictAspectRatioY, dwControlFlags, dwReserved2;
+        public BITMAPINFOHEADER bmiHeader;
+    }
+
+    // VMRFrequency and VMR9Frequency
+    [StructLayout(LayoutKind.Sequential)]
+    public struct VMRFrequency { public uint dwNumerator, dwDenominator; }
+
+    // VMRVideoDesc: the video that VMR7's deinterlace control is asked about
+    [StructLayout(LayoutKind.Sequential)]
+    public struct VMRVideoDesc
+    {
+        public uint dwSize, dwSampleWidth, dwSampleHeight;
+        public int SingleFieldPerSample;
+        public uint dwFourCC;
+        public VMRFrequency InputSampleFreq, OutputFrameFreq;
+    }
+
+    // VMR9VideoDesc: the video that VMR9's deinterlace control is asked about; SampleFormat is a
+    // VMR9_SampleFormat (2, progressive frame; 3 to 6, interleaved or single fields)
+    [StructLayout(LayoutKind.Sequential)]
+    public struct VMR9VideoDesc
+    {
+        public uint dwSize, dwSampleWidth, dwSampleHeight, SampleFormat, dwFourCC;
+        public VMRFrequency InputSampleFreq, OutputFrameFreq;
+    }
 
     public enum PinDirection { PINDIR_INPUT, PINDIR_OUTPUT }
 
@@ -206,6 +237,31 @@ namespace DraleTix
         public int GetOutputRect(uint dwStreamID, MFVideoNormalizedRect* pRect) => Renderer.GetOutputRect(dwStreamID, pRect);
         public int SetMixingPrefs(uint dwMixerPrefs) => Renderer.SetMixingPrefs(dwMixerPrefs);
         public int GetMixingPrefs(uint* pdwMixerPrefs) => Renderer.GetMixingPrefs(pdwMixerPrefs);
+    }
+
+    // VMR7's deinterlace control: a description is interlaced when it holds single fields or its
+    // output rate differs from its input rate
+    public unsafe struct IVMRDeinterlaceControl
+    {
+        IntPtr target;
+        VideoRenderer Renderer => (VideoRenderer)ComObject.Of(target);
+        public uint Release() => ComObject.Of(target).Release();
+        public int GetNumberOfDeinterlaceModes(VMRVideoDesc* lpVideoDescription, uint* lpdwNumDeinterlaceModes, GUID* lpDeinterlaceModes) =>
+            Renderer.GetNumberOfDeinterlaceModes(lpVideoDescription->SingleFieldPerSample != 0
+                || (ulong)lpVideoDescription->OutputFrameFreq.dwNumerator * lpVideoDescription->InputSampleFreq.dwDenominator
+                != (ulong)lpVideoDescription->InputSampleFreq.dwNumerator * lpVideoDescription->OutputFrameFreq.dwDenominator,
+                lpdwNumDeinterlaceModes, lpDeinterlaceModes);
+        public int SetDeinterlaceMode(uint dwStreamID, GUID* lpDeinterlaceMode) => Renderer.SetDeinterlaceMode(dwStreamID, lpDeinterlaceMode);
+    }
+
+    public unsafe struct IVMRDeinterlaceControl9
+    {
+        IntPtr target;
+        VideoRenderer Renderer => (VideoRenderer)ComObject.Of(target);
+        public uint Release() => ComObject.Of(target).Release();
+        public int GetNumberOfDeinterlaceModes(VMR9VideoDesc* lpVideoDescription, uint* lpdwNumDeinterlaceModes, GUID* lpDeinterlaceModes) =>
+            Renderer.GetNumberOfDeinterlaceModes(lpVideoDescription->SampleFormat != 2, lpdwNumDeinterlaceModes, lpDeinterlaceModes);
+        public int SetDeinterlaceMode(uint dwStreamID, GUID* lpDeinterlaceMode) => Renderer.SetDeinterlaceMode(dwStreamID, lpDeinterlaceMode);
     }
 
     // IVMRWindowlessControl, IVMRWindowlessControl9 and EVR's IMFVideoDisplayControl
