@@ -232,6 +232,7 @@ namespace Tests
                 manager.Cameras[1].Exposure = 4321;
                 manager.FrameRate = 25;
                 manager.TriggerConfig(true, TriggerActivations.AnyEdge, 1);
+                manager.UseBaslerColorConverter = true;
                 manager.CamerasSettings = manager.UpdateSettings(null);
                 manager.SaveNewSettings(file);
             }
@@ -247,6 +248,8 @@ namespace Tests
                 Assert.True(manager.ExternalTrigger);
                 Assert.Equal(TriggerActivations.AnyEdge, manager.EdgeMode);
                 Assert.Equal(1, manager.MasterCameraIdx);
+                // The loaded colour converter choice is saved again
+                Assert.True(manager.UpdateSettings(null).UseBaslerColorConverter);
             }
         }
 

@@ -211,6 +211,8 @@ namespace BioGenICam
             }
             catch (Exception )
             {
+                if (writer != null)
+                    writer.Close();
                 if (File.Exists (fileTmpName))
                     File.Delete (fileTmpName);
             }

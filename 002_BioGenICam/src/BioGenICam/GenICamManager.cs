@@ -54,10 +54,10 @@ namespace BioGenICam
         private Thread[] GrabThreadsPlayed;
 
         /// <summary>
-        /// Static, so the count of file writes still running is shared by every manager in the
-        /// process. Initialize resets it to zero, and each end-of-file callback decrements it.
+        /// The count of this manager's file writes still running. Initialize resets it to zero, and
+        /// each end-of-file callback decrements it.
         /// </summary>
-        private static long nbWriteFilesInProgress;
+        private long nbWriteFilesInProgress;
 
         private NativeCallbackHandle cbc_AviFileEndedInstance;
 
@@ -125,13 +125,14 @@ namespace BioGenICam
         }
 
         /// <summary>
-        /// Write-only. It sets the cameras but not useBaCoCo, so UpdateSettings keeps saving the
-        /// value from Initialize.
+        /// Write-only. It is kept in useBaCoCo for UpdateSettings, and also pushed to every current
+        /// camera.
         /// </summary>
         public bool UseBaslerColorConverter
         {
             set
             {
+                useBaCoCo = value;
                 for (int num = cameras.Count - 1; num >= 0; num--)
                 {
                     cameras[num].UseBaslerColorConverter = value;
@@ -281,7 +282,7 @@ namespace BioGenICam
 
         /// <summary>
         /// Sets the defaults. It builds the camera list before the trigger and compression defaults
-        /// are assigned, and resets the shared write counter.
+        /// are assigned, and resets the write counter.
         /// </summary>
         protected virtual unsafe void Initialize()
         {
@@ -311,10 +312,9 @@ namespace BioGenICam
         {
             // The result is discarded, so the file name does not affect whether the event fires.
             endWriteFilesEventArgs.FileNames.Contains(fileName);
-            Interlocked.Decrement(ref nbWriteFilesInProgress);
-            // The decrement and the read are separate steps. If two callbacks finish at the same
-            // moment, both may see zero, or neither may.
-            if (Interlocked.Read(ref nbWriteFilesInProgress) == 0)
+            // The decrement returns the new count, so exactly one of two callbacks finishing at the
+            // same moment sees zero.
+            if (Interlocked.Decrement(ref nbWriteFilesInProgress) == 0)
             {
                 this.EndWriteFiles?.Invoke(this, endWriteFilesEventArgs);
             }
@@ -327,16 +327,15 @@ namespace BioGenICam
         private void CccbAviFileEnded(string fileName)
         {
             endWriteFilesEventArgs_Avi.FileNames.Contains(fileName);
-            Interlocked.Decrement(ref nbWriteFilesInProgress);
-            if (Interlocked.Read(ref nbWriteFilesInProgress) == 0)
+            if (Interlocked.Decrement(ref nbWriteFilesInProgress) == 0)
             {
                 this.EndWriteAviFiles?.Invoke(this, endWriteFilesEventArgs_Avi);
             }
         }
 
         /// <summary>
-        /// Disposes each camera before shutting down the native controller. Null entries are
-        /// skipped.
+        /// Disposes each camera before shutting down the native controller, then frees the mutex.
+        /// Null entries are skipped.
         /// </summary>
         private void DisposeGC()
         {
@@ -344,6 +343,7 @@ namespace BioGenICam
             {
                 cameras[num]?.Dispose();
             }
+            mutex.Dispose();
             Native.CV_TerminateCameraController0(disposeCtrlCppObject: true);
         }
 
