@@ -75,6 +75,11 @@ namespace Tests
                 var copy = new Bitmap(40, 30, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
                 Assert.Equal(0, player.GetCurrentImage(copy, 0, 0));
                 Assert.Equal(Color.Red.ToArgb(), copy.GetPixel(39, 0).ToArgb());
+                // Into a wider bitmap: only the DIB's rectangle changes
+                var wide = new Bitmap(60, 40, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
+                Assert.Equal(0, player.GetCurrentImage(wide, 0, 0));
+                Assert.Equal(Color.Red.ToArgb(), wide.GetPixel(39, 29).ToArgb());
+                Assert.NotEqual(Color.Red.ToArgb(), wide.GetPixel(50, 29).ToArgb());
 
                 Rectangle src = new Rectangle(0, 0, 40, 30), dst = new Rectangle(10, 10, 80, 60);
                 Assert.Equal(0, player.SetVideoPosition(ref src, ref dst));
@@ -91,6 +96,23 @@ namespace Tests
                 Assert.Equal(0, player.FitToContainer(null));
                 Assert.Equal(panel.ClientRectangle, Renderer(player).DestinationRect);
             }
+        }
+
+        [Fact]
+        public void RectangleConversionsKeepTheSize()
+        {
+            Rectangle rect = new Rectangle(10, 20, 640, 480), back = new Rectangle();
+            var inclusive = new dsRect();
+            dsRect.Copy(inclusive, ref rect);
+            Assert.Equal(new[] { 649, 499 }, new[] { inclusive.right, inclusive.bottom });
+            dsRect.Copy(ref back, inclusive);
+            Assert.Equal(rect, back);
+            RECT native;
+            dsRect.Copy(&native, inclusive);
+            Assert.Equal(new[] { 650, 500 }, new[] { native.right, native.bottom });
+            back = new Rectangle();
+            dsRect.Copy(ref back, &native);
+            Assert.Equal(rect, back);
         }
 
         [Fact]

@@ -266,15 +266,15 @@ public unsafe partial class Utilities : IDisposable
 		dstPixelData = (byte *)dstLock.Scan0.ToPointer();
 		pixelPtr = (byte *)pDib;
 		pRgbQuadrData = (byte *)pixelPtr + 40;
-		// The stride here is the destination bitmap's full row stride, which may be wider than the
-		// DIB row, so each copy reads that many bytes from the DIB.
+		// The destination steps by the bitmap's full row stride, which may be wider than the DIB
+		// row; each copy takes one DIB row of biWidth 32-bit pixels.
 		dstPixelData = (byte *)dstPixelData + pDib->biHeight * dstLock.Stride;
 		k = 0;
 		while (k < rect.Height)
 		{
 			dstPixelData = (byte *)dstPixelData - dstLock.Stride;
-			memcpy(dstPixelData, pRgbQuadrData, (UIntPtr)(uint)dstLock.Stride);
-			pRgbQuadrData = (byte *)pRgbQuadrData + dstLock.Stride;
+			memcpy(dstPixelData, pRgbQuadrData, (UIntPtr)(uint)(pDib->biWidth * 4));
+			pRgbQuadrData = (byte *)pRgbQuadrData + pDib->biWidth * 4;
 			k++;
 		}
 		dstBitmap.UnlockBits(dstLock);
@@ -417,7 +417,8 @@ public unsafe partial class Utilities : IDisposable
 	public static void SkipElement(XmlReader reader)
 	{
 		// Moves past the current element, including its children and comments, stopping at its
-		// matching end tag or at an empty element with the same name.
+		// matching end tag or at an empty element with the same name. An error of the reader, as in
+		// truncated XML, reaches the caller.
 		string str = null;
 		try
 		{
@@ -437,6 +438,7 @@ public unsafe partial class Utilities : IDisposable
 		}
 		catch (Exception)
 		{
+			throw;
 		}
 	}
 	#endregion

@@ -346,6 +346,7 @@ namespace DraleTix
                     t = new Bitmap(this.aoiSize.Width, this.aoiSize.Height, PixelFormat.Format24bppRgb);
                     if (!this.syncGrabber.GetCurrentImage(t, this.currentSettings.UpDownMirror, false))
                     {
+                        t.Dispose();
                         t = null;
                     }
                 }

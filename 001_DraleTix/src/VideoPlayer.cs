@@ -198,6 +198,8 @@ namespace DraleTix
         private void Destroy()
         {
             CloseInterfaces();
+            Module1.DeleteDC(memDC);
+            Module1.DeleteObject(memBM);
         }
 
         /// <summary>
@@ -625,7 +627,7 @@ namespace DraleTix
                     if ((param & (uint)MIXER_MODE.Vertical) != 0)
                     {
                         videoRect[1].Set(0, -0.5f, 1f, 0.5f);
-                        videoRect[2].Set(0, 0.5f, 1f, 1.0f);
+                        videoRect[2].Set(0, 0.5f, 1f, 1.5f);
                     }
                     else
                     {
@@ -860,19 +862,19 @@ namespace DraleTix
             // GDI COLORREF is 0x00BBGGRR, so red fills the low byte; alpha is dropped. Style 0 is
             // a solid pen, 2 pixels wide.
             IntPtr pen = Module1.CreatePen(0, 2, (uint)color.R | ((uint)color.G << 8) | ((uint)color.B << 16));
-            Module1.SelectObject(memDC, pen);
+            IntPtr oldPen = Module1.SelectObject(memDC, pen);
             Module1.MoveToEx(memDC, pt1.X, pt1.Y, IntPtr.Zero);
             Module1.LineTo(memDC, pt2.X, pt2.Y);
 
-            // The pen is deleted while still selected in memDC, and the previous object is not
-            // restored.
+            // The previous pen is selected again, so the pen is no longer in memDC when deleted.
+            Module1.SelectObject(memDC, oldPen);
             Module1.DeleteObject(pen);
         }
 
         public void DrawArc(Color color, int x, int y, int width, int height, float startAngle, float sweepAnle)
         {
             IntPtr pen = Module1.CreatePen(0, 2, (uint)color.R | ((uint)color.G << 8) | ((uint)color.B << 16));
-            Module1.SelectObject(memDC, pen);
+            IntPtr oldPen = Module1.SelectObject(memDC, pen);
 
             // GDI arc direction: 2 is counter-clockwise and 1 clockwise, picked from the sign of
             // the sweep.
@@ -887,13 +889,14 @@ namespace DraleTix
                 x + (int) ((1 + Math.Cos(startAngle))*width/2), y + (int) ((1 - Math.Sin(startAngle))*height/2), 
                 x + (int) ((1 + Math.Cos(startAngle + sweepAnle))*width/2), y + (int) ((1 - Math.Sin(startAngle + sweepAnle))*height/2));
 
+            Module1.SelectObject(memDC, oldPen);
             Module1.DeleteObject(pen);
         }
         public void FillPie(Color color, int x, int y, int width, int height, float startAngle, float sweepAnle)
         {
             IntPtr brush = Module1.CreateSolidBrush(   
                 (uint)color.R | ((uint)color.G << 8) | ((uint)color.B << 16)) ;
-            Module1.SelectObject(memDC, brush);  
+            IntPtr oldBrush = Module1.SelectObject(memDC, brush);  
 
             if (sweepAnle < 0)
                 Module1.SetArcDirection(memDC, 2); // anti clockwise
@@ -906,13 +909,14 @@ namespace DraleTix
                     x + (int) ((1 + Math.Cos(startAngle))*width/2), y + (int) ((1 - Math.Sin(startAngle))*height/2),
                     x + (int) ((1 + Math.Cos(startAngle + sweepAnle)) * width / 2), y + (int) ((1 - Math.Sin(startAngle + sweepAnle)) * height / 2));
 
+            Module1.SelectObject(memDC, oldBrush);
             Module1.DeleteObject(brush);
         }
 
         public void DrawString(String text, Font font, Color color, float x, float y)
         {
             IntPtr thisFont = CreateThisFont(font);
-            Module1.SelectObject(memDC, thisFont);
+            IntPtr oldFont = Module1.SelectObject(memDC, thisFont);
             // Black background behind the text.
             Module1.SetBkColor(memDC, (uint)(0));
             Module1.SetTextColor(memDC, (uint)color.R | ((uint)color.G << 8) | ((uint)color.B << 16));
@@ -921,6 +925,7 @@ namespace DraleTix
             // StringToHGlobalUni.
             Module1.TextOutW(memDC, (int)x, (int)y, thisText, text.Length);
             Marshal.FreeHGlobal(thisText);
+            Module1.SelectObject(memDC, oldFont);
             Module1.DeleteObject(thisFont);
          }
 
@@ -953,13 +958,15 @@ namespace DraleTix
         }
 
         /// <summary>
-        /// Builds an offscreen DC and bitmap matching the window. Each call replaces memDC and
-        /// memBM without freeing the earlier ones.
+        /// Builds an offscreen DC and bitmap matching the window. Each call frees the earlier memDC
+        /// and memBM before it replaces them.
         /// </summary>
         public IntPtr GetOverlayDC(IntPtr hWnd, int width, int height)
         {
             IntPtr hDC;
 
+            Module1.DeleteDC(memDC);
+            Module1.DeleteObject(memBM);
             hDC = Module1.GetDC(hWnd);
             memDC = Module1.CreateCompatibleDC(hDC);
             memBM = Module1.CreateCompatibleBitmap(hDC, width, height);

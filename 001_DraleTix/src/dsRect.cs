@@ -28,14 +28,13 @@ public unsafe class dsRect
   {
     dstRECT.X = *(int*)srcRect;
     dstRECT.Y = *(int*)((byte*)srcRect + 4);
-    // Treats RECT right and bottom as inclusive, adding 1: left 0, right 639 gives width 640.
-    dstRECT.Width = *(int*)((byte*)srcRect + 8) - *(int*)srcRect + 1;
-    dstRECT.Height = *(int*)((byte*)srcRect + 12) - *(int*)((byte*)srcRect + 4) + 1;
+    // RECT right and bottom are exclusive, like Rectangle's: left 0, right 640 gives width 640.
+    dstRECT.Width = *(int*)((byte*)srcRect + 8) - *(int*)srcRect;
+    dstRECT.Height = *(int*)((byte*)srcRect + 12) - *(int*)((byte*)srcRect + 4);
   }
 
   /// <summary>
-  /// Rectangle.Right and Bottom are exclusive, so a round trip through Copy(ref Rectangle, RECT*)
-  /// grows the size by one.
+  /// Rectangle.Right and Bottom are exclusive, like RECT's, so they are copied as they are.
   /// </summary>
   public static void Copy(RECT* dstRECT, ref Rectangle srcRect)
   {
@@ -49,7 +48,7 @@ public unsafe class dsRect
   {
     dstRECT.X = srcRect.left;
     dstRECT.Y = srcRect.top;
-    // Same inclusive +1 rule as the RECT overload.
+    // A dsRect's right and bottom are inclusive (see DSGraph.GetVideoSize), hence the +1.
     dstRECT.Width = srcRect.right - srcRect.left + 1;
     dstRECT.Height = srcRect.bottom - srcRect.top + 1;
   }
@@ -58,20 +57,21 @@ public unsafe class dsRect
   {
     dstRECT.left = srcRect.Left;
     dstRECT.top = srcRect.Top;
-    dstRECT.right = srcRect.Right;
-    dstRECT.bottom = srcRect.Bottom;
+    // Inclusive, as the reverse overload reads them.
+    dstRECT.right = srcRect.Right - 1;
+    dstRECT.bottom = srcRect.Bottom - 1;
   }
 
   /// <summary>
   /// RECT layout is left, top, right, bottom at offsets 0, 4, 8, 12; the write order here does not
-  /// matter.
+  /// matter. The RECT's right and bottom are exclusive, the dsRect's inclusive.
   /// </summary>
   public static void Copy(RECT* dstRECT, dsRect srcRect)
   {
     *(int*)((byte*)dstRECT + 4) = srcRect.top;
     *(int*)dstRECT = srcRect.left;
-    *(int*)((byte*)dstRECT + 12) = srcRect.bottom;
-    *(int*)((byte*)dstRECT + 8) = srcRect.right;
+    *(int*)((byte*)dstRECT + 12) = srcRect.bottom + 1;
+    *(int*)((byte*)dstRECT + 8) = srcRect.right + 1;
   }
 
   public static void Copy(dsRect dstRect, int top, int left, int bottom, int right)
@@ -86,7 +86,7 @@ public unsafe class dsRect
   {
     dstRect.top = *(int*)((byte*)srcRECT + 4);
     dstRect.left = *(int*)srcRECT;
-    dstRect.bottom = *(int*)((byte*)srcRECT + 12);
-    dstRect.right = *(int*)((byte*)srcRECT + 8);
+    dstRect.bottom = *(int*)((byte*)srcRECT + 12) - 1;
+    dstRect.right = *(int*)((byte*)srcRECT + 8) - 1;
   }
 }

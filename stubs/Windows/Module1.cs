@@ -99,6 +99,14 @@ namespace DraleTix
             return NewHandle(dc);
         }
 
+        public static bool DeleteDC(IntPtr hdc)
+        {
+            DC dc = Get(hdc) as DC;
+            if (dc == null) return false;
+            dc.Graphics.Dispose();
+            lock (objects) return objects.Remove(hdc);
+        }
+
         public static IntPtr CreateCompatibleBitmap(IntPtr hdc, int cx, int cy) => NewHandle(new Bitmap(cx, cy, System.Drawing.Imaging.PixelFormat.Format32bppRgb));
 
         public static IntPtr CreatePen(int iStyle, int cWidth, uint color) => NewHandle(new Pen(FromColorRef(color), cWidth));

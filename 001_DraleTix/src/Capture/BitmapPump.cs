@@ -87,22 +87,25 @@ namespace Capture
 				if (flip)
 				{
 					Int32 st = width * 3;
-					// Each row is width * 3 bytes. dp starts past the last row and steps back one
-					// row per pass, so source row 0 lands in the bottom row. For width 4 and
-					// height 2: st is 12, dp starts at 24, the first row goes to 12 and the second
-					// to 0.
-					dp += (st * height);
+					// Each source row is width * 3 bytes, each bitmap row data.Stride bytes, padded
+					// to four. dp starts past the last row and steps back one row per pass, so
+					// source row 0 lands in the bottom row. For width 3 and height 2: st is 9, the
+					// stride 12, dp starts at 24, the first row goes to 12 and the second to 0.
+					dp += (data.Stride * height);
 					Byte * se = sp;
 					for (Int32 i = 0; i < height; ++ i)
 					{
-						dp -= st;
+						dp -= data.Stride;
 						Module1.memcpy (dp, se, (UInt32) st);
 						se += st;
 					}
 				}
 				else
 				{
-					Module1.memcpy (dp, sp, (UInt32) (width * height * 3));
+					for (Int32 i = 0; i < height; ++ i)
+					{
+						Module1.memcpy (dp + i * data.Stride, sp + i * width * 3, (UInt32) (width * 3));
+					}
 				}
 			}
 
@@ -132,10 +135,10 @@ namespace Capture
 				Module1.SetEvent (StopEvent);
 				for (Int32 i = 0; i < HandleCount; ++ i)
 				{
-					// Entries are read as 4-byte values at offset i * 4, and each slot is zeroed
-					// after its handle is closed.
-					Module1.CloseHandle (* (Int32 *) ((Int32) EventHandles + i * 4));
-					*(Int32 *) ((Int32) EventHandles + i * 4) = 0;
+					// Entries are pointer-sized handles, and each slot is zeroed after its handle
+					// is closed.
+					Module1.CloseHandle (EventHandles [i]);
+					EventHandles [i] = null;
 				}
 				HandleCount = 0;
 				return true;
@@ -151,8 +154,8 @@ namespace Capture
 				Module1.SetEvent (StopEvent);
 				for (Int32 i = 0; i < HandleCount; ++ i)
 				{
-					Module1.CloseHandle (* (Int32 *) ((Int32) EventHandles + i * 4));
-					*(Int32 *) ((Int32) EventHandles + i * 4) = 0;
+					Module1.CloseHandle (EventHandles [i]);
+					EventHandles [i] = null;
 				}
 				HandleCount = 0;
 				return 0;
