@@ -149,8 +149,11 @@ namespace Tests
                             text = bmp.GetPixel(x, y).ToArgb() == SystemColors.WindowText.ToArgb() || bmp.GetPixel(x, y).R < 128;
                     Assert.True(text);
                 }
+                int drops = 0;
+                combo.DropDown += (s, e) => drops++;
                 Call(combo, "OnDropDown", EventArgs.Empty);
                 Assert.Equal(measured + 30, combo.DropDownWidth);
+                Assert.Equal(1, drops);
             }
         }
     }
@@ -305,6 +308,54 @@ namespace Tests
                 Assert.True(bar.CursorValue > 0);
                 Assert.Equal(0, bar.CursorValue % 10);
                 Call(bar, "OnMouseUp", Mouse(MouseButtons.Left, pos + 43, 5));
+
+                // With a step of 1 the cursor keeps up with the mouse
+                bar.CursorValueStep = 1;
+                pos = Field<int>(bar, "currPos");
+                Call(bar, "OnMouseDown", Mouse(MouseButtons.Left, pos, 5));
+                Call(bar, "OnMouseMove", Mouse(MouseButtons.Left, pos + 40, 5));
+                Assert.InRange(Field<int>(bar, "currPos"), pos + 36, pos + 40);
+                Call(bar, "OnMouseUp", Mouse(MouseButtons.Left, pos + 40, 5));
+            }
+        }
+
+        [Fact]
+        public void GatedTicksWaitForTheTickStillRunning()
+        {
+            var form = new Form[1];
+            var bar = Bar(form);
+            using (form[0])
+            {
+                bar.Play(true, false);
+                bar.SignalOnlyIfLastTickProcessed = true;
+                int entered = 0;
+                var inside = new ManualResetEvent(false);
+                var release = new ManualResetEvent(false);
+                bar.NewCursorValue += (s, e) => { if (Interlocked.Increment(ref entered) == 1) { inside.Set(); release.WaitOne(); } };
+                var first = System.Threading.Tasks.Task.Run(() => Call(bar, "accurateTimer_Elapsed", null, new TimerEventArgs()));
+                Assert.True(inside.WaitOne(2000));
+                // Both overlapping ticks are dropped while the first is still in its listener
+                Call(bar, "accurateTimer_Elapsed", null, new TimerEventArgs());
+                Call(bar, "accurateTimer_Elapsed", null, new TimerEventArgs());
+                Assert.Equal(1, entered);
+                release.Set();
+                Assert.True(first.Wait(2000));
+                Call(bar, "accurateTimer_Elapsed", null, new TimerEventArgs());
+                Assert.Equal(2, entered);
+            }
+        }
+
+        [Fact]
+        public void DrawingThatFailsReleasesTheLock()
+        {
+            var form = new Form[1];
+            var bar = Bar(form);
+            using (form[0])
+            {
+                bar.SetCursorRange(5, 5);
+                Assert.Throws<DivideByZeroException>(() => bar.CursorValue = 5);
+                bar.SetCursorRange(0, 100);
+                Assert.True(System.Threading.Tasks.Task.Run(() => bar.SetCursorValue2(50)).Wait(2000));
             }
         }
     }
@@ -410,7 +461,28 @@ namespace Tests
                 Assert.True(bar.LeftLimitValue > 0 && bar.LeftLimitValue <= bar.CursorValue);
                 Assert.Equal(0, bar.LeftLimitValue % 10);
                 Assert.Equal(3, limitEvents);
+
+                // With a step of 1 the cursor keeps up with the mouse
+                bar.CursorValueStep = 1;
+                pos = Field<int>(bar, "currPos");
+                Call(bar, "OnMouseDown", Mouse(MouseButtons.Left, pos, 5));
+                Call(bar, "OnMouseMove", Mouse(MouseButtons.Left, pos + 40, 5));
+                Assert.InRange(Field<int>(bar, "currPos"), pos + 36, pos + 40);
+                Call(bar, "OnMouseUp", Mouse(MouseButtons.Left, pos + 40, 5));
             }
+        }
+
+        [Fact]
+        public void DisposingStopsTheStandardTimer()
+        {
+            var form = new Form[1];
+            var bar = Bar(form);
+            bar.UseAccurateTimer = false;
+            Call(Field<ToggleButton>(bar, "playPauseToggleButton"), "OnClick", EventArgs.Empty);
+            var timer = Field<System.Timers.Timer>(bar, "timer2");
+            Assert.True(timer.Enabled);
+            form[0].Dispose();
+            Assert.False(timer.Enabled);
         }
     }
 }

@@ -161,7 +161,8 @@ namespace IxlaLix
 		protected override void OnDrawItem(DrawItemEventArgs e)
 		{
 			Color col = selectedColor;
-			e.Graphics.FillRectangle(new SolidBrush(col), e.Bounds);
+			using (SolidBrush brush = new SolidBrush(col))
+				e.Graphics.FillRectangle(brush, e.Bounds);
 		}
 		#endregion
 
@@ -331,7 +332,8 @@ namespace IxlaLix
 					}
 
 					// Color Cell draw
-					e.Graphics.FillRectangle(new SolidBrush(colorList[i]), x, y, 11, 11);
+					using (SolidBrush cell = new SolidBrush(colorList[i]))
+						e.Graphics.FillRectangle(cell, x, y, 11, 11);
 					e.Graphics.DrawRectangle(dark, x, y, 11, 11);
 
 					// After every eighth cell the row wraps: x returns to 6 and y moves 18 down.
@@ -352,6 +354,9 @@ namespace IxlaLix
 					// Draw More Colors button
 					DrawButton(e, x, y, this.colorSelector.moreButtonText, moreColorIndex, !noSelection);
 				}
+				dark.Dispose();
+				light.Dispose();
+				back.Dispose();
 			}
 
 			protected override void OnKeyDown( KeyEventArgs e )
@@ -547,10 +552,12 @@ namespace IxlaLix
 					cd.FullOpen = true;
 					if (cd.ShowDialog(this) != DialogResult.OK)
 					{
+						cd.Dispose();
 						Close();
 						return;
 					}
 					this.colorSelector.Color = cd.Color;
+					cd.Dispose();
 				}
 
 				Close();
@@ -592,6 +599,11 @@ namespace IxlaLix
 				sf.LineAlignment= StringAlignment.Center;
 				e.Graphics.DrawRectangle(dark, rc);
 				e.Graphics.DrawString(text, this.colorSelector.Font, textBrush, rc, sf);
+				dark.Dispose();
+				light.Dispose();
+				back.Dispose();
+				textBrush.Dispose();
+				sf.Dispose();
 			}
 
 			/// <summary>

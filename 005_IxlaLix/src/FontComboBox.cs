@@ -148,7 +148,9 @@ namespace IxlaLix
 				int wid = 0;
 				String fname  = Items[e.Index].ToString();
 				Graphics g = CreateGraphics();
-				SizeF stringSize = g.MeasureString(fname,new Font(fname,10));
+				Font font = new Font(fname,10);
+				SizeF stringSize = g.MeasureString(fname,font);
+				font.Dispose();
 				e.ItemHeight = (int) stringSize.Height;
 				wid = (int) stringSize.Width + ttimg.Width*2;
 				if (wid>maxwid) maxwid = wid;
@@ -192,6 +194,8 @@ namespace IxlaLix
 
 				// ttf symbol drawn always
 				e.Graphics.DrawImage(ttimg, new Point(e.Bounds.X, e.Bounds.Y));
+				nfont.Dispose();
+				xx.Dispose();
 			
 			}
 
@@ -203,6 +207,7 @@ namespace IxlaLix
 		{		
 			// 30 px is added to the widest item; maxwid only grows as items are measured.
 			DropDownWidth = maxwid + 30;
+			base.OnDropDown(e);
 		}
 	}
 

@@ -54,7 +54,7 @@ namespace IxlaLix
 
 			Color MouseOverBaseColor = Color.FromArgb(120, 170, 230);
 			BackMouseOverBrush = new SolidBrush(Color.FromArgb(130, MouseOverBaseColor));
-			FrameMouseOverPen = new Pen(new SolidBrush(Color.FromArgb(230, MouseOverBaseColor)));
+			FrameMouseOverPen = new Pen(Color.FromArgb(230, MouseOverBaseColor));
 		}
 
 		protected override void Dispose( bool disposing )
@@ -65,6 +65,9 @@ namespace IxlaLix
 				{
 					components.Dispose();
 				}
+				DisabledBackBrush.Dispose();
+				BackMouseOverBrush.Dispose();
+				FrameMouseOverPen.Dispose();
 			}
 			base.Dispose( disposing );
 		}
@@ -267,6 +270,7 @@ namespace IxlaLix
 						Image disabledImage = (Image)Image.Clone();
 
 						Bitmap SourceImage = new Bitmap(disabledImage);
+						disabledImage.Dispose();
 
 						Bitmap DestImage = new Bitmap(Width, Height, PixelFormat.Format32bppArgb);
 						Graphics g = Graphics.FromImage(DestImage);
@@ -279,6 +283,8 @@ namespace IxlaLix
 						disabledImage = DestImage;
 
 						ControlPaint.DrawImageDisabled(pe.Graphics, disabledImage, 0, 0, BackColor);
+						disabledImage.Dispose();
+						SourceImage.Dispose();
 					}
 					else
 						ControlPaint.DrawImageDisabled(pe.Graphics, Image, 0, 0, BackColor);
@@ -312,6 +318,9 @@ namespace IxlaLix
 				Brush ForegroundBrush = this.Enabled ? SystemBrushes.ControlText : new SolidBrush(SystemColors.GrayText);
 
 				pe.Graphics.DrawString("6", MarlettFont, ForegroundBrush, this.Width - DropDownSymbolSize.Width, (this.Height - DropDownSymbolSize.Height) / 2);
+				MarlettFont.Dispose();
+				if (!this.Enabled)
+					ForegroundBrush.Dispose();
 			}
 		}
 

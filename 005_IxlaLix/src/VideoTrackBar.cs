@@ -109,6 +109,7 @@ namespace IxlaLix
 		private bool signalOnlyIfLastTickProcessed = false;
 
 		private Mutex graphicsLock = new Mutex();
+		private readonly object tickGate = new object();
 
 		#endregion
 
@@ -199,6 +200,8 @@ namespace IxlaLix
 
 			if( disposing && components != null )
 				components.Dispose();
+			if( disposing && timer2 != null )
+				timer2.Dispose();
 			base.Dispose( disposing );
 		}
 
@@ -364,8 +367,8 @@ namespace IxlaLix
 				// May run on a timer thread. Drawing goes through CreateGraphics under the mutex
 				// rather than Invalidate, which does not marshal to the UI thread.
 				Graphics g = GetGraphics();
-				MoveCursor(g, value);
-				DisposeGraphics(g);
+				try { MoveCursor(g, value); }
+				finally { DisposeGraphics(g); }
 
 				// The delegate is copied first, so a listener that unsubscribes at the same moment
 				// cannot leave a null reference between the check and the call.
@@ -503,11 +506,11 @@ namespace IxlaLix
 			}
 			else
 			{	// dec or inc sens
-				// The magnitude only changes while it is under 10. Once it reaches 10 or more,
-				// further calls do nothing in this branch.
-				if ((cursorSens < 0) && (cursorSens > -10))
+				// The magnitude changes only where it stays at 10 or under, so at 10 it can still
+				// be reduced.
+				if ((cursorSens < 0) && (cursorSens + deltaRate >= -10))
 					cursorSens += deltaRate;
-				else if ((cursorSens > 0)  && (cursorSens < 10))
+				else if ((cursorSens > 0)  && (cursorSens - deltaRate <= 10))
 					cursorSens -= deltaRate;
 			}
 		}
@@ -530,8 +533,8 @@ namespace IxlaLix
 				if (value >= minValue  &&  value <= maxValue  &&  value != currCursorValue)
 				{
 					Graphics g = GetGraphics();
-					MoveCursor(g, value);
-					DisposeGraphics(g);
+					try { MoveCursor(g, value); }
+					finally { DisposeGraphics(g); }
 				}
 			}
 		}
@@ -678,11 +681,19 @@ namespace IxlaLix
 				if (autoPlayEnabled)
 				{
 					// With the gate on, a tick that arrives while the previous one is still inside
-					// UpdateCursor is dropped, so slow listeners do not pile up work.
-					if (!signalOnlyIfLastTickProcessed || (lastTickEventProcessed == true))
+					// UpdateCursor is dropped, so slow listeners do not pile up work. The gate is
+					// tested and closed in one step, and only the tick that closed it opens it.
+					bool enter;
+					lock (tickGate)
 					{
-						lastTickEventProcessed = false;
+						enter = !signalOnlyIfLastTickProcessed || (lastTickEventProcessed == true);
+						if (enter)
+							lastTickEventProcessed = false;
+					}
+					if (enter)
+					{
 						apply = UpdateCursor();
+						lastTickEventProcessed = true;
 					}
 				}
 				else
@@ -693,9 +704,6 @@ namespace IxlaLix
 				// Reloads the skip counter: with playbackRate n, only one tick in n + 1 does any
 				// work.
 				playbackRateCounter = playbackRate;
-				// The flag is set again right after the synchronous update, so the gate only drops
-				// ticks that overlap a tick still being handled.
-				lastTickEventProcessed = true;
 			}
 			else
 				--playbackRateCounter;
@@ -750,7 +758,7 @@ namespace IxlaLix
 		protected override void OnMouseEnter(System.EventArgs e)
 		{
 			// translate the mouse position from screen coordinates to the coordinates of the control
-			int mx = MousePosition.X - FindForm().Location.X - Location.X;
+			int mx = PointToClient(MousePosition).X;
 			ChangeCursor(mx, 0);
 			base.OnMouseEnter (e);
 		}
@@ -761,7 +769,7 @@ namespace IxlaLix
 		protected override void OnMouseHover(System.EventArgs e)
 		{
 			// see <see cref="OnMouseEnter"/> as a reason for this statement
-			int mx = MousePosition.X - FindForm().Location.X - Location.X;
+			int mx = PointToClient(MousePosition).X;
 			ChangeCursor(mx, 0);
 			base.OnMouseHover (e);
 		}
@@ -859,16 +867,16 @@ namespace IxlaLix
 			vdiff = ldiff;
 			if ((vdiff >  c2)  ||  (vdiff < -c2))
 			{
-				// Rounds to the nearest whole step. With step 10 (c2 = 5) and a move of +17: (17 /
-				// 5 + 1) / 2 = 2 steps, giving +20. With a move of -7: (-7 / 5 - 1) / 2 = -1 step,
-				// giving -10.
+				// Rounds to the nearest whole step, counted in half steps. With step 10 and a move
+				// of +17: (34 / 10 + 1) / 2 = 2 steps, giving +20. With a move of -7: (-14 / 10 - 1)
+				// / 2 = -1 step, giving -10. With step 1 a move of +9 gives +9.
 				if (vdiff > 0)
 					mouseValue = currValue +
-						((int)(vdiff / c2 + 1) / 2) *
+						((int)(vdiff * 2 / cursorValueStep + 1) / 2) *
 						cursorValueStep;
 				else
 					mouseValue = currValue +
-						((int)(vdiff / c2 - 1) / 2) *
+						((int)(vdiff * 2 / cursorValueStep - 1) / 2) *
 						cursorValueStep;
 
 				return true;

@@ -296,6 +296,18 @@ namespace IxlaLix
 				{
 					components.Dispose();
 				}
+				if(timer2 != null)
+					timer2.Dispose();
+				borderPen.Dispose();
+				cursorPen.Dispose();
+				delimitorPen.Dispose();
+				cursorBrush.Dispose();
+				delimitorBrush.Dispose();
+				upInteriorBrush.Dispose();
+				downInteriorBrush.Dispose();
+				leftDelimGrPath.Dispose();
+				rightDelimGrPath.Dispose();
+				graphicsLock.Close();
 			}
 			base.Dispose( disposing );
 		}
@@ -521,8 +533,8 @@ namespace IxlaLix
 			if(value >= leftLimitValue && value <= rightLimitValue)
 			{
 				Graphics g = GetGraphics();
-				MoveCursor(g, value);
-				DisposeGraphics(g);
+				try { MoveCursor(g, value); }
+				finally { DisposeGraphics(g); }
 				return SignalCursorValue(CursorEventArgs.CursorState.Move);
 			}
 			return false;
@@ -540,8 +552,8 @@ namespace IxlaLix
 			else if(s > rightLimitValue)
 				s = leftLimitValue;
 			Graphics g = GetGraphics();
-			MoveCursor(g, s);
-			DisposeGraphics(g);
+			try { MoveCursor(g, s); }
+			finally { DisposeGraphics(g); }
 			SignalCursorValue(CursorEventArgs.CursorState.Move);
 		}
 
@@ -721,9 +733,9 @@ namespace IxlaLix
 			}
 			else
 			{
-				if(cursorSens < 0 && cursorSens > -10)
+				if(cursorSens < 0 && cursorSens + deltaRate >= -10)
 					cursorSens += deltaRate;
-				else if(cursorSens > 0 && cursorSens < 10)
+				else if(cursorSens > 0 && cursorSens - deltaRate <= 10)
 					cursorSens -= deltaRate;
 			}
 		}
@@ -741,8 +753,8 @@ namespace IxlaLix
 					value <= rightLimitValue && value != currCursorValue)
 				{
 					Graphics g = GetGraphics();
-					MoveCursor(g, value);
-					DisposeGraphics(g);
+					try { MoveCursor(g, value); }
+					finally { DisposeGraphics(g); }
 				}
 			}
 		}
@@ -820,8 +832,8 @@ namespace IxlaLix
 				else
 					leftLimitValue = value;				
 				Graphics g = GetGraphics();
-				MoveLeftDelimitor(g, leftLimitValue);
-				DisposeGraphics(g);
+				try { MoveLeftDelimitor(g, leftLimitValue); }
+				finally { DisposeGraphics(g); }
 			}
 		}
 
@@ -855,8 +867,8 @@ namespace IxlaLix
 				else
 					rightLimitValue = value;
 				Graphics g = GetGraphics();
-				MoveRightDelimitor(g, rightLimitValue);
-				DisposeGraphics(g);
+				try { MoveRightDelimitor(g, rightLimitValue); }
+				finally { DisposeGraphics(g); }
 			}
 		}
 
@@ -1048,8 +1060,7 @@ namespace IxlaLix
 
 		protected override void OnMouseEnter(EventArgs e)
 		{
-			int mouseX = Control.MousePosition.X - this.FindForm().Location.X - 
-				this.Location.X;
+			int mouseX = PointToClient(Control.MousePosition).X;
 			ChangeCursor(mouseX, 0);
 			base.OnMouseEnter (e);
 		}
@@ -1180,7 +1191,7 @@ namespace IxlaLix
 		/// Snaps a dragged value to whole steps away from currValue. Returns false, leaving the
 		/// value unchanged, when the move is within half a step. Step 10 gives a half of 5: a delta
 		/// of 12 becomes +10, 17 becomes +20, 3 is ignored and -12 becomes -10. A half below 2 is
-		/// forced to 1, so with step 1 a one-unit move is ignored and a move of 2 gives +1.
+		/// forced to 1, so with step 1 a one-unit move is ignored and a move of 2 gives +2.
 		/// </summary>
 		private bool GetFiniteMouseValue(ref long mouseValue, long currValue)
 		{
@@ -1193,9 +1204,9 @@ namespace IxlaLix
 				cursorValueStepHalf2 < -cursorValueStepHalf)
 			{
 				if(cursorValueStepHalf2 > 0)
-					mouseValue = currValue +(((int)(cursorValueStepHalf2 / cursorValueStepHalf) + 1) / 2) * cursorValueStep;
+					mouseValue = currValue +(((int)(cursorValueStepHalf2 * 2 / cursorValueStep) + 1) / 2) * cursorValueStep;
 				else
-					mouseValue = currValue + (((int)(cursorValueStepHalf2 / cursorValueStepHalf) - 1) / 2) * cursorValueStep;
+					mouseValue = currValue + (((int)(cursorValueStepHalf2 * 2 / cursorValueStep) - 1) / 2) * cursorValueStep;
 				return true;
 			}
 			return false;
@@ -1213,7 +1224,7 @@ namespace IxlaLix
 				rightDelimitorMove = false;
 				SignalRightDelimitorValue(CursorEventArgs.CursorState.LastSelect);
 			}
-			else
+			else if(cursorMove)
 			{
 				cursorMove = false;
 				SignalCursorValue(CursorEventArgs.CursorState.LastSelect);
