@@ -16,7 +16,7 @@ public unsafe class AM_SEEKING
 	public static uint CanGetCurrentPos = 8;
 	public static uint CanGetStopPos = 16;
 	public static uint CanGetDuration = 32;
-	public static unsafe uint CanPlayBackwards = 64;
-	public static unsafe uint CanDoSegments = 128;
-	public static unsafe uint Source = 256;
+	public static uint CanPlayBackwards = 64;
+	public static uint CanDoSegments = 128;
+	public static uint Source = 256;
 }

@@ -100,8 +100,7 @@ namespace DraleTix
 
         public bool Ended()
         {
-            bool isEnded = end;
-            return isEnded;
+            return end;
         }
 
         // Interface and Destructors

@@ -33,7 +33,6 @@ public unsafe partial class DSFilter : IDisposable
 	public DSFilter(IBaseFilter *anIBaseFilter)
 	{
 		pIBaseFilter = anIBaseFilter;
-		return;
 	}
 
 	//*************************************************
@@ -44,7 +43,6 @@ public unsafe partial class DSFilter : IDisposable
 	public DSFilter()
 	{
 		pIBaseFilter = null;
-		return;
 	}
 
 	//*************************************************
@@ -73,7 +71,6 @@ public unsafe partial class DSFilter : IDisposable
 		{
 			ReleaseUnmanaged();
 		}
-		return;
 	}
 
 	//*************************************************
@@ -83,8 +80,7 @@ public unsafe partial class DSFilter : IDisposable
 	//*************************************************
 	public virtual IBaseFilter *GetFilter()
 	{
-		IBaseFilter *result = pIBaseFilter;
-		return result;
+		return pIBaseFilter;
 	}
 
 	//*************************************************
@@ -94,8 +90,7 @@ public unsafe partial class DSFilter : IDisposable
 	//*************************************************
 	public virtual char *GetFilterName()
 	{
-		var result = filterName;
-		return result;
+		return filterName;
 	}
 
 	//*************************************************
@@ -106,8 +101,7 @@ public unsafe partial class DSFilter : IDisposable
 	//*************************************************
 	public virtual int FitToContainer(Control container)
 	{
-		var result = 0;
-		return result;
+		return 0;
 	}
 
 	//*************************************************
@@ -117,8 +111,7 @@ public unsafe partial class DSFilter : IDisposable
 	//*************************************************
 	public virtual System.Drawing.Size GetVideoSize()
 	{
-		System.Drawing.Size result = System.Drawing.Size.Empty;
-		return result;
+		return System.Drawing.Size.Empty;
 	}
 
 	//*************************************************
@@ -130,8 +123,7 @@ public unsafe partial class DSFilter : IDisposable
 	//*************************************************
 	public virtual int SetVideoPosition(ref System.Drawing.Rectangle srcRect, ref System.Drawing.Rectangle dstRect)
 	{
-		var result = 0;
-		return result;
+		return 0;
 	}
 
 	//*************************************************
@@ -141,8 +133,7 @@ public unsafe partial class DSFilter : IDisposable
 	//*************************************************
 	public virtual System.Drawing.Bitmap GetFullCurrentImage()
 	{
-		System.Drawing.Bitmap result = null;
-		return result;
+		return null;
 	}
 
 	//*************************************************
@@ -155,8 +146,7 @@ public unsafe partial class DSFilter : IDisposable
 	//*************************************************
 	public virtual int GetCurrentImage(System.Drawing.Bitmap dstBitmap, int x, int y)
 	{
-		int result = E_FAIL;
-		return result;
+		return E_FAIL;
 	}
 
 	//*************************************************
@@ -166,8 +156,7 @@ public unsafe partial class DSFilter : IDisposable
 	//*************************************************
 	public virtual System.Drawing.Bitmap GetCurrentImage()
 	{
-		System.Drawing.Bitmap result = null;
-		return result;
+		return null;
 	}
 
 	//*************************************************
@@ -179,8 +168,7 @@ public unsafe partial class DSFilter : IDisposable
 	//*************************************************
 	public virtual int RepaintVideo(HWND__* hwnd, HDC__* hdc)
 	{
-		int result = E_FAIL;
-		return result;
+		return E_FAIL;
 	}
 
 	//*************************************************
@@ -336,13 +324,12 @@ public unsafe partial class DSFilter : IDisposable
 		{
 			if ((copyOfStdMixerFlags & 1) != 0)
 			{
-				testBit |= (uint)VMRMixingPrefs[bitIndex];
+				testBit |= VMRMixingPrefs[bitIndex];
 			}
 			copyOfStdMixerFlags >>= 1;
 			bitIndex++;
 		}
-		int result = (int)testBit;
-		return result;
+		return (int)testBit;
 	}
 
 	//*************************************************
@@ -354,8 +341,7 @@ public unsafe partial class DSFilter : IDisposable
 	public virtual int GetMixingPrefs(out uint stdMixerFlags)
 	{
 		stdMixerFlags = 0;
-		int result = E_FAIL;
-		return result;
+		return E_FAIL;
 	}
 
 	//*************************************************
@@ -366,8 +352,7 @@ public unsafe partial class DSFilter : IDisposable
 	//*************************************************
 	public virtual int SetMixingPrefs(uint stdMixerFlags)
 	{
-		int result = E_FAIL;
-		return result;
+		return E_FAIL;
 	}
 
 	//*************************************************
@@ -379,8 +364,7 @@ public unsafe partial class DSFilter : IDisposable
 	//*************************************************
 	public virtual int SetAlpha(int streamNum, float alpha)
 	{
-		int result = E_FAIL;
-		return result;
+		return E_FAIL;
 	}
 
 	//*************************************************
@@ -393,8 +377,7 @@ public unsafe partial class DSFilter : IDisposable
 	public virtual int GetZOrder(int streamNum, out int order)
 	{
 		order = 0;
-		int result = E_FAIL;
-		return result;
+		return E_FAIL;
 	}
 
 	//*************************************************
@@ -406,8 +389,7 @@ public unsafe partial class DSFilter : IDisposable
 	//*************************************************
 	public virtual int SetZOrder(int streamNum, int order)
 	{
-		int result = E_FAIL;
-		return result;
+		return E_FAIL;
 	}
 
 	//*************************************************
@@ -419,8 +401,7 @@ public unsafe partial class DSFilter : IDisposable
 	//*************************************************
 	public virtual int GetOuputRect(int streamNum, [Out] NormRect aNormRect)
 	{
-		int result = E_FAIL;
-		return result;
+		return E_FAIL;
 	}
 
 	//*************************************************
@@ -432,8 +413,7 @@ public unsafe partial class DSFilter : IDisposable
 	//*************************************************
 	public virtual int SetOuputRect(int streamNum, NormRect aNormRect)
 	{
-		int result = E_FAIL;
-		return result;
+		return E_FAIL;
 	}
 
 	//*************************************************
@@ -443,8 +423,7 @@ public unsafe partial class DSFilter : IDisposable
 	//*************************************************
 	public virtual bool HasDeinterlaceCapabilities()
 	{
-		bool result = false;
-		return result;
+		return false;
 	}
 
 	//*************************************************
@@ -455,8 +434,7 @@ public unsafe partial class DSFilter : IDisposable
 	//*************************************************
 	public virtual int SetDSDeinterlaceMode(VIDEOINFOHEADER2* pVideoInfoHearder2)
 	{
-		int result = E_FAIL;
-		return result;
+		return E_FAIL;
 	}
 
 	//*************************************************
@@ -472,8 +450,7 @@ public unsafe partial class DSFilter : IDisposable
 	//*************************************************
 	public virtual int PrepareToBlend(IntPtr hdc, IntPtr hBitmap, [MarshalAs(UnmanagedType.U1)] bool blend, float alpha, int x, int y)
 	{
-		int result = E_FAIL;
-		return result;
+		return E_FAIL;
 	}
 
 	//*************************************************
@@ -491,8 +468,7 @@ public unsafe partial class DSFilter : IDisposable
 	public virtual int PrepareToBlend(IntPtr hdc, [MarshalAs(UnmanagedType.U1)] bool blend, 
 		float alpha, int x, int y, HDC__* memDC, HBITMAP__* memBM)
 	{
-		int result = E_FAIL;
-		return result;
+		return E_FAIL;
 	}
 
 	//*************************************************
@@ -503,8 +479,7 @@ public unsafe partial class DSFilter : IDisposable
 	//*************************************************
 	public virtual int SetNumberOfStreams(int nbStreams)
 	{
-		int result = E_FAIL;
-		return result;
+		return E_FAIL;
 	}
 
 	//*************************************************

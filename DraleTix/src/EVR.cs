@@ -58,7 +58,6 @@ public unsafe partial class EVR : DSFilter
 				base.Dispose(false);
 			}
 		}
-		return;
 	}
 
 	private const int E_FAIL = unchecked((int)0x80004005);

@@ -93,8 +93,7 @@ namespace DraleTix
 
         public bool Ended()
         {
-            bool isEnded = end;
-            return isEnded;
+            return end;
         }
 
         // Interface and Destructors

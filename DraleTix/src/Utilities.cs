@@ -7,7 +7,6 @@ using System.Drawing.Design;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.Xml;
-using _GUID = DraleTix.GUID; // guiddef.h: typedef struct _GUID GUID
 
 public unsafe partial class Utilities : IDisposable
 {  
@@ -34,8 +33,7 @@ public unsafe partial class Utilities : IDisposable
 	//*************************************************
 	public static string GetBioDSsignature()
 	{
-		string lequel = "Ralralin DS library Vers 3.3";
-		return lequel;
+		return "Ralralin DS library Vers 3.3";
 	}
 
 	//*************************************************
@@ -43,11 +41,11 @@ public unsafe partial class Utilities : IDisposable
 	// Description      :  
 	// Return type      : static bool 
 	//*************************************************
-	public static bool GUID_Equals(_GUID *t, _GUID *x)
+	public static bool GUID_Equals(GUID *t, GUID *x)
 	{
 		// Compares the 16 bytes of a GUID field by field: a 4-byte part, two 2-byte parts, then
 		// eight single bytes. Equal only if every part matches.
-		bool result = (*(int*)t == *(int*)x)
+		return (*(int*)t == *(int*)x)
 			&& (*(short*)((byte*)t + 4) == *(short*)((byte*)x + 4))
 			&& (*(short*)((byte*)t + 6) == *(short*)((byte*)x + 6))
 			&& (*(sbyte*)((byte*)t + 8) == *(sbyte*)((byte*)x + 8))
@@ -58,7 +56,6 @@ public unsafe partial class Utilities : IDisposable
 			&& (*(sbyte*)((byte*)t + 13) == *(sbyte*)((byte*)x + 13))
 			&& (*(sbyte*)((byte*)t + 14) == *(sbyte*)((byte*)x + 14))
 			&& (*(sbyte*)((byte*)t + 15) == *(sbyte*)((byte*)x + 15));
-		return result;
 	}
 
 	//*************************************************
@@ -69,8 +66,7 @@ public unsafe partial class Utilities : IDisposable
 	public static int GetPinDir(IBaseFilter *pFilter, IPin **ppPin, PinDirection wantedPinDir)
 	{
 		// Same as the four-argument overload with 0 as the last argument.
-		int result = GetPinDir(pFilter, ppPin, wantedPinDir, 0);
-		return result;
+		return GetPinDir(pFilter, ppPin, wantedPinDir, 0);
 	}
 
 	//*************************************************
@@ -204,7 +200,6 @@ public unsafe partial class Utilities : IDisposable
 		Bitmap dstBitmap = null;
 		int k;
 		byte *pixelPtr;
-		Bitmap result;
 		byte *rgbQuadrPtr;
 		System.Drawing.Rectangle rect;
 		rect = new System.Drawing.Rectangle();
@@ -219,7 +214,7 @@ public unsafe partial class Utilities : IDisposable
 		// Pixel data is taken to start right after the 40-byte header, so the DIB must carry no
 		// colour table or bitfield masks.
 		rgbQuadrPtr = (byte *)pDib + 40;
-		pixelPtr = (byte *)rgbQuadrPtr;
+		pixelPtr = rgbQuadrPtr;
 		// The copy width is the bitmap stride. For 32bpp the stride is width*4, matching a DIB
 		// row, e.g. 640 pixels give 2560 bytes per row.
 		lignByteWidth = dstLock.Stride;
@@ -237,8 +232,7 @@ public unsafe partial class Utilities : IDisposable
 			k++;
 		}
 		dstBitmap.UnlockBits(dstLock);
-		result = dstBitmap;
-		return result;
+		return dstBitmap;
 	}
 
 	//*************************************************
@@ -265,16 +259,16 @@ public unsafe partial class Utilities : IDisposable
 		dstLock = dstBitmap.LockBits(rect, ImageLockMode.ReadWrite, PixelFormat.Format32bppRgb);
 		dstPixelData = (byte *)dstLock.Scan0.ToPointer();
 		pixelPtr = (byte *)pDib;
-		pRgbQuadrData = (byte *)pixelPtr + 40;
+		pRgbQuadrData = pixelPtr + 40;
 		// The destination steps by the bitmap's full row stride, which may be wider than the DIB
 		// row; each copy takes one DIB row of biWidth 32-bit pixels.
-		dstPixelData = (byte *)dstPixelData + pDib->biHeight * dstLock.Stride;
+		dstPixelData = dstPixelData + pDib->biHeight * dstLock.Stride;
 		k = 0;
 		while (k < rect.Height)
 		{
-			dstPixelData = (byte *)dstPixelData - dstLock.Stride;
+			dstPixelData = dstPixelData - dstLock.Stride;
 			memcpy(dstPixelData, pRgbQuadrData, (UIntPtr)(uint)(pDib->biWidth * 4));
-			pRgbQuadrData = (byte *)pRgbQuadrData + pDib->biWidth * 4;
+			pRgbQuadrData = pRgbQuadrData + pDib->biWidth * 4;
 			k++;
 		}
 		dstBitmap.UnlockBits(dstLock);
@@ -340,7 +334,7 @@ public unsafe partial class Utilities : IDisposable
 			return;
 		}
 		writer.WriteStartElement(elementName);
-		writer.WriteValue((object)value);
+		writer.WriteValue(value);
 		writer.WriteEndElement();
 	}
 	//*************************************************
@@ -368,7 +362,7 @@ public unsafe partial class Utilities : IDisposable
 	public static void WriteElement(XmlWriter writer, string elementName, string value)
 	{
 		// A null string writes no element, but an empty string writes an empty element.
-		if (value == (string)null)
+		if (value == null)
 		{
 			return;
 		}
@@ -393,10 +387,7 @@ public unsafe partial class Utilities : IDisposable
 		chrTab = new char[1];
 		chrTab[0] = ';';
 		strTab = str.Split(chrTab);
-		System.Drawing.Rectangle result;
-		System.Drawing.Rectangle rectangle = new System.Drawing.Rectangle(Convert.ToInt32(strTab[0]), Convert.ToInt32(strTab[1]), Convert.ToInt32(strTab[2]), Convert.ToInt32(strTab[3]));
-		result = rectangle;
-		return result;
+		return new System.Drawing.Rectangle(Convert.ToInt32(strTab[0]), Convert.ToInt32(strTab[1]), Convert.ToInt32(strTab[2]), Convert.ToInt32(strTab[3]));
 	}
 	//*************************************************
 	// Function name    : ReadElementIntTab
@@ -406,8 +397,7 @@ public unsafe partial class Utilities : IDisposable
 	public static int[] ReadElementIntTab(XmlReader reader)
 	{
 		// Parses the whitespace-separated list that WriteElement(int[]) writes.
-		int[] val = (int[])reader.ReadElementContentAs(typeof(int[]), (IXmlNamespaceResolver)null);
-		return val;
+		return (int[])reader.ReadElementContentAs(typeof(int[]), null);
 	}
 	//*************************************************
 	// Function name    : SkipElement
@@ -455,7 +445,6 @@ public unsafe partial class Utilities : IDisposable
 		{
 			DisposeManaged();
 		}
-		return;
 	}
 
 	//*************************************************

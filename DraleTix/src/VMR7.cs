@@ -58,7 +58,6 @@ public unsafe partial class VMR7 : DSFilter
 				base.Dispose(false);
 			}
 		}
-		return;
 	}
 
 	//*************************************************
@@ -69,8 +68,7 @@ public unsafe partial class VMR7 : DSFilter
 	public override bool HasDeinterlaceCapabilities()
 	{
 		// The VMR7 wrapper always reports deinterlace support.
-		bool result = true;
-		return result;
+		return true;
 	}
 
 	private const int E_FAIL = unchecked((int)0x80004005);

@@ -41,10 +41,7 @@ namespace DraleTix
         /// </summary>
         public static StringCollection GetVideoDevices (bool rebuild)
         {
-            StringCollection result = null;            
-
-            result = GetVideoDevices( rebuild , false);
-            return result;
+            return GetVideoDevices( rebuild , false);
         }
 
         /// <summary>

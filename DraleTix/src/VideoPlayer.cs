@@ -497,11 +497,11 @@ namespace DraleTix
             float top, left, bottom, right;
 
             // With any other srcCount, Divide leaves videoRect as it was.
-            if ((mode & (uint)MIXER_MODE.Divide) != 0)
+            if ((mode & MIXER_MODE.Divide) != 0)
             {
                 if (srcCount == 2)
                 {
-                    if ((param & (uint)MIXER_MODE.Vertical) != 0)
+                    if ((param & MIXER_MODE.Vertical) != 0)
                     {
                         videoRect[0].Set(0, -0.5f, 1f, 0.5f);
                         videoRect[1].Set(0, 0.5f, 1f, 1.5f);
@@ -514,7 +514,7 @@ namespace DraleTix
                 }
                 else if (srcCount == 3)
                 {
-                    if ((param & (uint)MIXER_MODE.Vertical) != 0)
+                    if ((param & MIXER_MODE.Vertical) != 0)
                     {
                         videoRect[0].Set(0, -0.5f, 1f, 0.5f);
                         videoRect[1].Set(0.5f, 0.5f, 1.5f, 1.5f);
@@ -537,13 +537,13 @@ namespace DraleTix
                     videoRect[3].Set(0.5f, 0.5f, 1.5f, 1.5f);
                 }
                 // Scale the images to fit the composition area                   
-                if ((mode & (uint)MIXER_MODE.Scale) != 0)
+                if ((mode & MIXER_MODE.Scale) != 0)
                 {
                     FitIntoCompositionArea();
                 }
 
             }
-            else if ((mode & (uint)MIXER_MODE.PIP) != 0)
+            else if ((mode & MIXER_MODE.PIP) != 0)
             {
                 // param indexes videoRect directly, so it must be below srcCount.
                 videoRect[param].Set(0f, 0f, 1f, 1f);
@@ -580,7 +580,7 @@ namespace DraleTix
 
                 }
 
-                if ((mode & (uint)MIXER_MODE.Mix) != 0)
+                if ((mode & MIXER_MODE.Mix) != 0)
                 {
                     hr = 0;
                     // Only the Z order result is tested, since it overwrites the alpha result; the
@@ -620,11 +620,11 @@ namespace DraleTix
 
             float top, left, bottom, right;
 
-            if ((mode & (uint)MIXER_MODE.Divide) != 0)
+            if ((mode & MIXER_MODE.Divide) != 0)
             {
                 if (srcCount == 3)
                 {
-                    if ((param & (uint)MIXER_MODE.Vertical) != 0)
+                    if ((param & MIXER_MODE.Vertical) != 0)
                     {
                         videoRect[1].Set(0, -0.5f, 1f, 0.5f);
                         videoRect[2].Set(0, 0.5f, 1f, 1.5f);
@@ -637,7 +637,7 @@ namespace DraleTix
                 }
                 else if (srcCount == 4)
                 {
-                    if ((param & (uint)MIXER_MODE.Vertical) != 0)
+                    if ((param & MIXER_MODE.Vertical) != 0)
                     {
                         videoRect[1].Set(0, -0.5f, 1f, 0.5f);
                         videoRect[2].Set(0.5f, 0.5f, 1.5f, 1.5f);
@@ -661,13 +661,13 @@ namespace DraleTix
                     videoRect[4].Set(0.5f, 0.5f, 1.5f, 1.5f);
                 }
                 // Scale the images to fit the composition area                   
-                if ((mode & (uint)MIXER_MODE.Scale) != 0)
+                if ((mode & MIXER_MODE.Scale) != 0)
                 {
                     FitIntoCompositionArea();
                 }
 
             }
-            else if ((mode & (uint)MIXER_MODE.PIP) != 0)
+            else if ((mode & MIXER_MODE.PIP) != 0)
             {
                 videoRect[param].Set(0f, 0f, 1f, 1f);
 
@@ -703,7 +703,7 @@ namespace DraleTix
 
                 }
 
-                if ((mode & (uint)MIXER_MODE.Mix) != 0)
+                if ((mode & MIXER_MODE.Mix) != 0)
                 {
                     hr = 0;
                     for (i = 1; (i < srcCount) && (hr == 0); i++)
@@ -817,8 +817,7 @@ namespace DraleTix
         public int ScaleMax(int streamNum)
         {
             videoRect[streamNum].Set(0f, 0f, 1f, 1f);
-            int hr = SetOuputRect(streamNum, videoRect[streamNum]);
-            return hr;
+            return SetOuputRect(streamNum, videoRect[streamNum]);
         }
         /// <summary>
         /// Swaps left and right in the stored rectangle; a second call undoes the first.
@@ -918,7 +917,7 @@ namespace DraleTix
             IntPtr thisFont = CreateThisFont(font);
             IntPtr oldFont = Module1.SelectObject(memDC, thisFont);
             // Black background behind the text.
-            Module1.SetBkColor(memDC, (uint)(0));
+            Module1.SetBkColor(memDC, 0);
             Module1.SetTextColor(memDC, (uint)color.R | ((uint)color.G << 8) | ((uint)color.B << 16));
             IntPtr thisText = Marshal.StringToHGlobalUni(text);
             // text.Length counts UTF-16 code units, which matches the wide string built by
@@ -936,7 +935,7 @@ namespace DraleTix
         public void DrawString(String text, IntPtr font, Color color, float x, float y)
         {
             Module1.SelectObject(memDC,  font);
-            Module1.SetBkColor(memDC, (uint)(0));
+            Module1.SetBkColor(memDC, 0);
             Module1.SetTextColor(memDC, (uint)color.R | ((uint)color.G << 8) | ((uint)color.B << 16));
             IntPtr thisText = Marshal.StringToHGlobalUni(text);
             Module1.TextOutW(memDC, (int)x, (int)y, thisText, text.Length);
@@ -952,7 +951,7 @@ namespace DraleTix
             // 8, clip 1, quality 5, pitch 0.
             thisFont = Module1.CreateFontW(font.Height, 0, 0, 0,
             1000, (uint)(font.Italic?1:0), (uint)(font.Underline?1:0), (uint)(font.Strikeout?1:0),
-            (uint)(1), (uint)(8), (uint)(1), (uint)(5), (uint)(0), thisName);
+            1, 8, 1, 5, 0, thisName);
             Marshal.FreeHGlobal(thisName);
             return thisFont;
         }
@@ -1007,14 +1006,12 @@ namespace DraleTix
         #region Timing and GetCurrentPosition
         public int GetTimeFormatW()
         {
-            int hr = (int)Utilities.GetTimeFormatW(pMediaSeeking );
-            return hr;
+            return (int)Utilities.GetTimeFormatW(pMediaSeeking );
         }
 
         public int SetTimeFormat(TimeFormat format)
         {
-            int hr = Utilities.SetTimeFormat(format, pMediaSeeking);
-            return hr;
+            return Utilities.SetTimeFormat(format, pMediaSeeking);
         }
 
         public double StartTime

@@ -46,10 +46,10 @@ namespace DraleTix
 
             // All native pointers start at zero so cleanup and null checks can tell which ones a
             // derived class actually set.
-            pGraph = (IGraphBuilder*) 0;
-            pCGBuilder = (ICaptureGraphBuilder2*) 0;
+            pGraph = null;
+            pCGBuilder = null;
             pVMRFilter = null;
-            pMediaController = (IMediaControl*) 0;  
+            pMediaController = null;  
 
             // -1 marks a graph whose build has not reported success; derived constructors
             // overwrite it.
@@ -356,15 +356,14 @@ namespace DraleTix
         /// <returns>An error code.</returns>
         public virtual Int32 GetVideoSize([Out] dsRect sizeRect)
         {
-            Int32 hr = 0;
             Size videoSize = this.GetVideoSize();
 
             // The rectangle is inclusive: a 640x480 video gives (0,0)-(479,639), each far edge one
             // less than the size. An empty size gives -1 for both. Argument order is taken as the
-            // Copy signature expects; hr is always 0 here.
+            // Copy signature expects.
             dsRect.Copy(sizeRect, 0, 0, videoSize.Height - 1, videoSize.Width - 1 );
 
-            return hr;
+            return 0;
         }
 
         /// <summary>
@@ -454,9 +453,7 @@ namespace DraleTix
         /// <returns>An error code.</returns>
         public virtual Int32 Render()
         {
-            Int32 hr = 0;
-
-            return hr;
+            return 0;
         }
 
         /// <summary>
@@ -470,7 +467,7 @@ namespace DraleTix
             // The device context is taken from theHWND for this one repaint and released right
             // after, so each call pairs one GetDC with one ReleaseDC.
             HDC__* hdc = Module1.GetDC(theHWND);
-            Int32 hr = pVMRFilter.RepaintVideo(theHWND, hdc);
+            pVMRFilter.RepaintVideo(theHWND, hdc);
             Module1.ReleaseDC(theHWND, hdc);
         }
 
@@ -487,7 +484,7 @@ namespace DraleTix
 
             // The caller owns aHwnd and aHdc; nothing is released here, unlike the parameterless
             // overload.
-            Int32 hr = pVMRFilter.RepaintVideo(
+            pVMRFilter.RepaintVideo(
                 (HWND__*)aHwnd.ToPointer(), (HDC__*)aHdc.ToPointer());
         }
 
