@@ -94,9 +94,9 @@ namespace BioGenICam
         {
             set
             {
-                for (int num = cameras.Count - 1; num >= 0; num--)
+                for (int i = cameras.Count - 1; i >= 0; i--)
                 {
-                    cameras[num].AviAuthorName = value;
+                    cameras[i].AviAuthorName = value;
                 }
             }
         }
@@ -111,9 +111,9 @@ namespace BioGenICam
             set
             {
                 compressionQuality = value;
-                for (int num = cameras.Count - 1; num >= 0; num--)
+                for (int i = cameras.Count - 1; i >= 0; i--)
                 {
-                    cameras[num].CompressionQuality = value;
+                    cameras[i].CompressionQuality = value;
                 }
             }
         }
@@ -133,9 +133,9 @@ namespace BioGenICam
             set
             {
                 useBaCoCo = value;
-                for (int num = cameras.Count - 1; num >= 0; num--)
+                for (int i = cameras.Count - 1; i >= 0; i--)
                 {
-                    cameras[num].UseBaslerColorConverter = value;
+                    cameras[i].UseBaslerColorConverter = value;
                 }
             }
         }
@@ -153,9 +153,9 @@ namespace BioGenICam
             get => frameRate;
             set
             {
-                for (int num = cameras.Count - 1; num >= 0; num--)
+                for (int i = cameras.Count - 1; i >= 0; i--)
                 {
-                    cameras[num].FrameRate = value;
+                    cameras[i].FrameRate = value;
                 }
                 frameRate = value;
             }
@@ -169,16 +169,16 @@ namespace BioGenICam
         {
             get
             {
-                float num = float.MaxValue;
-                for (int num2 = cameras.Count - 1; num2 >= 0; num2--)
+                float max = float.MaxValue;
+                for (int i = cameras.Count - 1; i >= 0; i--)
                 {
-                    float frameRateMax = cameras[num2].FrameRateMax;
-                    if (frameRateMax < num)
+                    float frameRateMax = cameras[i].FrameRateMax;
+                    if (frameRateMax < max)
                     {
-                        num = frameRateMax;
+                        max = frameRateMax;
                     }
                 }
-                return num;
+                return max;
             }
         }
 
@@ -186,9 +186,9 @@ namespace BioGenICam
         {
             set
             {
-                for (int num = cameras.Count - 1; num >= 0; num--)
+                for (int i = cameras.Count - 1; i >= 0; i--)
                 {
-                    cameras[num].FrameRateEnable = value;
+                    cameras[i].FrameRateEnable = value;
                 }
             }
         }
@@ -218,24 +218,23 @@ namespace BioGenICam
         {
             get
             {
-                int num = cameras.Count - 1;
-                int num3;
-                int num2 = (num3 = cameras[num].CapturedImCount);
-                int num4 = num - 1;
-                if (num4 >= 0)
+                int last = cameras.Count - 1;
+                int min = cameras[last].CapturedImCount;
+                int i = last - 1;
+                if (i >= 0)
                 {
                     do
                     {
-                        num3 = cameras[num4].CapturedImCount;
-                        if (num3 < num2)
+                        int count = cameras[i].CapturedImCount;
+                        if (count < min)
                         {
-                            num2 = num3;
+                            min = count;
                         }
-                        num4--;
+                        i--;
                     }
-                    while (num4 >= 0);
+                    while (i >= 0);
                 }
-                return num2;
+                return min;
             }
         }
 
@@ -248,9 +247,9 @@ namespace BioGenICam
             set
             {
                 timeOut = value;
-                for (int num = cameras.Count - 1; num >= 0; num--)
+                for (int i = cameras.Count - 1; i >= 0; i--)
                 {
-                    cameras[num].TimeOut = value;
+                    cameras[i].TimeOut = value;
                 }
             }
         }
@@ -267,9 +266,9 @@ namespace BioGenICam
             set
             {
                 useExternTrigger4Live = value;
-                for (int num = cameras.Count - 1; num >= 0; num--)
+                for (int i = cameras.Count - 1; i >= 0; i--)
                 {
-                    cameras[num].UseExternTrigger4Live = value;
+                    cameras[i].UseExternTrigger4Live = value;
                 }
             }
         }
@@ -339,9 +338,9 @@ namespace BioGenICam
         /// </summary>
         private void DisposeGC()
         {
-            for (int num = cameras.Count - 1; num >= 0; num--)
+            for (int i = cameras.Count - 1; i >= 0; i--)
             {
-                cameras[num]?.Dispose();
+                cameras[i]?.Dispose();
             }
             mutex.Dispose();
             Native.CV_TerminateCameraController0(disposeCtrlCppObject: true);
@@ -371,14 +370,14 @@ namespace BioGenICam
         public virtual GenICamera CreateCamera(CameraInfo cameraInfo, [MarshalAs(UnmanagedType.U1)] bool allowSameModel)
         {
             CameraInfoList cameraListInfo = GetCameraListInfo(false);
-            int num = cameraListInfo.FindMatch(cameraInfo);
+            int index = cameraListInfo.FindMatch(cameraInfo);
             // Falls back to the same model only when no exact match exists. If allowSameModel is
-            // false and there is no match, num stays negative and is still passed to
+            // false and there is no match, index stays negative and is still passed to
             // CreateCamera(int).
-            if (num < 0 && allowSameModel)
+            if (index < 0 && allowSameModel)
             {
-                num = cameraListInfo.FindSameModel(cameraInfo);
-                if (num < 0)
+                index = cameraListInfo.FindSameModel(cameraInfo);
+                if (index < 0)
                 {
                     return null;
                 }
@@ -392,7 +391,7 @@ namespace BioGenICam
             }
             if (i == count)
             {
-                return CreateCamera(num);
+                return CreateCamera(index);
             }
             return null;
         }
@@ -409,40 +408,34 @@ namespace BioGenICam
                 cameraInfoList = GetCameraListInfo(false);
             }
             int count = cameraInfoList.Count;
-            int count2;
-            int num;
-            if ((count2 = cameras.Count) != 0)
+            int createdCount = cameras.Count;
+            int index;
+            if (createdCount != 0)
             {
-                num = -1;
-                // The loop stops at the first index not yet in cameras, because num turns
+                index = -1;
+                // The loop stops at the first index not yet in cameras, because index turns
                 // non-negative there.
-                for (int i = 0; i < count && num < 0; i++)
+                for (int i = 0; i < count && index < 0; i++)
                 {
                     int j;
-                    for (j = 0; j < count2 && !cameras[j].CameraInformation.Equals(cameraInfoList[i]); j++)
+                    for (j = 0; j < createdCount && !cameras[j].CameraInformation.Equals(cameraInfoList[i]); j++)
                     {
                     }
-                    int num2;
-                    if (j == count2)
+                    if (j == createdCount)
                     {
-                        num2 = i;
+                        index = i;
                     }
-                    else
-                    {
-                        num2 = num;
-                    }
-                    num = num2;
                 }
-                if (num < 0)
+                if (index < 0)
                 {
                     return null;
                 }
             }
             else
             {
-                num = 0;
+                index = 0;
             }
-            return CreateCamera(num);
+            return CreateCamera(index);
         }
 
         /// <summary>
@@ -453,16 +446,16 @@ namespace BioGenICam
         [return: MarshalAs(UnmanagedType.U1)]
         public virtual bool ExchangeCameras(GenICamera camera1, GenICamera camera2)
         {
-            int num = cameras.IndexOf(camera1);
-            int num2 = cameras.IndexOf(camera2);
-            if (num >= 0 && num2 >= 0)
+            int idx1 = cameras.IndexOf(camera1);
+            int idx2 = cameras.IndexOf(camera2);
+            if (idx1 >= 0 && idx2 >= 0)
             {
-                CameraInfo cameraInformation = camera1.CameraInformation;
-                CameraInfo cameraInformation2 = camera2.CameraInformation;
-                cameraSettingsList.Exchange(cameraInformation, cameraInformation2);
-                cameraInfoList.Exchange(cameraInformation, cameraInformation2);
-                cameras[num] = camera2;
-                cameras[num2] = camera1;
+                CameraInfo cameraInfo1 = camera1.CameraInformation;
+                CameraInfo cameraInfo2 = camera2.CameraInformation;
+                cameraSettingsList.Exchange(cameraInfo1, cameraInfo2);
+                cameraInfoList.Exchange(cameraInfo1, cameraInfo2);
+                cameras[idx1] = camera2;
+                cameras[idx2] = camera1;
                 return true;
             }
             return false;
@@ -476,34 +469,22 @@ namespace BioGenICam
         public virtual Size AOI_Egalize(AOI_Positions position, int pixelMult)
         {
             int count = cameras.Count;
-            int num = int.MaxValue;
-            int num2 = int.MaxValue;
+            int width = int.MaxValue;
+            int height = int.MaxValue;
             for (int i = 0; i < count; i++)
             {
-                int num3 = cameras[i].WidthMax / pixelMult * pixelMult;
-                int num4;
-                if (num3 < num)
+                int cameraWidth = cameras[i].WidthMax / pixelMult * pixelMult;
+                if (cameraWidth < width)
                 {
-                    num4 = num3;
+                    width = cameraWidth;
                 }
-                else
+                int cameraHeight = cameras[i].HeightMax / pixelMult * pixelMult;
+                if (cameraHeight < height)
                 {
-                    num4 = num;
+                    height = cameraHeight;
                 }
-                num = num4;
-                int num6 = cameras[i].HeightMax / pixelMult * pixelMult;
-                int num5;
-                if (num6 < num2)
-                {
-                    num5 = num6;
-                }
-                else
-                {
-                    num5 = num2;
-                }
-                num2 = num5;
             }
-            Size size = new Size(num, num2);
+            Size size = new Size(width, height);
             for (int j = 0; j < count; j++)
             {
                 cameras[j].AOI_Set(size, position);
@@ -513,9 +494,9 @@ namespace BioGenICam
 
         public virtual void AOI_Set(Size size, AOI_Positions position)
         {
-            for (int num = cameras.Count - 1; num >= 0; num--)
+            for (int i = cameras.Count - 1; i >= 0; i--)
             {
-                cameras[num].AOI_Set(size, position);
+                cameras[i].AOI_Set(size, position);
             }
         }
 
@@ -525,22 +506,22 @@ namespace BioGenICam
         /// </summary>
         public virtual int CheckExposure(float frameRate)
         {
-            int num = 0;
-            for (int num2 = cameras.Count - 1; num2 >= 0; num2--)
+            int lowered = 0;
+            for (int i = cameras.Count - 1; i >= 0; i--)
             {
-                float num3 = cameras[num2].ComputeMaxExposure(frameRate);
-                if (cameras[num2].Exposure > num3)
+                float maxExposure = cameras[i].ComputeMaxExposure(frameRate);
+                if (cameras[i].Exposure > maxExposure)
                 {
-                    cameras[num2].Exposure = num3;
-                    num++;
+                    cameras[i].Exposure = maxExposure;
+                    lowered++;
                 }
             }
-            return num;
+            return lowered;
         }
 
-        protected void raise_FrameRateChanged(object value0, FrameRateEventArgs value1)
+        protected void raise_FrameRateChanged(object sender, FrameRateEventArgs e)
         {
-            this.FrameRateChanged?.Invoke(value0, value1);
+            this.FrameRateChanged?.Invoke(sender, e);
         }
 
         /// <summary>
@@ -551,7 +532,7 @@ namespace BioGenICam
         public virtual float CheckFrameRate(float frameRate, [MarshalAs(UnmanagedType.U1)] bool allowNonProgrammableFrameRate)
         {
             float frameRateMax = FrameRateMax;
-            bool flag = true;
+            bool frameRateEnabled = true;
             if (frameRate > frameRateMax)
             {
                 if (!allowNonProgrammableFrameRate)
@@ -562,7 +543,7 @@ namespace BioGenICam
                 else
                 {
                     CheckExposure(frameRate);
-                    flag = false;
+                    frameRateEnabled = false;
                     FrameRateEnable = false;
                     frameRate = ResultingFrameRate;
                 }
@@ -575,7 +556,7 @@ namespace BioGenICam
             }
             // Exposure must be lowered before the rate is applied, so that the exposure fits the
             // new frame period.
-            if (flag)
+            if (frameRateEnabled)
             {
                 FrameRateEnable = true;
                 CheckExposure(frameRate);
@@ -599,30 +580,29 @@ namespace BioGenICam
         /// </summary>
         public virtual int EstimateMemoryRequirement(int nbImToCapture, BayerCompressors compressorType)
         {
-            long num = 0L;
-            int num2;
+            long bytes = 0L;
+            long imagesCount;
             if (compressorType == BayerCompressors.none)
             {
-                num2 = nbImToCapture;
+                imagesCount = nbImToCapture;
             }
             else
             {
-                num2 = cameras[0].BuffersCount;
+                imagesCount = cameras[0].BuffersCount;
             }
-            long num3 = num2;
             for (int i = 0; i < cameras.Count; i++)
             {
-                // The product is computed in long because num3 is long. Width*Height alone is int.
-                num = cameras[i].Width * cameras[i].Height * num3 + num;
+                // The product is computed in long because imagesCount is long. Width*Height alone is int.
+                bytes = cameras[i].Width * cameras[i].Height * imagesCount + bytes;
             }
             if (compressorType == BayerCompressors.Bic0 || compressorType == BayerCompressors.Bic1)
             {
                 for (int j = 0; j < cameras.Count; j++)
                 {
-                    num = (long)((double)cameras[j].Width * cameras[j].Height * nbImToCapture * 0.7 + (double)num);
+                    bytes = (long)((double)cameras[j].Width * cameras[j].Height * nbImToCapture * 0.7 + bytes);
                 }
             }
-            return (int)(((long)((double)num * 1.05) >> 20) + 1);
+            return (int)(((long)(bytes * 1.05) >> 20) + 1);
         }
 
         /// <summary>
@@ -633,20 +613,20 @@ namespace BioGenICam
         {
             get
             {
-                int num = 0;
+                int size = 0;
                 for (int i = 0; i < cameras.Count; i++)
                 {
-                    num += cameras[i].Width * cameras[i].Height;
+                    size += cameras[i].Width * cameras[i].Height;
                 }
-                return num;
+                return size;
             }
         }
 
         public virtual void StopGrabImages()
         {
-            for (int num = cameras.Count - 1; num >= 0; num--)
+            for (int i = cameras.Count - 1; i >= 0; i--)
             {
-                cameras[num].StopGrabImages();
+                cameras[i].StopGrabImages();
             }
         }
 
@@ -676,9 +656,9 @@ namespace BioGenICam
 
         public virtual void RemoveUnusedBuffers(int fromIdx)
         {
-            for (int num = cameras.Count - 1; num >= 0; num--)
+            for (int i = cameras.Count - 1; i >= 0; i--)
             {
-                cameras[num].RemoveUnusedBuffers(fromIdx);
+                cameras[i].RemoveUnusedBuffers(fromIdx);
             }
         }
 
@@ -693,22 +673,22 @@ namespace BioGenICam
                 cameras[i].CancelWriteToFile();
             }
             int count = cameras.Count;
-            int num = count;
+            int pending = count;
             if (!waitCancelled)
             {
                 return;
             }
-            while (num > 0)
+            while (pending > 0)
             {
-                num = count;
+                pending = count;
                 for (int j = 0; j < count; j++)
                 {
                     if (cameras[j].WriteToFileCancelled)
                     {
-                        num--;
+                        pending--;
                     }
                 }
-                if (num > 0)
+                if (pending > 0)
                 {
                     Thread.Sleep(100);
                 }
@@ -725,22 +705,22 @@ namespace BioGenICam
                 cameras[i].CancelWriteToAviFile();
             }
             int count = cameras.Count;
-            int num = count;
+            int pending = count;
             if (!waitCancelled)
             {
                 return;
             }
-            while (num > 0)
+            while (pending > 0)
             {
-                num = count;
+                pending = count;
                 for (int j = 0; j < count; j++)
                 {
                     if (cameras[j].WriteToAviFileCancelled)
                     {
-                        num--;
+                        pending--;
                     }
                 }
-                if (num > 0)
+                if (pending > 0)
                 {
                     Thread.Sleep(100);
                 }
@@ -764,10 +744,10 @@ namespace BioGenICam
         {
             if (cameraSettingsList != null && camera != null)
             {
-                int num = cameraSettingsList.FindMatch(camera.CameraInformation);
-                if (num >= 0)
+                int index = cameraSettingsList.FindMatch(camera.CameraInformation);
+                if (index >= 0)
                 {
-                    camera.ApplySettings(cameraSettingsList[num]);
+                    camera.ApplySettings(cameraSettingsList[index]);
                 }
             }
         }
@@ -786,17 +766,16 @@ namespace BioGenICam
             {
                 for (int i = 0; i < cameras.Count; i++)
                 {
-                    int num = this.cameraSettingsList.FindMatch(cameras[i].CameraInformation);
-                    if (num >= 0)
+                    int index = this.cameraSettingsList.FindMatch(cameras[i].CameraInformation);
+                    if (index >= 0)
                     {
-                        cameras[i].ApplySettings(this.cameraSettingsList[num]);
+                        cameras[i].ApplySettings(this.cameraSettingsList[index]);
                     }
                 }
                 UseExternTrigger4Live = this.cameraSettingsList.UseExternTrigger4Live;
                 UseBaslerColorConverter = this.cameraSettingsList.UseBaslerColorConverter;
                 FrameRate = this.cameraSettingsList.FrameRate;
-                CameraSettingsList cameraSettingsList2 = this.cameraSettingsList;
-                TriggerConfig(cameraSettingsList2.ExternalTrigger, cameraSettingsList2.EdgeMode, cameraSettingsList2.MasterCameraIdx);
+                TriggerConfig(this.cameraSettingsList.ExternalTrigger, this.cameraSettingsList.EdgeMode, this.cameraSettingsList.MasterCameraIdx);
                 rtCompressorType = this.cameraSettingsList.RTCompressorType;
             }
         }
@@ -813,10 +792,10 @@ namespace BioGenICam
             }
             for (int i = 0; i < cameras.Count; i++)
             {
-                int num = cameraSettingsList.FindMatch(cameras[i].CameraInformation);
-                if (num >= 0)
+                int index = cameraSettingsList.FindMatch(cameras[i].CameraInformation);
+                if (index >= 0)
                 {
-                    cameras[i].UpdateSettingsTo(cameraSettingsList[num]);
+                    cameras[i].UpdateSettingsTo(cameraSettingsList[index]);
                 }
                 else
                 {
@@ -833,14 +812,14 @@ namespace BioGenICam
             return cameraSettingsList;
         }
 
-        protected void raise_EndWriteFiles(object value0, EndWriteFilesEventArgs value1)
+        protected void raise_EndWriteFiles(object sender, EndWriteFilesEventArgs e)
         {
-            this.EndWriteFiles?.Invoke(value0, value1);
+            this.EndWriteFiles?.Invoke(sender, e);
         }
 
-        protected void raise_EndWriteAviFiles(object value0, EndWriteFilesEventArgs value1)
+        protected void raise_EndWriteAviFiles(object sender, EndWriteFilesEventArgs e)
         {
-            this.EndWriteAviFiles?.Invoke(value0, value1);
+            this.EndWriteAviFiles?.Invoke(sender, e);
         }
 
         /// <summary>
