@@ -1,5 +1,4 @@
-using Sy = global::System;
-using SpCo = global::System.Runtime.CompilerServices;
+using System;
 
 namespace Ralralin.MathLib1 {
     public class CMkFilter {
@@ -52,19 +51,16 @@ namespace Ralralin.MathLib1 {
 
         // Constructor
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public CMkFilter(FilterSpecs aFilterSpecs) {
             specs = aFilterSpecs;
             ResetTables();
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static FilterSpecs GetDefaultFilter() {
             if (!defaultSpecsSet) return new FilterSpecs(MkFilterType.kButterworth, MkFilterMode.kLowPass, 2, 100.0d);
             return defaultSpecs;
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static void SetDefaultFilter(FilterSpecs aFilterSpecs) {
             defaultSpecs = aFilterSpecs;
             defaultSpecsSet = true;
@@ -72,7 +68,6 @@ namespace Ralralin.MathLib1 {
 
         // retourne le résultat du calcul
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public bool MakeFilter() {
             ResetTables();
             bool band = specs.passMode == MkFilterMode.kBandPass || specs.passMode == MkFilterMode.kBandStop;
@@ -101,7 +96,6 @@ namespace Ralralin.MathLib1 {
             return true;
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         private void ReportError(string message) {
             System.Console.Error.WriteLine("CMkFilter: " + message);
         }
@@ -112,21 +106,18 @@ namespace Ralralin.MathLib1 {
         public bool FilterPrepared {
             // FilterPrepared and IsFilterPrepared both expose the prepared state, one as a
             // property and one as a method.
-            [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
             get => prepared;
         }
 
         // check if filter is ok
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public bool IsFilterPrepared() => prepared;
 
         // determine Gain of response
         public double Gain {
-            [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
             get {
                 // The gain in the pass band: at DC, at Fs/2, at the centre, or their geometric mean for a band-stop
-                if (specs.passMode == MkFilterMode.kBandStop) return Sy.Math.Sqrt(dcGainValue * hfGainValue);
+                if (specs.passMode == MkFilterMode.kBandStop) return Math.Sqrt(dcGainValue * hfGainValue);
                 if (specs.filterType == MkFilterType.Resonator || specs.passMode == MkFilterMode.kBandPass) return centerGainValue;
                 if (specs.passMode == MkFilterMode.kHighPass) return hfGainValue;
                 return dcGainValue;
@@ -135,80 +126,65 @@ namespace Ralralin.MathLib1 {
 
         // calcul le gain au centre de la bande passante
         public double GainAtCenter {
-            [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
             get => centerGainValue;
         }
 
         public double PhaseAtCenter {
-            [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
             get => centerPhaseValue;
         }
 
         // calcul le gain en continu
         public double GainAtDC {
-            [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
             get => dcGainValue;
         }
         public double PhaseAtDC {
-            [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
             get => dcPhaseValue;
         }
 
         // calcul le gain en haute fréquence  Fs/2
         public double GainAtHF {
-            [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
             get => hfGainValue;
         }
 
         public double PhaseAtHF {
-            [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
             get => hfPhaseValue;
         }
 
         // returns the nuber of active poles in the filter
         public int NumberOfPoles {
-            [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
             get => (int)poleCount;
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public int GetNbPoles() => (int)poleCount;
 
         // returns the gain at the center of the filter
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public double GetCenterGain() => centerGainValue;
 
         // get a copy of the filter tables X and Y
         public double[] X_Coeffs {
             // X_Coeffs and Y_Coeffs hand out arrays. GetCoeffsTables writes into arrays the caller
             // supplies.
-            [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
             get => (double[])xCoeffs?.Clone();
         }
         public double[] Y_Coeffs {
-            [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
             get => (double[])yCoeffs?.Clone();
         }
 
         /// <summary>
         /// The caller allocates both arrays, so they must be large enough to hold the tables.
         /// </summary>
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public void GetCoeffsTables(double[] x_coeffs, double[] y_coeffs) {
             xCoeffs.CopyTo(x_coeffs, 0);
             yCoeffs.CopyTo(y_coeffs, 0);
         }
 
         public double Q_factor {
-            [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
             get => qFactor;
 
             // Q_factor is the only writable property in this class.
-            [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
             set { qFactor = value; }
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         private bool ComputeSPlane() {
             int order = specs.order;
             if (specs.filterType == MkFilterType.kBesselFlag) {
@@ -224,7 +200,7 @@ namespace Ralralin.MathLib1 {
             }
             // Butterworth poles, on the unit circle; Chebyshev squeezes them onto an ellipse
             for (int i = 0; i < 2 * order; i++) {
-                double theta = ((order & 1) != 0) ? (i * Sy.Math.PI) / order : ((i + 0.5d) * Sy.Math.PI) / order;
+                double theta = ((order & 1) != 0) ? (i * Math.PI) / order : ((i + 0.5d) * Math.PI) / order;
                 ChoosePole(complex.ExpImaginary(theta));
             }
             if (specs.filterType == MkFilterType.kChebyshev) {
@@ -232,30 +208,28 @@ namespace Ralralin.MathLib1 {
                     ReportError("Chebyshev ripple must be negative (dB)");
                     return false;
                 }
-                double rip = Sy.Math.Pow(10.0d, -specs.chebrip / 10.0d);
-                double eps = Sy.Math.Sqrt(rip - 1.0d);
+                double rip = Math.Pow(10.0d, -specs.chebrip / 10.0d);
+                double eps = Math.Sqrt(rip - 1.0d);
                 double y = complex.asinh(1.0d / eps) / order;
                 for (int i = 0; i < sPlane.numpoles; i++) {
-                    sPlane.poles[i].Real *= Sy.Math.Sinh(y);
-                    sPlane.poles[i].Imaginary *= Sy.Math.Cosh(y);
+                    sPlane.poles[i].Real *= Math.Sinh(y);
+                    sPlane.poles[i].Imaginary *= Math.Cosh(y);
                 }
             }
             return true;
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         private void ChoosePole(complex pole) {
             // Only the poles of the left half-plane make a stable filter
             if (pole.Real < 0.0d) sPlane.poles[sPlane.numpoles++] = pole;
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         private void NormalizeFilter() {
             // Prewarp for the bilinear transform; the matched z-transform takes the raw frequencies
-            warpedAlpha1 = specs.UseMatchedZTransform ? rawAlpha1 : Sy.Math.Tan(Sy.Math.PI * rawAlpha1) / Sy.Math.PI;
-            warpedAlpha2 = specs.UseMatchedZTransform ? rawAlpha2 : Sy.Math.Tan(Sy.Math.PI * rawAlpha2) / Sy.Math.PI;
-            double w1 = 2.0d * Sy.Math.PI * warpedAlpha1;
-            double w2 = 2.0d * Sy.Math.PI * warpedAlpha2;
+            warpedAlpha1 = specs.UseMatchedZTransform ? rawAlpha1 : Math.Tan(Math.PI * rawAlpha1) / Math.PI;
+            warpedAlpha2 = specs.UseMatchedZTransform ? rawAlpha2 : Math.Tan(Math.PI * rawAlpha2) / Math.PI;
+            double w1 = 2.0d * Math.PI * warpedAlpha1;
+            double w2 = 2.0d * Math.PI * warpedAlpha2;
             int n = sPlane.numpoles;
             switch (specs.passMode) {
                 case MkFilterMode.kLowPass:
@@ -271,7 +245,7 @@ namespace Ralralin.MathLib1 {
                     break;
                 case MkFilterMode.kBandPass:
                 case MkFilterMode.kBandStop: {
-                    double w0 = Sy.Math.Sqrt(w1 * w2), bw = w2 - w1;
+                    double w0 = Math.Sqrt(w1 * w2), bw = w2 - w1;
                     for (int i = 0; i < n; i++) {
                         complex hba = specs.passMode == MkFilterMode.kBandPass
                             ? sPlane.poles[i] * (0.5d * bw) : new complex(0.5d * bw) / sPlane.poles[i];
@@ -294,7 +268,6 @@ namespace Ralralin.MathLib1 {
             }
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         private void ComputeZBilinear() {
             zPlane.numpoles = sPlane.numpoles;
             zPlane.numzeros = sPlane.numzeros;
@@ -304,7 +277,6 @@ namespace Ralralin.MathLib1 {
             while (zPlane.numzeros < zPlane.numpoles) zPlane.zeros[zPlane.numzeros++] = complex.cmone;
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         private void ComputeZMatched() {
             zPlane.numpoles = sPlane.numpoles;
             zPlane.numzeros = sPlane.numzeros;
@@ -312,7 +284,6 @@ namespace Ralralin.MathLib1 {
             for (int i = 0; i < zPlane.numzeros; i++) zPlane.zeros[i] = complex.ComplexExp(sPlane.zeros[i]);
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         private bool ConvertToZPlane() {
             if (specs.filterType != MkFilterType.Resonator) {
                 if (specs.UseMatchedZTransform) ComputeZMatched(); else ComputeZBilinear();
@@ -321,29 +292,29 @@ namespace Ralralin.MathLib1 {
             // Resonator: a pole pair of radius exp(-theta / 2Q) whose angle is tuned by bisection until the
             // phase of the band-pass (zeros at DC and Fs/2) at the centre frequency is zero; the band-pass
             // keeps those zeros, the band-stop puts them on the unit circle at the centre frequency
-            double theta = 2.0d * Sy.Math.PI * rawAlpha1;
+            double theta = 2.0d * Math.PI * rawAlpha1;
             bool stop = specs.passMode == MkFilterMode.kBandStop;
             zPlane.numzeros = 2;
             zPlane.zeros[0] = stop ? complex.ExpImaginary(theta) : complex.cone;
             zPlane.zeros[1] = stop ? complex.ExpImaginary(-theta) : complex.cmone;
             zPlane.numpoles = 2;
-            double radius = Sy.Math.Exp(-theta / (2.0d * qFactor));
+            double radius = Math.Exp(-theta / (2.0d * qFactor));
             complex[] top = new complex[3], bot = new complex[3], roots = new complex[2];
             top[0] = complex.cone;
             MultiplyIn(complex.cone, 0, top);
             MultiplyIn(complex.cmone, 1, top);
-            double thm = theta, th1 = 0.0d, th2 = Sy.Math.PI;
+            double thm = theta, th1 = 0.0d, th2 = Math.PI;
             for (int i = 0; i < 50; i++) {
                 // Poles: the roots of z^2 - 2 r cos(thm) z + r^2
                 bot[0] = new complex(radius * radius);
-                bot[1] = new complex(-2.0d * radius * Sy.Math.Cos(thm));
+                bot[1] = new complex(-2.0d * radius * Math.Cos(thm));
                 bot[2] = complex.cone;
                 if (!FindRoots(bot, 2, roots)) return false;
                 zPlane.poles[0] = roots[0];
                 zPlane.poles[1] = roots[1];
                 complex g = complex.evaluate(top, 2, bot, 2, complex.ExpImaginary(theta));
                 double phi = g.Imaginary / g.Real;
-                if (Sy.Math.Abs(phi) < EPS) return true;
+                if (Math.Abs(phi) < EPS) return true;
                 if (phi > 0.0d) th2 = thm; else th1 = thm;
                 thm = 0.5d * (th1 + th2);
             }
@@ -351,7 +322,6 @@ namespace Ralralin.MathLib1 {
             return true;
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         private bool ExpandPolynomials() {
             // Expands the products of (z - zero) and (z - pole) into xCoeffs and yCoeffs, still unnormalised
             complex[] top = new complex[MAXPOLES + 1], bot = new complex[MAXPOLES + 1];
@@ -362,31 +332,30 @@ namespace Ralralin.MathLib1 {
             xCoeffs = new double[zPlane.numzeros + 1];
             yCoeffs = new double[zPlane.numpoles + 1];
             for (int i = 0; i <= zPlane.numzeros; i++) {
-                if (Sy.Math.Abs(top[i].Imaginary) > EPS) { ReportError("complex coefficient in the numerator"); return false; }
+                if (Math.Abs(top[i].Imaginary) > EPS) { ReportError("complex coefficient in the numerator"); return false; }
                 xCoeffs[i] = top[i].Real;
             }
             for (int i = 0; i <= zPlane.numpoles; i++) {
-                if (Sy.Math.Abs(bot[i].Imaginary) > EPS) { ReportError("complex coefficient in the denominator"); return false; }
+                if (Math.Abs(bot[i].Imaginary) > EPS) { ReportError("complex coefficient in the denominator"); return false; }
                 yCoeffs[i] = bot[i].Real;
             }
             return true;
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         private bool ComputeCoefficients() {
             int nz = zPlane.numzeros, np = zPlane.numpoles;
             complex[] top = new complex[nz + 1], bot = new complex[np + 1];
             for (int i = 0; i <= nz; i++) top[i] = new complex(xCoeffs[i]);
             for (int i = 0; i <= np; i++) bot[i] = new complex(yCoeffs[i]);
             dcGain = complex.evaluate(top, nz, bot, np, complex.cone);
-            fcGain = complex.evaluate(top, nz, bot, np, complex.ExpImaginary(Sy.Math.PI * (rawAlpha1 + rawAlpha2)));
+            fcGain = complex.evaluate(top, nz, bot, np, complex.ExpImaginary(Math.PI * (rawAlpha1 + rawAlpha2)));
             hfGain = complex.evaluate(top, nz, bot, np, complex.cmone);
             dcGainValue = complex.hypot(dcGain.Real, dcGain.Imaginary);
-            dcPhaseValue = Sy.Math.Atan2(dcGain.Imaginary, dcGain.Real);
+            dcPhaseValue = Math.Atan2(dcGain.Imaginary, dcGain.Real);
             centerGainValue = complex.hypot(fcGain.Real, fcGain.Imaginary);
-            centerPhaseValue = Sy.Math.Atan2(fcGain.Imaginary, fcGain.Real);
+            centerPhaseValue = Math.Atan2(fcGain.Imaginary, fcGain.Real);
             hfGainValue = complex.hypot(hfGain.Real, hfGain.Imaginary);
-            hfPhaseValue = Sy.Math.Atan2(hfGain.Imaginary, hfGain.Real);
+            hfPhaseValue = Math.Atan2(hfGain.Imaginary, hfGain.Real);
             // y[n] = sum x_i x[n-N+i] / Gain + sum y_i y[n-N+i]
             double lead = yCoeffs[np];
             for (int i = 0; i <= nz; i++) xCoeffs[i] /= lead;
@@ -398,7 +367,6 @@ namespace Ralralin.MathLib1 {
         /// The roots are written into the array the caller passes in, and the bool reports the
         /// outcome.
         /// </summary>
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         private bool FindRoots(complex[] coefficients, int order, complex[] roots) {
             // Durand-Kerner iteration on the polynomial coefficients[0..order] (coefficients[i] goes with z^i)
             complex lead = coefficients[order];
@@ -411,7 +379,7 @@ namespace Ralralin.MathLib1 {
                     for (int j = 0; j < order; j++) if (j != i) den = den * (roots[i] - roots[j]);
                     complex step = complex.EvaluatePolynomial(coefficients, order, roots[i]) / den;
                     roots[i] = roots[i] - step;
-                    change = Sy.Math.Max(change, complex.hypot(step.Real, step.Imaginary));
+                    change = Math.Max(change, complex.hypot(step.Real, step.Imaginary));
                 }
                 if (change < EPS * EPS) return true;
             }
@@ -422,7 +390,6 @@ namespace Ralralin.MathLib1 {
         /// count is passed separately from the array length, so only part of the coefficients array
         /// may be used.
         /// </summary>
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         private void MultiplyIn(complex root, int count, complex[] coefficients) {
             // Multiplies the polynomial of degree count by (z - root)
             complex nw = -root;
@@ -431,7 +398,6 @@ namespace Ralralin.MathLib1 {
             coefficients[0] = nw * coefficients[0];
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         private void ResetTables() {
             prepared = false;
             poleCount = 0;
@@ -441,13 +407,11 @@ namespace Ralralin.MathLib1 {
             yCoeffs = new double[0];
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         private bool IsValidFrequency(double frequency) => frequency > 0.0d && frequency < specs.sampleRate / 2.0d;
 
 
         // static ctor
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         static CMkFilter() {
             // Set explicitly to false so the shared default counts as unset until SetDefaultFilter
             // is called.

@@ -1,10 +1,5 @@
 using Ralralin.MathLib1;
-using Sy = global::System;
-using Sd = global::System.Diagnostics;
-using Sr = global::System.Runtime;
-using SpCo = global::System.Runtime.CompilerServices;
-using SpIo = global::System.Runtime.InteropServices;
-using SpS = global::System.Security;
+using System;
 
 namespace Ralralin.MathLib1 {
     public partial class FIRfilter {
@@ -40,7 +35,6 @@ namespace Ralralin.MathLib1 {
         private double highCutoff;
         private double currentValue;
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public FIRfilter(FilterSpecs filterSpecs, FIRfilter.GetSourceDataDlg getDataDlg = null) {
             this.filterSpecs = filterSpecs;
             this.getDataDlg = getDataDlg;
@@ -51,12 +45,10 @@ namespace Ralralin.MathLib1 {
             currentValue = 0.0d;
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static FilterSpecs GetDefaultFilter() => new FilterSpecs(MkFilterType.FIR, MkFilterMode.kLowPass, FilterWindowMode.Hamming, 20, 100.0d);
 
         // create table of coeffs
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         private void CreateCoefficients() {
             // Windowed sinc centred on order / 2; high-pass and band-stop by spectral inversion
             int order = filterSpecs.order;
@@ -75,65 +67,57 @@ namespace Ralralin.MathLib1 {
                      : filterSpecs.passMode == MkFilterMode.kBandPass ? 0.5d * (lowCutoff + highCutoff) : 0.0d;
             double re = 0.0d, im = 0.0d;
             for (int k = 0; k <= order; k++) {
-                re += coefficients[k] * Sy::Math.Cos(2.0d * Sy::Math.PI * f * k);
-                im -= coefficients[k] * Sy::Math.Sin(2.0d * Sy::Math.PI * f * k);
+                re += coefficients[k] * Math.Cos(2.0d * Math.PI * f * k);
+                im -= coefficients[k] * Math.Sin(2.0d * Math.PI * f * k);
             }
             gain = complex.hypot(re, im);
             for (int k = 0; k <= order; k++) coefficients[k] /= gain;
         }
 
         private static double LowPassTap(double cutoff, double n) =>
-            n == 0.0d ? 2.0d * cutoff : Sy::Math.Sin(2.0d * Sy::Math.PI * cutoff * n) / (Sy::Math.PI * n);
+            n == 0.0d ? 2.0d * cutoff : Math.Sin(2.0d * Math.PI * cutoff * n) / (Math.PI * n);
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         private void ApplyWindowing() {
             for (int k = 0; k < coefficients.Length; k++) coefficients[k] *= ComputeWindow((double)k / filterSpecs.order);
         }
 
         public FIRfilter.GetSourceDataDlg GetDataDlg {
-            [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
             get => getDataDlg;
 
-            [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
             set { getDataDlg = value; }
         }
 
         // calcul the gain of the filter
         public double Gain {
-            [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
             get => gain;
         }
 
         // access to coefficients tab
 
         public double[] Coefficients {
-            [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
             get => coefficients;
         }
 
         // return order of filter
         public int Order {
-            [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
             get => filterSpecs.order;
         }
 
         // return width of filter
         public int Width {
-            [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
             get => filterSpecs.order + 1;
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         private double ComputeWindow(double x) {
             // x runs from 0 to 1 across the taps
             switch (filterSpecs.windowingMode) {
-                case FilterWindowMode.Bartelett: return 1.0d - Sy::Math.Abs(2.0d * x - 1.0d);
-                case FilterWindowMode.Hann: return 0.5d - 0.5d * Sy::Math.Cos(2.0d * Sy::Math.PI * x);
-                case FilterWindowMode.Hamming: return 0.54d - 0.46d * Sy::Math.Cos(2.0d * Sy::Math.PI * x);
-                case FilterWindowMode.Blackman: return 0.42d - 0.5d * Sy::Math.Cos(2.0d * Sy::Math.PI * x) + 0.08d * Sy::Math.Cos(4.0d * Sy::Math.PI * x);
+                case FilterWindowMode.Bartelett: return 1.0d - Math.Abs(2.0d * x - 1.0d);
+                case FilterWindowMode.Hann: return 0.5d - 0.5d * Math.Cos(2.0d * Math.PI * x);
+                case FilterWindowMode.Hamming: return 0.54d - 0.46d * Math.Cos(2.0d * Math.PI * x);
+                case FilterWindowMode.Blackman: return 0.42d - 0.5d * Math.Cos(2.0d * Math.PI * x) + 0.08d * Math.Cos(4.0d * Math.PI * x);
                 case FilterWindowMode.Kaiser: {
                     double t = 2.0d * x - 1.0d;
-                    return BesselI0(filterSpecs.beta * Sy::Math.Sqrt(1.0d - t * t)) / BesselI0(filterSpecs.beta);
+                    return BesselI0(filterSpecs.beta * Math.Sqrt(1.0d - t * t)) / BesselI0(filterSpecs.beta);
                 }
                 default: return 1.0d;
             }
@@ -151,17 +135,14 @@ namespace Ralralin.MathLib1 {
 
         // filtrage
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-        [SpCo::SpecialName]
         private void AddValue(double value) {
             // buffer keeps the last Width samples, oldest first; currentValue is their filtered value
-            Sy::Array.Copy(buffer, 1, buffer, 0, buffer.Length - 1);
+            Array.Copy(buffer, 1, buffer, 0, buffer.Length - 1);
             buffer[buffer.Length - 1] = value;
             currentValue = 0.0d;
             for (int k = 0; k < buffer.Length; k++) currentValue += coefficients[k] * buffer[k];
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public double CalValue(int index) {
             // The taps are centred on index
             int first = index - filterSpecs.order / 2;
@@ -169,7 +150,6 @@ namespace Ralralin.MathLib1 {
             return currentValue;
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public bool CalValue(int index, FIRfilter.GetParamSourceDataDlg getData, object param1, int param2, out double filteredValue) {
             // The out parameter must be assigned on every path before returning.
             filteredValue = default;

@@ -1,11 +1,5 @@
 using System;
 using System.Xml;
-using Sy = global::System;
-using Sd = global::System.Diagnostics;
-using Sr = global::System.Runtime;
-using SpCo = global::System.Runtime.CompilerServices;
-using SpIo = global::System.Runtime.InteropServices;
-using SpS = global::System.Security;
 
 namespace Ralralin.MathLib1 {
     // Filter type to be constructed
@@ -29,7 +23,6 @@ namespace Ralralin.MathLib1 {
         /// </summary>
         public const double defBeta = 3.0d;
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public FilterSpecs(MkFilterType filterType, MkFilterMode passMode, int order, double corner1, double corner2 = 500.0d, double sampleRate = 2000.0d, double chebrip = -10.0d) : this() {
             this.filterType = filterType;
             this.passMode = passMode;
@@ -42,7 +35,6 @@ namespace Ralralin.MathLib1 {
             beta = defBeta;
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public FilterSpecs(MkFilterType filterType, MkFilterMode passMode, FilterWindowMode windowingMode, int order, double corner1, double corner2 = 500.0d, double beta = defBeta, double sampleRate = 2000.0d) : this() {
             this.filterType = filterType;
             this.passMode = passMode;
@@ -56,7 +48,6 @@ namespace Ralralin.MathLib1 {
 
         // Serialization support
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public void LoadFrom(XmlReader reader) {
             // The reader stands on the XmlElem_Filter element; it is left past its end tag
             string endElm = reader.Name;
@@ -82,7 +73,6 @@ namespace Ralralin.MathLib1 {
             reader.Read();
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public void PutTo(XmlWriter writer) {
             writer.WriteStartElement(XmlElem_Filter);
             WriteElement(writer, "filterType", filterType.ToString());
@@ -99,7 +89,6 @@ namespace Ralralin.MathLib1 {
             writer.WriteEndElement();
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static void SkipElement(XmlReader reader) {
             // Moves past the current element and all its children
             reader.Skip();
@@ -108,13 +97,11 @@ namespace Ralralin.MathLib1 {
         /// <summary>
         /// The result is returned as object, so callers must cast it to enumType themselves.
         /// </summary>
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static object ReadElementEnum(XmlReader reader, Type enumType, object defaultValue) {
             string name = reader.ReadElementContentAsString().Trim();
             return Enum.IsDefined(enumType, name) ? Enum.Parse(enumType, name) : defaultValue;
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static void WriteElement(XmlWriter writer, string elementName, string value) {
             writer.WriteStartElement(elementName);
             writer.WriteValue(value);
@@ -125,14 +112,12 @@ namespace Ralralin.MathLib1 {
         /// Overloads for string, int and double values write the same element name with different
         /// value types.
         /// </summary>
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static void WriteElement(XmlWriter writer, string elementName, int value) {
             writer.WriteStartElement(elementName);
             writer.WriteValue(value);
             writer.WriteEndElement();
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static void WriteElement(XmlWriter writer, string elementName, double value) {
             writer.WriteStartElement(elementName);
             writer.WriteValue(value);

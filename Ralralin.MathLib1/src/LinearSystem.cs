@@ -1,9 +1,4 @@
-using Sy = global::System;
-using Sd = global::System.Diagnostics;
-using Sr = global::System.Runtime;
-using SpCo = global::System.Runtime.CompilerServices;
-using SpIo = global::System.Runtime.InteropServices;
-using SpS = global::System.Security;
+using System;
 
 namespace Ralralin.MathLib1 {
     public class LinearSystem {
@@ -13,7 +8,6 @@ namespace Ralralin.MathLib1 {
         private int[] pivots;
         private int rank;
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public LinearSystem(int rang) {
             rank = rang;
             pivots = new int[rang];
@@ -23,7 +17,6 @@ namespace Ralralin.MathLib1 {
         /// The matrix is a flat one-dimensional array, unlike CalculateDeterminant, which takes a
         /// two-dimensional one.
         /// </summary>
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public void ressystem(double[] MAT, double[] B, double[] X) {
             // Gaussian elimination with partial pivoting on copies, then back substitution
             double[] m = (double[])MAT.Clone();
@@ -49,19 +42,17 @@ namespace Ralralin.MathLib1 {
             }
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         private int FindPivot(double[] matrix, int column) {
             // Row, from the diagonal down, with the largest absolute value in the column
             int best = column;
             for (int row = column + 1; row < rank; row++)
-                if (Sy::Math.Abs(matrix[row * rank + column]) > Sy::Math.Abs(matrix[best * rank + column])) best = row;
+                if (Math.Abs(matrix[row * rank + column]) > Math.Abs(matrix[best * rank + column])) best = row;
             return best;
         }
 
         /// <summary>
         /// Operates on the flat matrix, so rows are located through the rank held by the instance.
         /// </summary>
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         private void SwapRows(double[] matrix, int row1, int row2) {
             for (int j = 0; j < rank; j++) {
                 double t = matrix[row1 * rank + j];
@@ -73,7 +64,6 @@ namespace Ralralin.MathLib1 {
         /// <summary>
         /// Takes a two-dimensional array, matching CalculateDeterminant rather than ressystem.
         /// </summary>
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         private double Cofactor(double[,] matrix, int row, int column) {
             int n = matrix.GetLength(0);
             double[,] minor = new double[n - 1, n - 1];
@@ -88,7 +78,6 @@ namespace Ralralin.MathLib1 {
             return ((row + column) % 2 == 0 ? 1.0d : -1.0d) * CalculateDeterminant(minor);
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public double CalculateDeterminant(double[,] Mat) {
             // Cofactor expansion along the first row
             int n = Mat.GetLength(0);

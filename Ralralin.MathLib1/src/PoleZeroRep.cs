@@ -1,10 +1,3 @@
-using Sy = global::System;
-using Sd = global::System.Diagnostics;
-using Sr = global::System.Runtime;
-using SpCo = global::System.Runtime.CompilerServices;
-using SpIo = global::System.Runtime.InteropServices;
-using SpS = global::System.Security;
-
 namespace Ralralin.MathLib1 {
     /// <summary>
     /// The arrays and their counts are separate fields, so numpoles and numzeros may be smaller
@@ -19,7 +12,6 @@ namespace Ralralin.MathLib1 {
         /// <summary>
         /// Only the pole count is passed in; numzeros has no parameter of its own.
         /// </summary>
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public PoleZeroRep(int nbPoles) : this() {
             poles = new complex[nbPoles];
             zeros = new complex[nbPoles];

@@ -1,62 +1,47 @@
-using Sy = global::System;
-using Sd = global::System.Diagnostics;
-using Sr = global::System.Runtime;
-using SpCo = global::System.Runtime.CompilerServices;
-using SpIo = global::System.Runtime.InteropServices;
-using SpS = global::System.Security;
+using System;
 
 namespace Ralralin.MathLib1 {
     /// <summary>
     /// All members are static, yet a public constructor still allows instances to be created.
     /// </summary>
     public class VectUtilities {
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public VectUtilities() { }
         /// <summary>
         /// The number of digits is returned as an int.
         /// </summary>
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static int GetNumberDecimalDigits(double value) {
-            decimal d = Sy::Math.Abs((decimal)value);
+            decimal d = Math.Abs((decimal)value);
             int digits = 0;
             while (d != decimal.Truncate(d)) { d *= 10m; digits++; }
             return digits;
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-        public static double dgtord(double degre) => degre * Sy::Math.PI / 180.0d;
+        public static double dgtord(double degre) => degre * Math.PI / 180.0d;
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static double DegreesToGrades(double degre) => degre * 400.0d / 360.0d;
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-        public static double rdtodg(double radian) => radian * 180.0d / Sy::Math.PI;
+        public static double rdtodg(double radian) => radian * 180.0d / Math.PI;
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-        public static double RadiansToGrades(double radian) => radian * 200.0d / Sy::Math.PI;
+        public static double RadiansToGrades(double radian) => radian * 200.0d / Math.PI;
 
         /// <summary>
         /// The float and double overloads each take two arrays and return a value of the same
         /// element type.
         /// </summary>
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static float CalcDistance3D(float[] a, float[] b) => (float)CalcDistance3D(new double[] { a[0], a[1], a[2] }, new double[] { b[0], b[1], b[2] });
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static double CalcDistance3D(double[] a, double[] b) => norme(new double[] { a[0] - b[0], a[1] - b[1], a[2] - b[2] });
 
         /// <summary>
         /// The matrix and vector element types vary across overloads, and the int matrix overloads
         /// take double vectors.
         /// </summary>
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static void TransformVector(double[,] matrix, double[] src, double[] dest) {
             // dest = matrix x src; src is copied first so that dest may be src
             double x = src[0], y = src[1], z = src[2];
             for (int i = 0; i < 3; i++) dest[i] = matrix[i, 0] * x + matrix[i, 1] * y + matrix[i, 2] * z;
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static void TransformVector(float[,] matrix, float[] src, float[] dest) {
             float x = src[0], y = src[1], z = src[2];
             for (int i = 0; i < 3; i++) dest[i] = matrix[i, 0] * x + matrix[i, 1] * y + matrix[i, 2] * z;
@@ -65,7 +50,6 @@ namespace Ralralin.MathLib1 {
         /// <summary>
         /// A double matrix is applied to float vectors, so the results are stored back as float.
         /// </summary>
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static void TransformVector(double[,] matrix, float[] src, float[] dest) {
             double x = src[0], y = src[1], z = src[2];
             for (int i = 0; i < 3; i++) dest[i] = (float)(matrix[i, 0] * x + matrix[i, 1] * y + matrix[i, 2] * z);
@@ -74,14 +58,12 @@ namespace Ralralin.MathLib1 {
         /// <summary>
         /// The matrix is integer-valued while the source and destination are double.
         /// </summary>
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static void TransformVector(int[,] matrix, double[] src, double[] dest) {
             // The int matrix holds fixed-point values scaled by IntMatrixScale, as SetIntRotatMatrix makes them
             double x = src[0], y = src[1], z = src[2];
             for (int i = 0; i < 3; i++) dest[i] = (matrix[i, 0] * x + matrix[i, 1] * y + matrix[i, 2] * z) / IntMatrixScale;
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static void TransformVector(float[,] matrix, double[] src, double[] dest) {
             double x = src[0], y = src[1], z = src[2];
             for (int i = 0; i < 3; i++) dest[i] = matrix[i, 0] * x + matrix[i, 1] * y + matrix[i, 2] * z;
@@ -90,12 +72,11 @@ namespace Ralralin.MathLib1 {
         /// <summary>
         /// The three angles are passed in the order psi, theta, phi.
         /// </summary>
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static void SetRotatMatrix(double[,] matrix, double psi, double theta, double phi) {
             // Angles in radians; matrix = Rz(psi) x Ry(theta) x Rx(phi) (yaw, pitch, roll)
-            double cps = Sy::Math.Cos(psi), sps = Sy::Math.Sin(psi);
-            double cth = Sy::Math.Cos(theta), sth = Sy::Math.Sin(theta);
-            double cph = Sy::Math.Cos(phi), sph = Sy::Math.Sin(phi);
+            double cps = Math.Cos(psi), sps = Math.Sin(psi);
+            double cth = Math.Cos(theta), sth = Math.Sin(theta);
+            double cph = Math.Cos(phi), sph = Math.Sin(phi);
             matrix[0, 0] = cps * cth; matrix[0, 1] = cps * sth * sph - sps * cph; matrix[0, 2] = cps * sth * cph + sps * sph;
             matrix[1, 0] = sps * cth; matrix[1, 1] = sps * sth * sph + cps * cph; matrix[1, 2] = sps * sth * cph - cps * sph;
             matrix[2, 0] = -sth; matrix[2, 1] = cth * sph; matrix[2, 2] = cth * cph;
@@ -104,18 +85,16 @@ namespace Ralralin.MathLib1 {
         /// <summary>
         /// The int variant takes both an int matrix and int angles.
         /// </summary>
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static void SetIntRotatMatrix(int[,] matrix, int psi, int theta, int phi) {
             // Angles in whole degrees; elements scaled by IntMatrixScale and rounded
             double[,] m = new double[3, 3];
             SetRotatMatrix(m, dgtord(psi), dgtord(theta), dgtord(phi));
             for (int i = 0; i < 3; i++)
-                for (int j = 0; j < 3; j++) matrix[i, j] = (int)Sy::Math.Round(m[i, j] * IntMatrixScale);
+                for (int j = 0; j < 3; j++) matrix[i, j] = (int)Math.Round(m[i, j] * IntMatrixScale);
         }
 
         private const int IntMatrixScale = 16384;
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static void SetFloatRotatMatrix(float[,] matrix, float psi, float theta, float phi) {
             double[,] m = new double[3, 3];
             SetRotatMatrix(m, psi, theta, phi);
@@ -126,7 +105,6 @@ namespace Ralralin.MathLib1 {
         /// <summary>
         /// Two vectors go in and the matrix is filled in place.
         /// </summary>
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static void dmatplan(double[] V1, double[] V2, double[,] matrice) {
             // Rows: the unit vector of V1, the unit vector in the plane perpendicular to it, the plane's normal
             double[] u = new double[3], v = new double[3], w = new double[3];
@@ -143,24 +121,20 @@ namespace Ralralin.MathLib1 {
         /// The result goes into V, which the caller supplies. Whether V may be the same array as an
         /// input is not declared.
         /// </summary>
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static void prd_vec(double[] V1, double[] V2, double[] V) {
             double x = V1[1] * V2[2] - V1[2] * V2[1], y = V1[2] * V2[0] - V1[0] * V2[2], z = V1[0] * V2[1] - V1[1] * V2[0];
             V[0] = x; V[1] = y; V[2] = z;
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static void prd_vec_f(float[] V1, float[] V2, float[] V) {
             float x = V1[1] * V2[2] - V1[2] * V2[1], y = V1[2] * V2[0] - V1[0] * V2[2], z = V1[0] * V2[1] - V1[1] * V2[0];
             V[0] = x; V[1] = y; V[2] = z;
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static void add_vec_f(float[] V1, float[] V2, float[] V) {
             for (int i = 0; i < 3; i++) V[i] = V1[i] + V2[i];
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static void sub_vec_f(float[] V1, float[] V2, float[] V) {
             for (int i = 0; i < 3; i++) V[i] = V1[i] - V2[i];
         }
@@ -168,7 +142,6 @@ namespace Ralralin.MathLib1 {
         /// <summary>
         /// Scales V in place rather than writing to a separate output.
         /// </summary>
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static void scale_vec_f(float[] V, float scale) {
             for (int i = 0; i < 3; i++) V[i] *= scale;
         }
@@ -176,22 +149,18 @@ namespace Ralralin.MathLib1 {
         /// <summary>
         /// Writes to VN and leaves V as given.
         /// </summary>
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static void norme_vec_f(float[] V, float[] VN) {
             float n = norme_f(V);
             for (int i = 0; i < 3; i++) VN[i] = V[i] / n;
         }
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-        public static double norme(double[] V) => Sy::Math.Sqrt(V[0] * V[0] + V[1] * V[1] + V[2] * V[2]);
+        public static double norme(double[] V) => Math.Sqrt(V[0] * V[0] + V[1] * V[1] + V[2] * V[2]);
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
-        public static float norme_f(float[] V) => (float)Sy::Math.Sqrt(V[0] * V[0] + V[1] * V[1] + V[2] * V[2]);
+        public static float norme_f(float[] V) => (float)Math.Sqrt(V[0] * V[0] + V[1] * V[1] + V[2] * V[2]);
 
         /// <summary>
         /// The three vectors fill a caller-supplied 3x3 float matrix.
         /// </summary>
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static void makeMatrixFrom3Vect(float[,] M, float[] a, float[] b, float[] c) {
             // a, b and c become the columns of M
             for (int i = 0; i < 3; i++) { M[i, 0] = a[i]; M[i, 1] = b[i]; M[i, 2] = c[i]; }
@@ -200,7 +169,6 @@ namespace Ralralin.MathLib1 {
         /// <summary>
         /// A 16-bit variant whose result vector is also short.
         /// </summary>
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static void prd_vec_16(short[] V1, short[] V2, short[] V) {
             int x = V1[1] * V2[2] - V1[2] * V2[1], y = V1[2] * V2[0] - V1[0] * V2[2], z = V1[0] * V2[1] - V1[1] * V2[0];
             V[0] = (short)x; V[1] = (short)y; V[2] = (short)z;
@@ -209,22 +177,17 @@ namespace Ralralin.MathLib1 {
         /// <summary>
         /// NormInt16 and CalcNormInt16 have the same signature, but they are separate methods.
         /// </summary>
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static double NormInt16(short[] V) => CalcNormInt16(V);
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static double CalcNormInt16(short[] V) => norme(new double[] { V[0], V[1], V[2] });
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static double CalcNormInt32(int[] V) => norme(new double[] { V[0], V[1], V[2] });
 
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static double calcNorme(double[] V) => norme(V);
 
         /// <summary>
         /// The result is written into dest, which the caller supplies.
         /// </summary>
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static void matinv3(double[,] src, double[,] dest) {
             // Adjugate divided by the determinant; src is read whole before dest is written
             double[,] a = (double[,])src.Clone();
@@ -241,7 +204,6 @@ namespace Ralralin.MathLib1 {
         /// <summary>
         /// Takes two double vectors and returns a double.
         /// </summary>
-        [SpCo::MethodImpl(SpCo::MethodImplOptions.NoInlining)]
         public static double cos_ang(double[] V1, double[] V2) => (V1[0] * V2[0] + V1[1] * V2[1] + V1[2] * V2[2]) / (norme(V1) * norme(V2));
     }
 }
