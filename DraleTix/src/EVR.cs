@@ -86,7 +86,7 @@ public unsafe partial class EVR : DSFilter
 		GUID renderService = GUID.From(Uuids.MR_VIDEO_RENDER_SERVICE);
 		GUID mixerService = GUID.From(Uuids.MR_VIDEO_MIXER_SERVICE);
 
-		if (Module1.CoCreateInstance(Uuids.CLSID_EnhancedVideoRenderer, IntPtr.Zero, 1, &filter) < 0)
+		if (NativeModule.CoCreateInstance(Uuids.CLSID_EnhancedVideoRenderer, IntPtr.Zero, 1, &filter) < 0)
 			return;
 		pIBaseFilter = filter;
 		filterName = (char *)Marshal.StringToHGlobalUni("Enhanced Video Renderer");

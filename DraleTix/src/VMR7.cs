@@ -102,7 +102,7 @@ public unsafe partial class VMR7 : DSFilter
 		IVMRMixerBitmap *mixerBitmap;
 		IVMRDeinterlaceControl *deinterlaceControl;
 
-		if (Module1.CoCreateInstance(Uuids.CLSID_VideoMixingRenderer, IntPtr.Zero, 1, &filter) < 0)
+		if (NativeModule.CoCreateInstance(Uuids.CLSID_VideoMixingRenderer, IntPtr.Zero, 1, &filter) < 0)
 			return;
 		pIBaseFilter = filter;
 		filterName = (char *)Marshal.StringToHGlobalUni("Video Mixing Renderer");

@@ -101,7 +101,7 @@ public unsafe partial class VMR9 : DSFilter
 		IVMRMixerBitmap9 *mixerBitmap;
 		IVMRDeinterlaceControl9 *deinterlaceControl;
 
-		if (Module1.CoCreateInstance(Uuids.CLSID_VideoMixingRenderer9, IntPtr.Zero, 1, &filter) < 0)
+		if (NativeModule.CoCreateInstance(Uuids.CLSID_VideoMixingRenderer9, IntPtr.Zero, 1, &filter) < 0)
 			return;
 		pIBaseFilter = filter;
 		filterName = (char *)Marshal.StringToHGlobalUni("Video Mixing Renderer 9");

@@ -65,7 +65,7 @@ namespace DraleTix
             videoInDevMonikerCount = 0;
             devNameList = new StringCollection();
 
-            if (Module1.CoCreateInstance(Uuids.CLSID_SystemDeviceEnum, IntPtr.Zero, 1, &pDevEnum) < 0)
+            if (NativeModule.CoCreateInstance(Uuids.CLSID_SystemDeviceEnum, IntPtr.Zero, 1, &pDevEnum) < 0)
                 return devNameList;
             GUID category = GUID.From(Uuids.CLSID_VideoInputDeviceCategory);
             if (pDevEnum->CreateClassEnumerator(&category, &pEnum, 0) == 0)

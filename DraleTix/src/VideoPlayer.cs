@@ -198,8 +198,8 @@ namespace DraleTix
         private void Destroy()
         {
             CloseInterfaces();
-            Module1.DeleteDC(memDC);
-            Module1.DeleteObject(memBM);
+            NativeModule.DeleteDC(memDC);
+            NativeModule.DeleteObject(memBM);
         }
 
         /// <summary>
@@ -229,7 +229,7 @@ namespace DraleTix
         private unsafe int InitGraphBuilder()
         {
             IGraphBuilder* graph;
-            int hr = Module1.CoCreateInstance(Uuids.CLSID_FilterGraph, IntPtr.Zero, 1, &graph);
+            int hr = NativeModule.CoCreateInstance(Uuids.CLSID_FilterGraph, IntPtr.Zero, 1, &graph);
             if (hr < 0)
                 return hr;
             pGraph = graph;
@@ -239,7 +239,7 @@ namespace DraleTix
                 IRunningObjectTable* pROT;
                 IUnknown* pUnknown;
                 uint id;
-                if (Module1.GetRunningObjectTable(0, &pROT) >= 0)
+                if (NativeModule.GetRunningObjectTable(0, &pROT) >= 0)
                 {
                     pGraph->QueryInterface(&pUnknown);
                     string name = String.Format("FilterGraph {0:x8} pid {1:x8}", (long)pGraph, System.Diagnostics.Process.GetCurrentProcess().Id);
@@ -860,72 +860,72 @@ namespace DraleTix
         {
             // GDI COLORREF is 0x00BBGGRR, so red fills the low byte; alpha is dropped. Style 0 is
             // a solid pen, 2 pixels wide.
-            IntPtr pen = Module1.CreatePen(0, 2, (uint)color.R | ((uint)color.G << 8) | ((uint)color.B << 16));
-            IntPtr oldPen = Module1.SelectObject(memDC, pen);
-            Module1.MoveToEx(memDC, pt1.X, pt1.Y, IntPtr.Zero);
-            Module1.LineTo(memDC, pt2.X, pt2.Y);
+            IntPtr pen = NativeModule.CreatePen(0, 2, (uint)color.R | ((uint)color.G << 8) | ((uint)color.B << 16));
+            IntPtr oldPen = NativeModule.SelectObject(memDC, pen);
+            NativeModule.MoveToEx(memDC, pt1.X, pt1.Y, IntPtr.Zero);
+            NativeModule.LineTo(memDC, pt2.X, pt2.Y);
 
             // The previous pen is selected again, so the pen is no longer in memDC when deleted.
-            Module1.SelectObject(memDC, oldPen);
-            Module1.DeleteObject(pen);
+            NativeModule.SelectObject(memDC, oldPen);
+            NativeModule.DeleteObject(pen);
         }
 
         public void DrawArc(Color color, int x, int y, int width, int height, float startAngle, float sweepAnle)
         {
-            IntPtr pen = Module1.CreatePen(0, 2, (uint)color.R | ((uint)color.G << 8) | ((uint)color.B << 16));
-            IntPtr oldPen = Module1.SelectObject(memDC, pen);
+            IntPtr pen = NativeModule.CreatePen(0, 2, (uint)color.R | ((uint)color.G << 8) | ((uint)color.B << 16));
+            IntPtr oldPen = NativeModule.SelectObject(memDC, pen);
 
             // GDI arc direction: 2 is counter-clockwise and 1 clockwise, picked from the sign of
             // the sweep.
             if (sweepAnle < 0)
-                Module1.SetArcDirection(memDC, 2); // anti clockwise
+                NativeModule.SetArcDirection(memDC, 2); // anti clockwise
             else
-                Module1.SetArcDirection(memDC, 1); // clock wise
+                NativeModule.SetArcDirection(memDC, 1); // clock wise
 
             // Angles are used as radians by Math.Cos and Math.Sin. Y is subtracted because screen
             // y grows downward: angle 0 on a 100x50 box at (0,0) gives the radial point (100,25).
-            Module1.Arc(memDC, x, y, x + width, y + height, 
+            NativeModule.Arc(memDC, x, y, x + width, y + height, 
                 x + (int) ((1 + Math.Cos(startAngle))*width/2), y + (int) ((1 - Math.Sin(startAngle))*height/2), 
                 x + (int) ((1 + Math.Cos(startAngle + sweepAnle))*width/2), y + (int) ((1 - Math.Sin(startAngle + sweepAnle))*height/2));
 
-            Module1.SelectObject(memDC, oldPen);
-            Module1.DeleteObject(pen);
+            NativeModule.SelectObject(memDC, oldPen);
+            NativeModule.DeleteObject(pen);
         }
         public void FillPie(Color color, int x, int y, int width, int height, float startAngle, float sweepAnle)
         {
-            IntPtr brush = Module1.CreateSolidBrush(   
+            IntPtr brush = NativeModule.CreateSolidBrush(   
                 (uint)color.R | ((uint)color.G << 8) | ((uint)color.B << 16)) ;
-            IntPtr oldBrush = Module1.SelectObject(memDC, brush);  
+            IntPtr oldBrush = NativeModule.SelectObject(memDC, brush);  
 
             if (sweepAnle < 0)
-                Module1.SetArcDirection(memDC, 2); // anti clockwise
+                NativeModule.SetArcDirection(memDC, 2); // anti clockwise
                 else
-                Module1.SetArcDirection(memDC, 1); // clock wise
+                NativeModule.SetArcDirection(memDC, 1); // clock wise
 
             // Same radial points as DrawArc; the pie is filled with the brush and outlined with
             // whatever pen memDC holds.
-            Module1.Pie(memDC, x, y, x + width, y + height,
+            NativeModule.Pie(memDC, x, y, x + width, y + height,
                     x + (int) ((1 + Math.Cos(startAngle))*width/2), y + (int) ((1 - Math.Sin(startAngle))*height/2),
                     x + (int) ((1 + Math.Cos(startAngle + sweepAnle)) * width / 2), y + (int) ((1 - Math.Sin(startAngle + sweepAnle)) * height / 2));
 
-            Module1.SelectObject(memDC, oldBrush);
-            Module1.DeleteObject(brush);
+            NativeModule.SelectObject(memDC, oldBrush);
+            NativeModule.DeleteObject(brush);
         }
 
         public void DrawString(String text, Font font, Color color, float x, float y)
         {
             IntPtr thisFont = CreateThisFont(font);
-            IntPtr oldFont = Module1.SelectObject(memDC, thisFont);
+            IntPtr oldFont = NativeModule.SelectObject(memDC, thisFont);
             // Black background behind the text.
-            Module1.SetBkColor(memDC, 0);
-            Module1.SetTextColor(memDC, (uint)color.R | ((uint)color.G << 8) | ((uint)color.B << 16));
+            NativeModule.SetBkColor(memDC, 0);
+            NativeModule.SetTextColor(memDC, (uint)color.R | ((uint)color.G << 8) | ((uint)color.B << 16));
             IntPtr thisText = Marshal.StringToHGlobalUni(text);
             // text.Length counts UTF-16 code units, which matches the wide string built by
             // StringToHGlobalUni.
-            Module1.TextOutW(memDC, (int)x, (int)y, thisText, text.Length);
+            NativeModule.TextOutW(memDC, (int)x, (int)y, thisText, text.Length);
             Marshal.FreeHGlobal(thisText);
-            Module1.SelectObject(memDC, oldFont);
-            Module1.DeleteObject(thisFont);
+            NativeModule.SelectObject(memDC, oldFont);
+            NativeModule.DeleteObject(thisFont);
          }
 
         /// <summary>
@@ -934,11 +934,11 @@ namespace DraleTix
         /// </summary>
         public void DrawString(String text, IntPtr font, Color color, float x, float y)
         {
-            Module1.SelectObject(memDC,  font);
-            Module1.SetBkColor(memDC, 0);
-            Module1.SetTextColor(memDC, (uint)color.R | ((uint)color.G << 8) | ((uint)color.B << 16));
+            NativeModule.SelectObject(memDC,  font);
+            NativeModule.SetBkColor(memDC, 0);
+            NativeModule.SetTextColor(memDC, (uint)color.R | ((uint)color.G << 8) | ((uint)color.B << 16));
             IntPtr thisText = Marshal.StringToHGlobalUni(text);
-            Module1.TextOutW(memDC, (int)x, (int)y, thisText, text.Length);
+            NativeModule.TextOutW(memDC, (int)x, (int)y, thisText, text.Length);
             Marshal.FreeHGlobal(thisText);
             
         }
@@ -949,7 +949,7 @@ namespace DraleTix
             IntPtr thisName = Marshal.StringToHGlobalUni(font.Name);
             // Height is passed as given in pixels; weight 1000, character set 1, output precision
             // 8, clip 1, quality 5, pitch 0.
-            thisFont = Module1.CreateFontW(font.Height, 0, 0, 0,
+            thisFont = NativeModule.CreateFontW(font.Height, 0, 0, 0,
             1000, (uint)(font.Italic?1:0), (uint)(font.Underline?1:0), (uint)(font.Strikeout?1:0),
             1, 8, 1, 5, 0, thisName);
             Marshal.FreeHGlobal(thisName);
@@ -964,15 +964,15 @@ namespace DraleTix
         {
             IntPtr hDC;
 
-            Module1.DeleteDC(memDC);
-            Module1.DeleteObject(memBM);
-            hDC = Module1.GetDC(hWnd);
-            memDC = Module1.CreateCompatibleDC(hDC);
-            memBM = Module1.CreateCompatibleBitmap(hDC, width, height);
+            NativeModule.DeleteDC(memDC);
+            NativeModule.DeleteObject(memBM);
+            hDC = NativeModule.GetDC(hWnd);
+            memDC = NativeModule.CreateCompatibleDC(hDC);
+            memBM = NativeModule.CreateCompatibleBitmap(hDC, width, height);
             // The window DC is only needed to create compatible objects, so it is released at
             // once.
-            Module1.ReleaseDC(hWnd, hDC);
-            Module1.SelectObject(memDC, memBM);
+            NativeModule.ReleaseDC(hWnd, hDC);
+            NativeModule.SelectObject(memDC, memBM);
             return memDC;
         }
 

@@ -90,7 +90,7 @@ namespace DraleTix
             if (registeredGraphId != 0)
             {
                 IRunningObjectTable* pROT;
-                if (Module1.GetRunningObjectTable(0, &pROT) >= 0)
+                if (NativeModule.GetRunningObjectTable(0, &pROT) >= 0)
                 {
                     pROT->Revoke(registeredGraphId);
                     pROT->Release();
@@ -466,9 +466,9 @@ namespace DraleTix
 
             // The device context is taken from theHWND for this one repaint and released right
             // after, so each call pairs one GetDC with one ReleaseDC.
-            HDC__* hdc = Module1.GetDC(theHWND);
+            HDC__* hdc = NativeModule.GetDC(theHWND);
             pVMRFilter.RepaintVideo(theHWND, hdc);
-            Module1.ReleaseDC(theHWND, hdc);
+            NativeModule.ReleaseDC(theHWND, hdc);
         }
 
 

@@ -399,13 +399,13 @@ namespace DraleTix
             Bitmap frame = Frame;
             if (frame == null) return E_FAIL;
             IntPtr window = hwnd != IntPtr.Zero ? hwnd : ClippingWindow;
-            IntPtr dc = hdc != IntPtr.Zero ? hdc : Module1.GetDC(window);
+            IntPtr dc = hdc != IntPtr.Zero ? hdc : NativeModule.GetDC(window);
             Rectangle destination = DestinationRect;
             if (destination.IsEmpty)
                 destination = System.Windows.Forms.Control.FromHandle(window).ClientRectangle;
-            Module1.GraphicsOf(dc).DrawImage(frame, destination);
-            Module1.GraphicsOf(dc).Flush();
-            if (hdc == IntPtr.Zero) Module1.ReleaseDC(window, dc);
+            NativeModule.GraphicsOf(dc).DrawImage(frame, destination);
+            NativeModule.GraphicsOf(dc).Flush();
+            if (hdc == IntPtr.Zero) NativeModule.ReleaseDC(window, dc);
             return S_OK;
         }
 
@@ -417,7 +417,7 @@ namespace DraleTix
                 AlphaBitmap = null;
                 return S_OK;
             }
-            Bitmap selected = Module1.BitmapOf(hdc);
+            Bitmap selected = NativeModule.BitmapOf(hdc);
             if (selected == null) return E_INVALIDARG;
             AlphaBitmap = (Bitmap)selected.Clone();
             AlphaBitmapAlpha = alpha;

@@ -46,7 +46,7 @@ namespace Capture
 		{
 			if (Frame != null)
 			{
-				Module1.ResizeFrame (Frame, bitmap.Width, bitmap.Height);
+				NativeModule.ResizeFrame (Frame, bitmap.Width, bitmap.Height);
 			}
 		}
 
@@ -62,11 +62,11 @@ namespace Capture
 			Byte * buffer;
 			if (primary)
 			{
-				buffer = Module1.GetPrimaryBuffer (Frame);
+				buffer = NativeModule.GetPrimaryBuffer (Frame);
 			}
 			else
 			{
-				buffer = Module1.GetSecondaryBuffer (Frame);
+				buffer = NativeModule.GetSecondaryBuffer (Frame);
 			}
 
 			Byte * sp = buffer;
@@ -96,7 +96,7 @@ namespace Capture
 					for (Int32 i = 0; i < height; ++ i)
 					{
 						dp -= data.Stride;
-						Module1.memcpy (dp, se, (UInt32) st);
+						NativeModule.memcpy (dp, se, (UInt32) st);
 						se += st;
 					}
 				}
@@ -104,7 +104,7 @@ namespace Capture
 				{
 					for (Int32 i = 0; i < height; ++ i)
 					{
-						Module1.memcpy (dp + i * data.Stride, sp + i * width * 3, (UInt32) (width * 3));
+						NativeModule.memcpy (dp + i * data.Stride, sp + i * width * 3, (UInt32) (width * 3));
 					}
 				}
 			}
@@ -129,15 +129,15 @@ namespace Capture
 		{
 			// All handles must be signaled at once, and the timeout is zero, so this only polls; 0
 			// means every handle is signaled.
-			UInt32 result = Module1.WaitForMultipleObjects ((UInt32) HandleCount, EventHandles, 1, 0);
+			UInt32 result = NativeModule.WaitForMultipleObjects ((UInt32) HandleCount, EventHandles, 1, 0);
 			if (result == 0)
 			{
-				Module1.SetEvent (StopEvent);
+				NativeModule.SetEvent (StopEvent);
 				for (Int32 i = 0; i < HandleCount; ++ i)
 				{
 					// Entries are pointer-sized handles, and each slot is zeroed after its handle
 					// is closed.
-					Module1.CloseHandle (EventHandles [i]);
+					NativeModule.CloseHandle (EventHandles [i]);
 					EventHandles [i] = null;
 				}
 				HandleCount = 0;
@@ -148,13 +148,13 @@ namespace Capture
 
 		unsafe public static UInt32 WaitAndClose (UInt32 timeout)
 		{
-			UInt32 result = Module1.WaitForMultipleObjects ((UInt32) HandleCount, EventHandles, 1, timeout);
+			UInt32 result = NativeModule.WaitForMultipleObjects ((UInt32) HandleCount, EventHandles, 1, timeout);
 			if (result == 0)
 			{
-				Module1.SetEvent (StopEvent);
+				NativeModule.SetEvent (StopEvent);
 				for (Int32 i = 0; i < HandleCount; ++ i)
 				{
-					Module1.CloseHandle (EventHandles [i]);
+					NativeModule.CloseHandle (EventHandles [i]);
 					EventHandles [i] = null;
 				}
 				HandleCount = 0;
@@ -168,7 +168,7 @@ namespace Capture
 			}
 			if (result == 0xffffffff)
 			{
-				return Module1.GetLastError ();
+				return NativeModule.GetLastError ();
 			}
 			return 0xffffffff;
 		}

@@ -1,4 +1,4 @@
-// Stand-in for the Win32 functions that DraleTix calls through Module1 (user32, gdi32, ole32) and
+// Stand-in for the Win32 functions that DraleTix calls through NativeModule (user32, gdi32, ole32) and
 // for the GUIDs of uuids.h. GDI draws for real on System.Drawing: a window DC draws on the window
 // through Control.CreateGraphics, a memory DC on the bitmap selected into it; pens, brushes, fonts
 // and bitmaps are handles. CoCreateInstance makes the stand-in objects of DirectShow.cs.
@@ -29,7 +29,7 @@ namespace DraleTix
         public static readonly Guid TIME_FORMAT_MEDIA_TIME = new Guid("7b785574-8c82-11cf-bc0c-00aa00ac74f6");
     }
 
-    public static unsafe class Module1
+    public static unsafe class NativeModule
     {
         private class DC
         {
