@@ -189,115 +189,115 @@ public unsafe partial class DSFilter : IDisposable
 		postInc++;
 		if (Bit0 != 0)
 		{
-			result |= 1;
+			result |= (uint)VMRMixerPrefs.NoDecimation;
 		}
 		int Bit1 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
 		postInc++;
 		if (Bit1 != 0)
 		{
-			result |= 2;
+			result |= (uint)VMRMixerPrefs.DecimateOutput;
 		}
 		int Bit2 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
 		postInc++;
 		if (Bit2 != 0)
 		{
-			result |= 4;
+			result |= (uint)VMRMixerPrefs.ARAdjustXorY;
 		}
 		int Bit3 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
 		postInc++;
 		if (Bit3 != 0)
 		{
-			result |= 8;
+			result |= (uint)VMRMixerPrefs.NonSquareMixing;
 		}
 		int Bit4 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
 		postInc++;
 		if (Bit4 != 0)
 		{
-			result |= 16;
+			result |= (uint)VMRMixerPrefs.BiLinearFiltering;
 		}
 		int Bit5 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
 		postInc++;
 		if (Bit5 != 0)
 		{
-			result |= 32;
+			result |= (uint)VMRMixerPrefs.PointFiltering;
 		}
 		int Bit6 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
 		postInc++;
 		if (Bit6 != 0)
 		{
-			result |= 64;
+			result |= (uint)VMRMixerPrefs.AnisotropicFiltering;
 		}
 		int Bit7 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
 		postInc++;
 		if (Bit7 != 0)
 		{
-			result |= 128;
+			result |= (uint)VMRMixerPrefs.PyramidalQuadFiltering;
 		}
 		int Bit8 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
 		postInc++;
 		if (Bit8 != 0)
 		{
-			result |= 256;
+			result |= (uint)VMRMixerPrefs.GaussianQuadFiltering;
 		}
 		int Bit9 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
 		postInc++;
 		if (Bit9 != 0)
 		{
-			result |= 512;
+			result |= (uint)VMRMixerPrefs.FilteringReserved;
 		}
 		int Bit10 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
 		postInc++;
 		if (Bit10 != 0)
 		{
-			result |= 1024;
+			result |= (uint)VMRMixerPrefs.RenderTargetRGB;
 		}
 		int Bit11 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
 		postInc++;
 		if (Bit11 != 0)
 		{
-			result |= 2048;
+			result |= (uint)VMRMixerPrefs.RenderTargetYUV;
 		}
 		int Bit12 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
 		postInc++;
 		if (Bit12 != 0)
 		{
-			result |= 4096;
+			result |= (uint)VMRMixerPrefs.RenderTargetYUV420;
 		}
 		int Bit13 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
 		postInc++;
 		if (Bit13 != 0)
 		{
-			result |= 8192;
+			result |= (uint)VMRMixerPrefs.RenderTargetYUV422;
 		}
 		int Bit14 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
 		postInc++;
 		if (Bit14 != 0)
 		{
-			result |= 16384;
+			result |= (uint)VMRMixerPrefs.RenderTargetYUV444;
 		}
 		int Bit15 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
 		postInc++;
 		if (Bit15 != 0)
 		{
-			result |= 32768;
+			result |= (uint)VMRMixerPrefs.RenderTargetReserved;
 		}
 		int Bit16 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
 		postInc++;
 		if (Bit16 != 0)
 		{
-			result |= 65536;
+			result |= (uint)VMRMixerPrefs.DynamicSwitchToBOB;
 		}
 		int Bit17 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
 		postInc++;
 		if (Bit17 != 0)
 		{
-			result |= 131072;
+			result |= (uint)VMRMixerPrefs.DynamicDecimateBy2;
 		}
 		int Bit18 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
 		postInc++;
 		if (Bit18 != 0)
 		{
-			result |= 262144;
+			result |= (uint)VMRMixerPrefs.DynamicReserved;
 		}
 
 		return result;

@@ -15,7 +15,7 @@ namespace DraleTix
         unsafe protected ICaptureGraphBuilder2* pCGBuilder;// ICaptureGraphBuilder2 object
         protected UInt32 registeredGraphId;                // ID of a graph registered in ROT
         unsafe protected IMediaControl* pMediaController; // IMediaControl object
-        protected DSFilter pVMRFilter;              // VMR7 or VRM9 renderer filter owned of this DSGraph
+        protected DSFilter pVMRFilter;              // VMR7 or VMR9 renderer filter owned of this DSGraph
         protected Control itsContainer;// container where to fit the output video
         unsafe protected HWND__* theHWND;    // A Hwnd where to fit video
         protected Boolean useVMR9;               // TRUE = VMR9 , FALSE = VMR7
