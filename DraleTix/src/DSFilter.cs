@@ -183,119 +183,81 @@ public unsafe partial class DSFilter : IDisposable
 		// Maps renderer mixing flags to standard bits: bit i of the result is set when
 		// dwMixerPrefs shares any bit with VMRMixingPrefs[i]. The table must hold at least 19
 		// entries. Example: if table[2]=0x40 and dwMixerPrefs has 0x40, the result gets 4.
-		uint postInc = 0;
+		int index = 0;
 		uint result = 0;
-		int Bit0 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
-		postInc++;
-		if (Bit0 != 0)
+		if ((dwMixerPrefs & VMRMixingPrefs[index++]) != 0)
 		{
 			result |= (uint)VMRMixerPrefs.NoDecimation;
 		}
-		int Bit1 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
-		postInc++;
-		if (Bit1 != 0)
+		if ((dwMixerPrefs & VMRMixingPrefs[index++]) != 0)
 		{
 			result |= (uint)VMRMixerPrefs.DecimateOutput;
 		}
-		int Bit2 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
-		postInc++;
-		if (Bit2 != 0)
+		if ((dwMixerPrefs & VMRMixingPrefs[index++]) != 0)
 		{
 			result |= (uint)VMRMixerPrefs.ARAdjustXorY;
 		}
-		int Bit3 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
-		postInc++;
-		if (Bit3 != 0)
+		if ((dwMixerPrefs & VMRMixingPrefs[index++]) != 0)
 		{
 			result |= (uint)VMRMixerPrefs.NonSquareMixing;
 		}
-		int Bit4 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
-		postInc++;
-		if (Bit4 != 0)
+		if ((dwMixerPrefs & VMRMixingPrefs[index++]) != 0)
 		{
 			result |= (uint)VMRMixerPrefs.BiLinearFiltering;
 		}
-		int Bit5 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
-		postInc++;
-		if (Bit5 != 0)
+		if ((dwMixerPrefs & VMRMixingPrefs[index++]) != 0)
 		{
 			result |= (uint)VMRMixerPrefs.PointFiltering;
 		}
-		int Bit6 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
-		postInc++;
-		if (Bit6 != 0)
+		if ((dwMixerPrefs & VMRMixingPrefs[index++]) != 0)
 		{
 			result |= (uint)VMRMixerPrefs.AnisotropicFiltering;
 		}
-		int Bit7 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
-		postInc++;
-		if (Bit7 != 0)
+		if ((dwMixerPrefs & VMRMixingPrefs[index++]) != 0)
 		{
 			result |= (uint)VMRMixerPrefs.PyramidalQuadFiltering;
 		}
-		int Bit8 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
-		postInc++;
-		if (Bit8 != 0)
+		if ((dwMixerPrefs & VMRMixingPrefs[index++]) != 0)
 		{
 			result |= (uint)VMRMixerPrefs.GaussianQuadFiltering;
 		}
-		int Bit9 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
-		postInc++;
-		if (Bit9 != 0)
+		if ((dwMixerPrefs & VMRMixingPrefs[index++]) != 0)
 		{
 			result |= (uint)VMRMixerPrefs.FilteringReserved;
 		}
-		int Bit10 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
-		postInc++;
-		if (Bit10 != 0)
+		if ((dwMixerPrefs & VMRMixingPrefs[index++]) != 0)
 		{
 			result |= (uint)VMRMixerPrefs.RenderTargetRGB;
 		}
-		int Bit11 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
-		postInc++;
-		if (Bit11 != 0)
+		if ((dwMixerPrefs & VMRMixingPrefs[index++]) != 0)
 		{
 			result |= (uint)VMRMixerPrefs.RenderTargetYUV;
 		}
-		int Bit12 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
-		postInc++;
-		if (Bit12 != 0)
+		if ((dwMixerPrefs & VMRMixingPrefs[index++]) != 0)
 		{
 			result |= (uint)VMRMixerPrefs.RenderTargetYUV420;
 		}
-		int Bit13 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
-		postInc++;
-		if (Bit13 != 0)
+		if ((dwMixerPrefs & VMRMixingPrefs[index++]) != 0)
 		{
 			result |= (uint)VMRMixerPrefs.RenderTargetYUV422;
 		}
-		int Bit14 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
-		postInc++;
-		if (Bit14 != 0)
+		if ((dwMixerPrefs & VMRMixingPrefs[index++]) != 0)
 		{
 			result |= (uint)VMRMixerPrefs.RenderTargetYUV444;
 		}
-		int Bit15 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
-		postInc++;
-		if (Bit15 != 0)
+		if ((dwMixerPrefs & VMRMixingPrefs[index++]) != 0)
 		{
 			result |= (uint)VMRMixerPrefs.RenderTargetReserved;
 		}
-		int Bit16 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
-		postInc++;
-		if (Bit16 != 0)
+		if ((dwMixerPrefs & VMRMixingPrefs[index++]) != 0)
 		{
 			result |= (uint)VMRMixerPrefs.DynamicSwitchToBOB;
 		}
-		int Bit17 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
-		postInc++;
-		if (Bit17 != 0)
+		if ((dwMixerPrefs & VMRMixingPrefs[index++]) != 0)
 		{
 			result |= (uint)VMRMixerPrefs.DynamicDecimateBy2;
 		}
-		int Bit18 = (int)(dwMixerPrefs & VMRMixingPrefs[postInc]);
-		postInc++;
-		if (Bit18 != 0)
+		if ((dwMixerPrefs & VMRMixingPrefs[index++]) != 0)
 		{
 			result |= (uint)VMRMixerPrefs.DynamicReserved;
 		}
@@ -317,19 +279,19 @@ public unsafe partial class DSFilter : IDisposable
 		// and 2.
 		uint copyOfStdMixerFlags;
 		int bitIndex;
-		uint testBit = 0;
+		uint vmrPrefs = 0;
 		copyOfStdMixerFlags = stdMixerFlags;
 		bitIndex = 0;
 		while (copyOfStdMixerFlags != 0)
 		{
 			if ((copyOfStdMixerFlags & 1) != 0)
 			{
-				testBit |= VMRMixingPrefs[bitIndex];
+				vmrPrefs |= VMRMixingPrefs[bitIndex];
 			}
 			copyOfStdMixerFlags >>= 1;
 			bitIndex++;
 		}
-		return (int)testBit;
+		return (int)vmrPrefs;
 	}
 
 	//*************************************************
