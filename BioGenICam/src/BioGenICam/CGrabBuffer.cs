@@ -19,13 +19,12 @@ namespace BioGenICam
             {
                 // The size is narrowed to int, so sizes over int.MaxValue wrap or overflow;
                 // allocation failure leaves both pointers zero instead of throwing.
-                IntPtr buf = Marshal.AllocHGlobal((int)ImageSize);
-                imBuffer = buf;
-                m_pBuffer = (byte*)(imBuffer.ToPointer()); ;
+                imBuffer = Marshal.AllocHGlobal((int)ImageSize);
+                m_pBuffer = (byte*)imBuffer.ToPointer();
             }
             catch (Exception)
             {
-                m_pBuffer = (byte*) 0;
+                m_pBuffer = null;
                 imBuffer = IntPtr.Zero;
             }
         }
@@ -56,8 +55,8 @@ namespace BioGenICam
                 Marshal.FreeHGlobal(imBuffer);
                 imBuffer = IntPtr.Zero;
             }
-            m_pBuffer = (byte*)0;
-            m_hBuffer = (void*)0;
+            m_pBuffer = null;
+            m_hBuffer = null;
         }
 
 
